@@ -1,0 +1,13 @@
+/*
+ * Logical link between conditions: none, and, or, exclusive or.
+ */
+namespace Ionic
+{
+	internal enum LogicalConjunction
+	{
+		NONE,
+		AND,
+		OR,
+		XOR
+	}
+}

@@ -1,0 +1,10 @@
+/*
+ * Service that also receives a regular Update call.
+ */
+namespace MideTra.Services
+{
+	public interface IUpdateService : IService
+	{
+		void Update();
+	}
+}

@@ -1,0 +1,15 @@
+using System.Collections.Generic;
+using Game.Session.Sim;
+using PotatoBuffer;
+using PotatoBuffer.Wire;
+
+namespace Game.Session.Entities.Data
+{
+	/// <summary>
+	/// Worker list for a workplace, created empty so it is never null on construction.
+	/// </summary>
+	public class WorkplaceData
+	{
+		public List<WorkerInstance> workers = new List<WorkerInstance>();
+	}
+}

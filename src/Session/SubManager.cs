@@ -1,0 +1,17 @@
+/*
+ * Gives a sub-manager its owning manager of type M on Initialize, and has it let go on Release.
+ */
+using Game.Session.Board;
+using Game.Session.Boards.Powers;
+using Game.Services;
+using Norvetro;
+using UnityEngine;
+
+namespace Game.Session
+{
+    public interface SubManager<M>
+    {
+        void Initialize(M manager);
+        void Release();
+    }
+}

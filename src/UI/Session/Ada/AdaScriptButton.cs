@@ -1,0 +1,19 @@
+using EasyStrings;
+using Game.Session.Scripting;
+using Game.Session.Sim;
+using Game.Util;
+using Game.UI.Util;
+using Game.UI.Popups;
+using Game.UI.Scenario;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Game.UI.Session.Ada {
+	/// <summary>
+	/// Holds only the name of a script; the component has no behaviour of its own.
+	/// </summary>
+	public class AdaScriptButton : MonoBehaviour {
+		public string ScriptName;
+
+	}
+}

@@ -1,0 +1,10 @@
+/*
+ * A report cell that supplies its display text.
+ */
+namespace Game.UI.Session.Ada
+{
+	internal interface IReportCell
+	{
+		string GetText();
+	}
+}

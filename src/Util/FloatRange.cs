@@ -1,0 +1,11 @@
+/*
+ * Float interval given by from and to bounds.
+ */
+namespace Game.Util
+{
+	public struct FloatRange
+	{
+		public float from;
+		public float to;
+	}
+}
