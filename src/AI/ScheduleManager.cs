@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Game.Audio;
-using Game.Constants;
 using Game.Session;
 using Game.Services.Settings;
 using Game.Session.Board;
@@ -16,7 +14,6 @@ using MideTra;
 using MideTra.AI;
 using MideTra.Math;
 using UnityEngine;
-using Logger = MideTra.Logger;
 
 namespace Game.AI
 {
@@ -138,7 +135,7 @@ namespace Game.AI
 			if (!entity.components.sprite.IsVisible)
 				return false;
 
-			var cell = ctx.board.grid.FindGridCellOrNull(entity);
+			var cell = Game.ctx.board.grid.FindGridCellOrNull(entity);
 			return cell != null && cell.hasFloor;
 		}
 
@@ -153,7 +150,7 @@ namespace Game.AI
 		/// </summary>
 		static private bool AtUnit(Entity entity, int unitid)
 		{
-			var cell = ctx.board.grid.FindGridCellOrNull(entity);
+			var cell = Game.ctx.board.grid.FindGridCellOrNull(entity);
 			return cell != null && cell.unitId == unitid;
 		}
 
@@ -522,7 +519,7 @@ namespace Game.AI
 			// SIM_SECONDS_PER_CALENDAR_HOUR seconds, added to the current elapsed time to give the
 			// expiry.
 			float elapsedHours = hours * GameClock.SIM_SECONDS_PER_CALENDAR_HOUR;
-			float successTime = ctx.clock.elapsedSimSeconds + elapsedHours;
+			float successTime = Game.ctx.clock.elapsedSimSeconds + elapsedHours;
 			entity.data.peep.memory.AddMemory(successTime, memory, value);
 		}
 
@@ -576,7 +573,7 @@ namespace Game.AI
 				// A unit carrying several of the task tags sits in several tag sets, so it is
 				// added once per set. Its votes are counted that many times, which raises its
 				// chance of being picked.
-				HashSet<Entity> units = ctx.entityman.GetCachedUnitsByTagUnsafe(tasktags[i]);
+				HashSet<Entity> units = Game.ctx.entityman.GetCachedUnitsByTagUnsafe(tasktags[i]);
 
 				if (units == null) {
 					continue;

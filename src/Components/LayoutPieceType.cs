@@ -2,11 +2,8 @@
  * Names the three kinds of layout piece: plain layout, grime and border.
  */
 using UnityEngine;
-using Norvetro;
 using Game.Session.Assets;
 using Game.Entities.Config;
-using Game.Entities.Components;
-using Game.Services.Configuration;
 using Game.Services.Platform;
 
 namespace Game.Components

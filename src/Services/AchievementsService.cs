@@ -11,7 +11,6 @@ using System;
 using UnityEngine;
 using MideTra;
 using MideTra.Services;
-using MideTra.Systems;
 using System.Collections.Generic;
 using Game;
 using Game.Session.Sim;
@@ -23,7 +22,6 @@ using Game.Systems;
 using Game.Services.Settings;
 using Game.Util;
 using Game.Session.Entities.Config;
-using Game.Services.Tutorial;
 
 
 namespace Game.Services

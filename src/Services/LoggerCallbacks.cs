@@ -2,7 +2,6 @@
  * Forwards warning and error messages to the on-screen log and to the statistics service, with the
  * version and build string attached. Each target is used only when it exists.
  */
-using Logger;
 
 namespace Game.Services
 {

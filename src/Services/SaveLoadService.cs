@@ -5,7 +5,6 @@
  * into SION text here, and the provider only moves strings and bytes to and from disk. Most
  * methods catch exceptions, log a warning and return null or false instead of throwing.
  */
-using Game.Interface;
 using Game.Services.Filesystem;
 using MideTra.SION;
 using System;

@@ -93,7 +93,7 @@ namespace Game.Services
         /// pull a single value of type T out of a Hashtable with a given key, then pass it to
         /// a proc for further processing
         /// </summary>
-        public static void DeserializeSingleKey<T>(Hashtable data, string key, Action<T> proc)
+        public static void DeserializeSingleKey<T>(this Hashtable data, string key, Action<T> proc)
         {
             if (data.ContainsKey(key))
             {

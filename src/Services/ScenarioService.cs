@@ -1,17 +1,12 @@
 using Game.Entities;
-using Game.Entities.Records;
 using Game.Services;
 using Game.Services.Input;
 using Game.Services.Platform;
 using Game.Services.Settings;
 using Game.Session;
 using Game.Session.Board;
-using Game.Session.BusinessReport;
 using Game.Session.Entities;
 using Game.Session.Entities.Config;
-using Game.Session.Entities.Processors;
-using Game.Session.Entities.Specs;
-using Game.Session.Light;
 using Game.Session.Quests;
 using Game.Session.Sim;
 using Game.Systems;

@@ -14,7 +14,6 @@ using System.Linq;
 using Game.AI;
 using Game.Services.Platform;
 using Game.Session.Board;
-using Game.UI.Dialogs;
 using Game.UI.Session.Tutorial;
 using Game.Util;
 using MideTra.AI;

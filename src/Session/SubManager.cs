@@ -2,9 +2,7 @@
  * Gives a sub-manager its owning manager of type M on Initialize, and has it let go on Release.
  */
 using Game.Session.Board;
-using Game.Session.Boards.Powers;
 using Game.Services;
-using Norvetro;
 using UnityEngine;
 
 namespace Game.Session

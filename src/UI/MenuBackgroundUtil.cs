@@ -5,6 +5,7 @@ using Game.UI;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using Game.Util;
 
 namespace Game.UI {
 

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using TMPro;
-using UI.Common;
-using UI.Tutorial;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

@@ -5,7 +5,6 @@ using MideTra.Math;
 using Game.Session;
 using Game.Session.Board;
 using Game.Session.Entities;
-using Game.Session.Entities.Script;
 using Game.Session.Entities.Config;
 using Game.Services.Settings;
 

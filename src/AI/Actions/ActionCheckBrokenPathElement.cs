@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using MideTra.AI;
-using Game.Session.Misc;
 using Game.Session;
 using Game.Session.Entities.Data;
 using Game.Session.Entities.Config;

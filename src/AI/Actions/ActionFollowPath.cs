@@ -1,4 +1,3 @@
-using Game.Loaders;
 using Game.Session;
 using Game.Session.Board;
 using Game.Session.Entities.Config;
@@ -148,13 +147,13 @@ namespace Game.AI.Actions
             {
                 case PathModType.None:
                     // Moving right picks the L variant, the same mapping every path type uses.
-                    animation = _delivery ? right ? PeepAnim.PeepCarL : PeepAnim.PeepCarR : (right ? PeepAnim.PeepWalkL : PeepAnim.PeepWalkR);
+                    animation = _delivery ? right ? PeepAnim.PeepDeliverL : PeepAnim.PeepDeliverR : (right ? PeepAnim.PeepWalkL : PeepAnim.PeepWalkR);
                     break;
                 case PathModType.Stairs:
-                    animation = _delivery ? (right ? PeepAnim.PeepStairsCarL : PeepAnim.PeepStairsCarR) : right ? PeepAnim.PeepStairsWalkL : PeepAnim.PeepStairsWalkR;
+                    animation = _delivery ? (right ? PeepAnim.PeepDeliverStairsL : PeepAnim.PeepDeliverStairsR) : right ? PeepAnim.PeepStairsL : PeepAnim.PeepStairsR;
                     break;
                 case PathModType.Escalator:
-                    animation = right ? PeepAnim.PeepEscUpL : PeepAnim.PeepEscUpR;
+                    animation = right ? PeepAnim.PeepEscalatorL : PeepAnim.PeepEscalatorR;
                     break;
                 case PathModType.Elevator:
                 case PathModType.Residential:

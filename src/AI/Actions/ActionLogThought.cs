@@ -1,12 +1,9 @@
-using Game.Assertions;
 using Game.Services;
 using Game.Session;
 using Game.Session.Board;
 using Game.Session.Entities;
 using Game.Session.Entities.Config;
 using Game.Session.Entities.Data;
-using Game.Session.Entities.Definition;
-using Game.UI.Components;
 using Game.UI.Session.Ada;
 using UnityEngine;
 

@@ -349,7 +349,7 @@ namespace Game.AI.Actions
 
             // The peep walks to the door, waits, hides and rides, then waits for arrival and
             // reappears. The short random pauses stagger peeps that share a lift.
-            PeepAnim animType = delivery ? PeepAnim.PeepElevatorCarryIdle : PeepAnim.PeepElevatorEnter;
+            PeepAnim animType = delivery ? PeepAnim.PeepDeliverB : PeepAnim.PeepDefault;
             actions.Add(new ActionFollowPath(top, PathModType.None, this.delivery));
             actions.Add(new ActionSetAnimation { name = animType } );
             actions.Add(new ActionWaitForElevator(true));

@@ -6,7 +6,6 @@ using Game.Session.Board;
 using Game.Session.Entities;
 using Game.Session.Entities.Data;
 using Game.Services.Settings;
-using Game.Session.Entities.Script;
 
 namespace Game.AI.Actions
 {

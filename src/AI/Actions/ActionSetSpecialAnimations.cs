@@ -6,7 +6,6 @@ using Game.Session;
 using Game.Session.Board;
 using Game.Session.Entities;
 using Game.Session.Entities.Data;
-using Game.Session.Entities.Script;
 using Game.Session.Entities.Config;
 using Game.Services.Settings;
 

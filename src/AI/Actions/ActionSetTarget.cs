@@ -1,6 +1,5 @@
 using System;
 using MideTra.AI;
-using Game.Session.Misc;
 using Game.Session;
 using Game.Session.Entities;
 using Game.Session.Board;

@@ -1,6 +1,5 @@
 using System;
 using MideTra.AI;
-using Game.Session.Misc;
 using Game.Session;
 
 namespace Game.AI.Actions

@@ -1,10 +1,7 @@
 using MideTra.AI;
-using Game.Session.Misc;
 using Game.Session.Board;
 using Game.Session.Sim;
-using MideTra.Lib.Expression;
 using Game.Session;
-using MideTra.Lib;
 using Game.Session.Entities.Config;
 using Game.Session.Entities.Data;
 

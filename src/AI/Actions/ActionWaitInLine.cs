@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using MideTra.AI;
-using Game.Session.Misc;
 using Game.Session;
 using UnityEngine;
 using Game.Session.Board;
@@ -8,7 +7,6 @@ using Game.Session.Entities;
 using Game.Session.Entities.Config;
 using Game.Session.Entities.Data;
 using MideTra.Math;
-using MideTra.Lib;
 
 namespace Game.AI.Actions
 {

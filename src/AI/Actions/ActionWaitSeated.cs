@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using MideTra.AI;
-using Game.Session.Misc;
 using Game.Session;
 using UnityEngine;
 using Game.Session.Board;
@@ -10,7 +9,6 @@ using Game.Session.Entities.Data;
 using Game.Session.Entities.Components;
 using MideTra.Math;
 using Game.Services.Settings;
-using MideTra.Lib;
 
 namespace Game.AI.Actions
 {

@@ -6,8 +6,8 @@ using Game.Session;
 using Game.Session.Board;
 using Game.Session.Entities;
 using Game.Session.Entities.Config;
-using Game.Session.Entities.Script;
 using Game.Session.Sim;
+using Game.Services.Settings;
 
 namespace Game.AI.Actions
 {

@@ -3,7 +3,6 @@
  * callback that receives the mod's ID and definition. It also builds file paths for a mod's
  * preview and data directory from its ID.
  */
-using Game.Session.Boards;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

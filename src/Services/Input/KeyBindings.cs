@@ -3,7 +3,6 @@
  * of ten, with a block for each kind of command.
  */
 using UnityEngine;
-using Norvetro;
 
 namespace Game.Services.Input
 {

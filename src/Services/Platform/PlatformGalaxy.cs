@@ -20,7 +20,6 @@ using Galaxy.Api;
 
 using UnityEngine;
 
-using Logger = MideTra.Logger;
 
 namespace Game.Services.Platform {
     public class PlatformGalaxy : PlatformConnector {
@@ -155,7 +154,7 @@ namespace Game.Services.Platform {
             // After one second, the notice appears only if the top screen is the main menu and its
             // dialog is present. On any other screen nothing is shown and nothing retries.
             TimerUtil.RunAfterTime(() => {
-                if (Game.serv.screens.Peek() is Screens.GSMainMenu mainMenu) {
+                if (Game.serv.screens.Peek() is global::Game.Screens.GSMainMenu mainMenu) {
                     if (mainMenu.dialog != null) {
                         mainMenu.dialog.Notification = Loc.Get("gog.achievements.disabled");
                     }
@@ -271,7 +270,7 @@ namespace Game.Services.Platform {
                 // The ticker shows Galaxy's own display name and description. If any call above
                 // throws, the exception is dropped and no ticker appears, whether or not the
                 // unlock was stored.
-                Game.ctx.hud.tickers.Add(new HUD.TickerEntryText(Loc.Get("gog.achievements.ticker", "name", nameLoc, "desc", descLoc), 10));
+                Game.ctx.hud.tickers.Add(new UI.Session.HUD.TickerEntryText(Loc.Get("gog.achievements.ticker", "name", nameLoc, "desc", descLoc), 10));
             } catch (Exception) {
             }
         }

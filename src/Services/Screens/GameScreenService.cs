@@ -4,7 +4,6 @@
  * listeners and leaves the screen stack as it is.
  */
 using UnityEngine;
-using Game.Interface.Layouts;
 
 using Game.Services.Filesystem;
 using Game.Screens;

@@ -1,7 +1,5 @@
 using Game.Session;
-using Game.Session.GameState;
 using Game.Systems.Requirements;
-using MideTra.Input;
 using MideTra.Math;
 using UnityEngine;
 

@@ -2,7 +2,6 @@
  * None is the last member, at 2, not the zero default. An unset field therefore reads as Default.
  */
 using UnityEngine;
-using Norvetro;
 
 namespace Game.Services.Settings
 {

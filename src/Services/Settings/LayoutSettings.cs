@@ -10,7 +10,6 @@ using System.Collections.Generic;
 using Game.Entities.Config;
 using Game.Session.Board;
 using Game.Session.Entities.Config;
-using Game.UI.Session.Buildings;
 using MideTra.Math;
 
 namespace Game.Services.Settings

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Game.Services.Level;
 
 namespace Game.Services.Settings
 {

@@ -4,12 +4,7 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using Game.Services;
-using MideTra.Timing;
-using Game.Session.Actions;
-using Game.Session.Board.NavAlgos;
-using Logs;
 using Game.Session.Entities;
-using Game.Session.Scripts;
 using Game.Session.Sim;
 
 namespace Game.Session.Board

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Game.Serialize;
 using Game.Services;
 using Game.Util;
 using MideTra.Util;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Game.Session.Assets;
-using Game.Session.Assets.Peepos;
 
 namespace Game.Session.Board
 {

@@ -2,7 +2,6 @@ using Game.Systems.Requirements;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using Game.Scripting;
 using Game.Session.Board;
 using Material = UnityEngine.Material;
 using System.Collections.Concurrent;

@@ -11,14 +11,12 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Game.Diag;
 using Game.Services;
 using Game.Services.Settings;
 using Game.Session.Entities;
 using Game.Session.Entities.Config;
 using Game.Session.Sim;
 using Game.Systems.Events;
-using Game.Event;
 using Game.Util;
 using UnityEngine;
 

@@ -1,15 +1,12 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Game.Context;
 using Game.Entities;
-using Game.Input;
 using Game.Services;
 using Game.Session.Board;
 using Game.Session.Entities;
 using Game.Session.Entities.Components;
 using Game.Systems.Events;
 using Game.Util;
-using Game.Scripting;
 using MideTra.Util;
 using MideTra.Utils;
 using System;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Game.Context;
 using Game.Entities;
 using Game.Services;
 using Game.Session;

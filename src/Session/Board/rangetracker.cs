@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using Game.Session;
 using Game.Session.Board;
 using Game.Services;
-using MideTra.Platform;
 
 namespace Game.Session.Board {
 

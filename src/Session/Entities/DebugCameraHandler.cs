@@ -207,9 +207,9 @@ namespace Game.Session.Entities {
 					// Only the GreenScreenMacheen constraint is changed, leaving visibility set
 					// through other constraints untouched.
 					if (p(e)) {
-						s.SetVisibility(Components.VisibilityConstraint.GreenScreenMacheen, true);
+						s.SetVisibility(global::Game.Components.VisibilityConstraint.GreenScreenMacheen, true);
 					} else {
-						s.SetVisibility(Components.VisibilityConstraint.GreenScreenMacheen, false);
+						s.SetVisibility(global::Game.Components.VisibilityConstraint.GreenScreenMacheen, false);
 					}
 				}
 			}

@@ -1,5 +1,4 @@
 using MideTra.Util;
-using Game.Serialization;
 using Game.Session.Entities.Config;
 using Game.Session.Entities.Data;
 using UnityEngine;

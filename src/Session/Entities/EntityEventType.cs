@@ -1,10 +1,5 @@
 using UnityEngine;
-using Norvetro;
 using Game.Session.Assets;
-using Game.Session.Assets.Peepos;
-using Game.Services.Session;
-using Game.Session.Board.Filters;
-using Game.Session.Boards.Powers;
 using Game.Session.Board;
 
 namespace Game.Session.Entities

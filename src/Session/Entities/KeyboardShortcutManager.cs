@@ -1,12 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
 using Game.Services;
-using Game.Services.Globals;
 using Game.Services.Input;
-using Game.Services.Session;
 using Game.Session.Board;
 using Game.Session.Entities.Data;
-using Game.Session.Entities.Systems;
 using Game.Session.Input;
 using Game.Session.Sim;
 using Game.Systems.Events;

@@ -1,6 +1,5 @@
 using Game.Entities.Config;
 using Game.Services;
-using Game.Services.Audio;
 using Game.Services.Input;
 using Game.Session.Board;
 using Game.Session.Entities;

@@ -6,13 +6,13 @@ using Game.Services.Settings;
 using Game.Session.Board;
 using Game.Session.Entities.Components;
 using Game.Session.Entities.Config;
-using Game.Session.Rendering;
 using Game.Session.Sim;
 using Game.UI.Session;
 using Game.Util;
 using JetBrains.Annotations;
 using MideTra.Math;
 using UnityEngine;
+using Game.Session.Entities;
 
 namespace Game.Session.Input
 {

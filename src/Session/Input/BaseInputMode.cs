@@ -1,14 +1,11 @@
 using Game.Services.Input;
 using Game.UI.Session;
 using Game.Util;
-using Logger = Game.Services.Logger;
-using Settings = Game.Services.Settings.Settings;
 using UnityEngine;
 
 namespace Game.Session.Input
 {
-using InputPhase = Game.Services.Input.InputPhase;
-using Camera = Game.Services.Camera;
+using InputPhase = global::Game.Services.Input.InputPhase;
 
 public class BaseInputMode : IInputHandler 
 {

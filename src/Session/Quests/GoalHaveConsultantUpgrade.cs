@@ -3,7 +3,6 @@
  * the goal is added and whenever upgrades change.
  */
 using Game.Session.Sim;
-using Logger;
 
 namespace Game.Session.Quests {
   public class GoalHaveConsultantUpgrade : BaseGoal {

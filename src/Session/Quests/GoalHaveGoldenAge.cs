@@ -4,7 +4,6 @@
  */
 using Game.Systems;
 using Game.Systems.Events;
-using Logger;
 
 namespace Game.Session.Quests {
   public class GoalHaveGoldenAge : BaseGoal {

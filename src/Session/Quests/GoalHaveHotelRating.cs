@@ -4,9 +4,7 @@
  * ratings, total ratings or the positive percent; scope picks overall, recent, today or yesterday.
  */
 using Game.Session.Sim;
-using Game.Session.Zones;
 using Game.Util;
-using Logger;
 using System;
 
 namespace Game.Session.Quests {

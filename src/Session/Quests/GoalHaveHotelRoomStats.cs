@@ -4,9 +4,7 @@
  * under the "TOTAL" key or the one for the configured room template.
  */
 using Game.Session.Sim;
-using Game.Session.Zones;
 using Game.Util;
-using Logger;
 using System;
 
 namespace Game.Session.Quests {

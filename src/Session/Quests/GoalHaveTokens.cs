@@ -3,7 +3,6 @@
  * whenever tokens change.
  */
 using Game.Session.Sim;
-using Logger;
 
 namespace Game.Session.Quests {
   public class GoalHaveTokens : BaseGoal {

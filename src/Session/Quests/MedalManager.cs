@@ -7,17 +7,11 @@
  * the completed dictionary and notifies listeners, the scenario service and the popup. Both
  * dictionaries are saved and loaded together as one MedalData.
  */
-using Game.Serialization;
 using Game.Services;
-using Game.Session.Performers;
-using Game.Session.Rooms;
-using Game.Session.Zones;
 using Game.Systems;
 using Game.Systems.Events;
-using Game.UI.Printouts;
 using Game.UI.Session.Scenarios;
 using Game.Util;
-using Logger;
 using MideTra.Util;
 using System;
 using System.Collections;

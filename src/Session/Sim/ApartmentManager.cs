@@ -15,7 +15,7 @@ namespace Game.Session.Sim
 	/// <summary>
 	/// Top manager for all aspects of apartment system.
 	/// </summary>
-	public class ApartmentManager : SubManager<SimManager>, ISaveLoadObserver, Game.Services.ISaveLoadProvider
+	public class ApartmentManager : SubManager<SimManager>, ISaveLoadObserver, global::Game.Services.ISaveLoadProvider
 	{
 		/// <summary>
 		/// Owns the per-waitlist applicant counts and the cache of residences currently open for

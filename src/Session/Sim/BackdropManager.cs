@@ -9,7 +9,6 @@ using Game.Entities.Config;
 using Game.Services.Settings;
 using System.Linq;
 using Game.Components;
-using Game.Session.Entities.VisualContainers;
 using Game.Util;
 
 namespace Game.Session.Sim {

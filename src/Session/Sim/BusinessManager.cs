@@ -3,7 +3,6 @@ using System;
 using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
-using Logger = Game.Util.Logger;
 
 using Game.Session.Board;
 using Game.Session.Entities;
@@ -119,7 +118,7 @@ namespace Game.Session.Sim
 
             if (istutorial || israndomized)
             {
-                uint seed = Components.IdentityComponent.Hash(Game.ctx.scenario.rngseed ^ 0x0000ffff);
+                uint seed = Entities.Components.IdentityComponent.Hash(Game.ctx.scenario.rngseed ^ 0x0000ffff);
                 IRandom rng = new Xorshift();
                 rng.Init(seed);
 
@@ -561,7 +560,7 @@ namespace Game.Session.Sim
             HidePopup();
 
             EntityTemplate template = Game.ctx.entityman.FindTemplate(def.template);
-            Data.UnitInstanceData data = Data.UnitInstanceData.Make(template, GetRng());
+            UnitInstanceData data = UnitInstanceData.Make(template, GetRng());
             Game.serv.input.Push(new Session.Input.MoveInUnitInputMode(data));
         }
 

@@ -153,7 +153,7 @@ namespace Game.Session.Sim
 			{
 				mpos.x = _bounds.xMin - _rng.Generate(def.distance);
 
-				cloud.components.sprite.SetAnimation(Game.Components.SpriteComponent.DEFAULT_ANIMATION, true, _cloudPicker);
+				cloud.components.sprite.SetAnimation(global::Game.Components.SpriteComponent.DEFAULT_ANIMATION, true, _cloudPicker);
 			}
 
 			cloud.components.sprite.MoveAnimation(mpos);

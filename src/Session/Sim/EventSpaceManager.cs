@@ -12,6 +12,7 @@ using Game.UI.Session.HUD;
 using Game.Util;
 using MideTra.Math;
 using MideTra.Util;
+using Game.Session.Entities.Data;
 
 namespace Game.Session.Sim {
 

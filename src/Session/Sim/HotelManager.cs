@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Game.AI.Actions;
 using Game.Services;
-using Game.Services.Commands;
 using Game.Services.Settings;
 using Game.Session.Entities;
 using Game.Session.Entities.Components;
@@ -12,7 +11,6 @@ using Game.Session.Entities.Config;
 using Game.Session.Entities.Data;
 using Game.Systems;
 using Game.Systems.Events;
-using Game.Systems.Supports;
 using Game.UI;
 using Game.UI.Session;
 using Game.Util;
@@ -316,7 +314,7 @@ namespace Game.Session.Sim
 			var removinghotelslift = _frontdesks != null && _frontdesks.Count == 1;
 			if (removinghotelslift)
 			{
-				Popups.OkCancelPopup.Show(Loc.Get("ui.hotelrooms.frontdeskwarning"), OkCallback, null);
+				UI.Popups.OkCancelPopup.Show(Loc.Get("ui.hotelrooms.frontdeskwarning"), OkCallback, null);
 			}
 			else
 			{

@@ -5,6 +5,7 @@ using System.Linq;
 using UnityEngine;
 using Game.Util;
 using Game.Session.Board;
+using Range = Game.Session.Board.Range;
 using Game.Services.Settings;
 using Game.Session.Entities;
 using Game.Entities.Config;

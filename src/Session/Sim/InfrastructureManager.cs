@@ -1,4 +1,5 @@
 using Game.Session.Board;
+using Range = Game.Session.Board.Range;
 using Game.Session.Entities;
 using Game.Session.Entities.Config;
 using Game.Session.Entities.Components;
@@ -7,8 +8,6 @@ using Game.Util;
 using System;
 using System.Collections.Generic;
 using MideTra.Util;
-using Game.MideTra;
-using Logger = Game.MideTra.Logger;
 using Music = Assets.Code.Music;
 using UnityEngine;
 

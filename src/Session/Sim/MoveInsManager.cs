@@ -11,18 +11,15 @@ using Game.Systems.Events;
 using Game.UI.Session;
 using Game.UI.Session.MoveIns;
 using Game.UI.Session.HUD;
-using Game.UI.Util.Layout;
 using Game.Util;
-using CI.QuickSave;
 using MideTra.Math;
 using UnityEngine;
-using Assets.Code.UI;
 using Input = Game.Session.Input;
 using Game.Session.Entities;
 using Game.Session.Entities.Components;
 using Game.Session.Entities.Data;
 using Game.Session.Input;
-using Game.Session.Board.Grid;
+using Game.Systems;
 
 namespace Game.Session.Sim
 {

@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
-using Game.Session.Alarm;
 using Game.Session.Entities;
 using Game.Session.Entities.Components;
 using Game.Session.Entities.Config;
 using Game.Session.Entities.Data;
 using Game.Session.Sim;
-using Game.Session.Hud;
 using Game.UI.Session;
 using Game.UI.Session.MoveIns;
 using Game.Services;

@@ -1,5 +1,3 @@
-using Game.Session.Alarm;
-using Game.Session.Actions;
 using Game.Session.Board;
 using Game.Session.Entities;
 using Game.Session.Entities.Components;

@@ -4,7 +4,6 @@ using Game.Session.Entities;
 using Game.Session.Entities.Config;
 using Game.Session.Entities.Data;
 using MideTra.Util;
-using Game.Data.Specs;
 using Game.Services;
 using Game.Util;
 using UnityEngine;

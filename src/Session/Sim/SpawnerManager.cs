@@ -6,7 +6,6 @@ using Game.Services;
 using Game.Session.Entities;
 using Game.Session.Entities.Components;
 using Game.Session.Board;
-using Game.Data.Events;
 using Game.Systems.Events;
 using UnityEngine;
 using MideTra.Math;

@@ -629,7 +629,7 @@ namespace Game.Session.Sim
             if (tmp_autoids.Count > 0)
             {
                 string name = Loc.GetPluralized("ui.unitinfo.ren.ticker", tmp_autoids.Count, "num", tmp_autoids.Count, "amount", Loc.Money(costForall));
-                Game.ctx.hud.tickers.Add(new Game.UI.Session.HUD.TickerEntryText(name, 10f));
+                Game.ctx.hud.tickers.Add(new global::Game.UI.Session.HUD.TickerEntryText(name, 10f));
                 // StartRenovate looks each id up again and adds the tasks, so the ticker total and
                 // the charged total match only while the entities still exist.
                 this.StartRenovate(RenovationTargetType.Auto, tmp_autoids);

@@ -1,6 +1,7 @@
 /*
- * Support and service task kinds with explicit values; 4, 8 to 18, 37 to 39, 59 and 64 to 68 are
- * unassigned, so a new member needs a free number to avoid duplicating one.
+ * Support and service task kinds with explicit values; 4, 8 to 18, 38, 39 and 64 to 68 are
+ * unassigned, so a new member needs a free number to avoid duplicating one. The request groups
+ * run from their Start marker up to the value before their End marker.
  */
 namespace Game.Session.Sim
 {
@@ -14,6 +15,7 @@ namespace Game.Session.Sim
 		TaskTrashCollect = 6,
 		TaskTrashDestroy = 7,
 		TaskBuildWall = 19,
+		BusinessRequestStart = 20,
 		ServiceCourier = 20,
 		ServiceJanitor = 21,
 		ServiceSupplies = 22,
@@ -31,6 +33,8 @@ namespace Game.Session.Sim
 		ServiceHelicopter = 34,
 		ServiceLimo = 35,
 		ServiceCustodian = 36,
+		BusinessRequestEnd = 37,
+		ResidentRequestStart = 40,
 		ServiceHandyman = 40,
 		ServicePlumber = 41,
 		ServiceDogs = 42,
@@ -50,15 +54,19 @@ namespace Game.Session.Sim
 		ServicePackages = 56,
 		ServiceTrash = 57,
 		ServiceRecycle = 58,
+		ResidentRequestEnd = 59,
+		HotelRequestStart = 60,
 		ServiceHotelHousekeeping = 60,
 		ServiceHotelRoomService = 61,
 		ServiceHotelLuggage = 62,
 		ServiceHotelSpa = 63,
 		TaskEventPerformance = 69,
+		HotelRequestEnd = 70,
 		/// <summary>
 		/// TOTAL_TYPES is 80, above the highest task code 69, so an array of that length indexed by
 		/// task value fits every member.
 		/// </summary>
-		TOTAL_TYPES = 80
+		TOTAL_TYPES = 80,
+		MaxTaskType = TOTAL_TYPES
 	}
 }

@@ -3,7 +3,6 @@ using System.Linq;
 using Game.Session.Entities;
 using Game.Session.Entities.Components;
 using Game.Session.Board;
-using Game.Data.Events;
 using Game.Systems.Events;
 using Game.Services;
 using Game.Util;

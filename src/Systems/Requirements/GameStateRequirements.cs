@@ -3,8 +3,6 @@ using Game.Session.Entities.Components;
 using Game.Session.Entities.Config;
 using Game.Session.Sim;
 using Game.Services;
-using Game.Services.HistoryProvider;
-using Game.Services.ScenarioTimelineProvider;
 using Game.Util;
 using UnityEngine;
 

@@ -7,6 +7,7 @@ using System;
 using System.Text;
 using System.Collections.Generic;
 using Game.Util;
+using System.Linq;
 
 namespace Game.Systems.Values
 {

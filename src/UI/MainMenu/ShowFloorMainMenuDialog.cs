@@ -5,7 +5,6 @@ using Game.UI.Popups;
 using Game.Util;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.Video;
 
 namespace Game.UI.MainMenu {
 	/// <summary>

@@ -4,7 +4,6 @@
  * hovered object. TextMouseoverHotels only swaps that prefab, and MouseOverTriggerForDropdowns
  * keeps a tooltip from showing over an open dropdown.
  */
-using Game.Map;
 using Game.Services;
 using Game.UI;
 using Game.Util;

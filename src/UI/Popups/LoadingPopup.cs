@@ -7,7 +7,6 @@
 using Game.Util;
 using MideTra.Math;
 using TMPro;
-using UI.Popups;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -10,6 +10,7 @@ using Game.Session.Sim;
 using Game.Systems.Requirements;
 using Game.Systems.Values;
 using Game.Util;
+using Game.Services.Settings;
 
 namespace Game.UI.Session {
     /// <summary>

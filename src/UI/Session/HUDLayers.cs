@@ -1,5 +1,4 @@
 using System;
-using Assets.Code.Data;
 using Assets.Code.Music;
 using Game.Session.Board;
 using Game.Util;

@@ -1,6 +1,7 @@
 using Game.UI.Popups;
 using Game.UI.MouseOvers;
 using UnityEngine;
+using Game.Util;
 
 namespace Game.UI.Session
 {

@@ -331,16 +331,16 @@ namespace Game.AI.Actions.Tutorial
 
                 // Only the topmost popup is checked, so a popup hidden under another one reads as
                 // not showing.
-                case Type.Budget: return Game.serv.dialogs.TopPopupUnsafe is Game.UI.Session.Economy.CashflowPopup;
-                case Type.Consultants: return Game.serv.dialogs.TopPopupUnsafe is Game.UI.Popups.ConsultantPopup;
-                case Type.Loans: return Game.serv.dialogs.TopPopupUnsafe is Game.UI.Session.Economy.LoansPopup;
+                case Type.Budget: return Game.serv.dialogs.TopPopupUnsafe is global::Game.UI.Session.Economy.CashflowPopup;
+                case Type.Consultants: return Game.serv.dialogs.TopPopupUnsafe is global::Game.UI.Popups.ConsultantPopup;
+                case Type.Loans: return Game.serv.dialogs.TopPopupUnsafe is global::Game.UI.Session.Economy.LoansPopup;
                 case Type.Contracts: return serv.quests.showing;
 
-                case Type.Ada: return Game.serv.dialogs.TopPopupUnsafe is Game.UI.Session.Ada.AdaReport;
+                case Type.Ada: return Game.serv.dialogs.TopPopupUnsafe is global::Game.UI.Session.Ada.AdaReport;
 
-                case Type.HotelRooms: return Game.serv.dialogs.TopPopupUnsafe is Game.UI.Session.Hotels.HotelRoomsPopup;
-                case Type.HotelRatings: return Game.serv.dialogs.TopPopupUnsafe is Game.UI.Session.Hotels.HotelRatingsPopup;
-                case Type.Performers: return Game.serv.dialogs.TopPopupUnsafe is Game.UI.Session.Hotels.PerformerListPopup;
+                case Type.HotelRooms: return Game.serv.dialogs.TopPopupUnsafe is global::Game.UI.Session.Hotels.HotelRoomsPopup;
+                case Type.HotelRatings: return Game.serv.dialogs.TopPopupUnsafe is global::Game.UI.Session.Hotels.HotelRatingsPopup;
+                case Type.Performers: return Game.serv.dialogs.TopPopupUnsafe is global::Game.UI.Session.Hotels.PerformerListPopup;
             }
 
             // Reached only for enum values with no case above; the step then waits as if the
@@ -475,7 +475,7 @@ namespace Game.AI.Actions.Tutorial
             base.OnUpdate();
             // Only the top input mode is inspected, so a matching mode under another one does not
             // count.
-            if (!(Game.serv.input.Peek() is Game.Session.Input.BuyEntityInputMode mode)) {
+            if (!(Game.serv.input.Peek() is global::Game.Session.Input.BuyEntityInputMode mode)) {
                 return;
             }
             // A null template matches only a buy mode whose cursor template is also null.
@@ -501,7 +501,7 @@ namespace Game.AI.Actions.Tutorial
         internal override void OnUpdate()
         {
             base.OnUpdate();
-            if (!(Game.serv.input.Peek() is Game.Session.Input.DefaultInputMode)) {
+            if (!(Game.serv.input.Peek() is global::Game.Session.Input.DefaultInputMode)) {
                 return;
             }
             Stop();
@@ -523,7 +523,7 @@ namespace Game.AI.Actions.Tutorial
         internal override void OnUpdate()
         {
             base.OnUpdate();
-            if (!(Game.serv.input.Peek() is Game.Session.Input.AddFloorInputMode)) {
+            if (!(Game.serv.input.Peek() is global::Game.Session.Input.AddFloorInputMode)) {
                 return;
             }
             Stop();
@@ -549,7 +549,7 @@ namespace Game.AI.Actions.Tutorial
         internal override void OnUpdate()
         {
             base.OnUpdate();
-            if (!(Game.serv.input.Peek() is Game.Session.Input.AddPipeInputMode mode)) {
+            if (!(Game.serv.input.Peek() is global::Game.Session.Input.AddPipeInputMode mode)) {
                 return;
             }
             // Stops only for the pipe mode of the requested utility type.

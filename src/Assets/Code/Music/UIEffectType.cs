@@ -5,9 +5,6 @@
  */
 using System;
 using UnityEngine;
-using Assets.Code.Traits;
-using Assets.Code.Exception;
-using Assets.Code.Serializer;
 
 namespace Assets.Code.Music
 {
@@ -39,6 +36,7 @@ namespace Assets.Code.Music
         ConstructionSnap3 = 13,
         ConstructionSnap4 = 14,
         ConstructionEnd = 15,
+        SpeedLow = 16,
         AddPowerStart = 20,
         AddPowerSnap1 = 21,
         AddPowerSnap2 = 22,
@@ -80,6 +78,8 @@ namespace Assets.Code.Music
         CantBuildHere = 62,
         MoveOut = 63,
         GetPaid = 64,
+        UI_HOVER_OFF = 65,
+        WALL_ESTABLISH = 66,
         DestroyDeleteMajor1 = 70,
         DestroyDeleteMajor2 = 71,
         DestroyDeleteMajor3 = 72,
@@ -113,6 +113,7 @@ namespace Assets.Code.Music
         UnitClickLoadingDock = 177,
         UnitClickTrainStation = 178,
         UnitClickElevator = 179,
+        UnitClickSupplies = 180,
         /// <summary>
         /// The HVAC group is the only one with a Snap5, so it spans seven values, 200 to 206, not
         /// six.
@@ -129,6 +130,7 @@ namespace Assets.Code.Music
         UnitClickEntertainment = 212,
         UnitClickMovieTheater = 213,
         UnitClickServiceElevator = 214,
+        UnitClickElevatorHotel = 215,
         UnitClickHotel1 = 220,
         UnitClickHotel2 = 221,
         UnitClickFrontDesk1 = 225,
@@ -139,6 +141,30 @@ namespace Assets.Code.Music
         EventStartingNow = 233,
         SomethingIsWrong = 234,
         MovingConfirm = 235,
+        UIEffectBackgroundBookDJ = 236,
+        UIEffectBackgroundBookEntertainer = 237,
+        // Other names for the values above.
+        AddPower_AddStart = AddPowerStart,
+        AddPower_AddEnd = AddPowerEnd,
+        AddPhone_AddStart = AddPhoneStart,
+        AddPhone_AddEnd = AddPhoneEnd,
+        AddCable_AddStart = AddCableStart,
+        AddCable_AddEnd = AddCableEnd,
+        AddWater_AddStart = AddWaterStart,
+        AddWater_AddEnd = AddWaterEnd,
+        AddGas_AddStart = AddGasStart,
+        AddGas_AddEnd = AddGasEnd,
+        AddHVAC_AddStart = AddHVACStart,
+        AddHVAC_AddEnd = AddHVACEnd,
+        BUILD_CONSTRUCT = ConstructionEnd,
+        BULLDOZER_DEMOLISH = BulldozerStart,
+        CONSTRUCTION_CANCELED = BulldozerEnd,
+        MONEY_CHA_CHING = Purchase,
+        Error = CantBuildHere,
+        Silence = None,
+        UI_PopUp_Open_01 = DialogOpen,
+        UI_PopUp_Close_01 = DialogClose,
+        UnitClickDock = UnitClickLoadingDock,
     }
 
     /// <summary>

@@ -10,7 +10,6 @@ using System.Collections.Generic;
 
 using UnityEngine;
 
-using Assets.Code.Simulate;
 
 using MideTra.Serializer;
 using Game.Util;

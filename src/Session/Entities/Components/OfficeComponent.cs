@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
-using MideTra.Region;
 using Game.Session.Board;
-using Game.Session.State;
-using Game.Session.Config;
 using Game.Session.Sim;
 using Game.Session.Entities.Config;
 using Game.Session.Entities.Data;

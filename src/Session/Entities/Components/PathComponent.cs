@@ -2,9 +2,7 @@ using System;
 using System.Reflection;
 using Game;
 using Game.Session.Board;
-using Game.Session.Config;
 using Game.Session.Entities.Config;
-using Game.Session.State;
 using Game.Session.Assets;
 using MideTra.Planner;
 

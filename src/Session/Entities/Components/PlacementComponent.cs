@@ -6,7 +6,6 @@ using Game.Session.Board;
 using Game.Session.Entities.Config;
 using Game.Session.Entities.Data;
 using Game.Session.Sim;
-using Game.Session.Support;
 using Game.Systems;
 using Game.Systems.Events;
 using Game.UI.Popups;
@@ -284,7 +283,7 @@ namespace Game.Session.Entities.Components
             else
             {
                 // Floors get a wallpaper build task, everything else a normal build task.
-                SupportTaskType taskType = _entity.components.floor != null ? SupportTaskType.TaskBuildWallpaper : SupportTaskType.TaskBuild;
+                SupportTaskType taskType = _entity.components.floor != null ? SupportTaskType.TaskBuildWall : SupportTaskType.TaskBuild;
                 float hours = _entity.config.placement.buildhours;
                 if (Game.serv.tutorial.IsAnyRunning)
                 {
@@ -620,7 +619,7 @@ namespace Game.Session.Entities.Components
                         Game.serv.camera.SetPosition(wpos, true, 1f);
                     };
                     OneTimeHintUtil.ShowHint("hints.broken.meters", _entity);
-                    Game.ctx.hud.tickers.Add(new HUD.TickerEntryText(HUD.TickerEntryText.ICON_INFO, 
+                    Game.ctx.hud.tickers.Add(new UI.Session.HUD.TickerEntryText(UI.Session.HUD.TickerEntryText.ICON_INFO, 
                         Loc.Get("hints.broken.meters.ticker"), centerOn, 30f));
                 }
             }

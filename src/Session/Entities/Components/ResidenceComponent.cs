@@ -3,7 +3,6 @@ using Game.Services;
 using Game.Services.Settings;
 using Game.Session.Assets;
 using Game.Session.Board;
-using Game.Session.Data;
 using Game.Session.Entities.Config;
 using Game.Session.Entities.Data;
 using Game.Session.Sim;

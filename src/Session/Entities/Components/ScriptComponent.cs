@@ -1,6 +1,5 @@
 using Game.AI;
 using Game.Services.Settings;
-using Game.Session.Data;
 using Game.Session.Entities.Config;
 using System.Collections.Generic;
 using Action = MideTra.AI.Action;

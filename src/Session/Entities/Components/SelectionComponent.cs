@@ -1,7 +1,6 @@
 using Assets.Code.Music;
 using Game.Services.Settings;
 using Game.Session.Board;
-using Game.Session.Data;
 using Game.Session.Entities.Config;
 using Game.UI.Session.InfoDialogs;
 using Game.Util;

@@ -1,5 +1,4 @@
 using Game.Session.Board;
-using Game.Session.Data;
 using Game.Session.Entities.Config;
 using Game.Session.Entities.Data;
 using Game.Session.Sim;

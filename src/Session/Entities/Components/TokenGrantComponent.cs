@@ -20,7 +20,7 @@ public class TokenGrantComponent : BaseComponent {
 	}
 
 	public void Update(){
-		if (Session.Game.ctx.clock.DidHourChangeOnLastFrame(_updateOffset))	{
+		if (Game.ctx.clock.DidHourChangeOnLastFrame(_updateOffset))	{
 			DoHourlyUpdate();
 		}
 	}
@@ -36,7 +36,7 @@ public class TokenGrantComponent : BaseComponent {
 		var value = !happy ? -1 : 1;
 		// A negative buzz only applies while the player's buzz is above zero, so an upset visitor
 		// never pushes it below zero; positive buzz always rolls.
-		var buzzIsPositive = value >= 0 || Session.Game.ctx.sim.player.GetTokens(TokenType.Buzz) > 0;
+		var buzzIsPositive = value >= 0 || Game.ctx.sim.player.GetTokens(TokenType.Buzz) > 0;
 		if (buzzIsPositive) {
 			var roll = peep.data.ident.rng.GenerateFloat();
 			if (roll < probability) {
@@ -54,7 +54,7 @@ public class TokenGrantComponent : BaseComponent {
 			return;
 		}
 		
-		var currentSimTimeInHours = Mathf.FloorToInt(GameClock.FindHourOfDayF(Session.Game.ctx.clock.elapsedSimSeconds));
+		var currentSimTimeInHours = Mathf.FloorToInt(GameClock.FindHourOfDayF(Game.ctx.clock.elapsedSimSeconds));
 		var grants = config.tokengrants;
 		for (var i = 0; i < grants.Count; i++) {
 			var grant = grants[i];
@@ -72,7 +72,7 @@ public class TokenGrantComponent : BaseComponent {
 		if (probRoll < grant.probability) {
 			var multiplier = GetCustomMultiplier(grant);
 			var amount = grant.value * multiplier;
-			Session.Game.ctx.sim.player.IncrementTokens(grant.type, amount, _entity);
+			Game.ctx.sim.player.IncrementTokens(grant.type, amount, _entity);
 		}
 	}
 

@@ -27,8 +27,8 @@ namespace Game.Session.Entities.Components{
 			}
 			// Every four sim hours, request removal again unless a removal task is already
 			// assigned or waiting, so tasks are not duplicated.
-			if (Session.Game.ctx.clock.elapsedSimSeconds>_nextUpdateTs) {
-				_nextUpdateTs = Session.Game.ctx.clock.elapsedSimSeconds+REMOVE_CHECK_FREQ_SECONDS;
+			if (Game.ctx.clock.elapsedSimSeconds>_nextUpdateTs) {
+				_nextUpdateTs = Game.ctx.clock.elapsedSimSeconds+REMOVE_CHECK_FREQ_SECONDS;
 				TryAddRubbleCleanupTask();
 			}
 		}
@@ -36,7 +36,7 @@ namespace Game.Session.Entities.Components{
 		private void UpdateFrame() {
 			// An empty animation list makes the modulo throw.
 			var count = config.animations.Count;
-			var width = Session.Game.ctx.scenario.board.board.width;
+			var width = Game.ctx.scenario.board.board.width;
 			// Frame is chosen from the cell's flattened index, so the same position always shows
 			// the same look; Abs keeps negative coordinates from giving a negative index.
 			var idx = Math.Abs(_lastpos.x+_lastpos.y*width)%count;
@@ -49,9 +49,9 @@ namespace Game.Session.Entities.Components{
 		}	
 
 		private void TryAddRubbleCleanupTask() {
-			var isAlreadyRemoving = Session.Game.ctx.sim.support.IsTargetTaskAssignedOrWaiting(SupportTaskType.TaskRemove, _entity.id);
+			var isAlreadyRemoving = Game.ctx.sim.support.IsTargetTaskAssignedOrWaiting(SupportTaskType.TaskRemove, _entity.id);
 			if (!isAlreadyRemoving) {
-				Session.Game.ctx.sim.support.AddNewTask(SupportTaskType.TaskRemove, _entity.id,config.removehours);
+				Game.ctx.sim.support.AddNewTask(SupportTaskType.TaskRemove, _entity.id,config.removehours);
 			}
 		}
 

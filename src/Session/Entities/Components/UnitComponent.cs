@@ -1,21 +1,15 @@
 using System;
 using System.Collections.Generic;
-using Game.Path;
-using Game.Serialization;
 using Game.Session.Board;
-using Game.Session.Board.Grid;
 using Game.Session.Entities.Config;
 using Game.Session.Entities.Data;
-using Game.Session.Realtime;
 using Game.Session.Sim;
-using Game.Systems.Map;
 using Game.Systems.Requirements;
 using Game.Systems.Values;
 using Game.UI.Popups;
 using Game.UI.Session;
 using Game.Util;
 using MideTra.Math;
-using Game.UI.Controls;
 using System.Collections;
 using UnityEngine;
 

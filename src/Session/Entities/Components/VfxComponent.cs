@@ -3,7 +3,6 @@ using Game.Session.Entities.Config;
 using Game.Util;
 using System.Collections.Generic;
 using UnityEngine;
-using Logger = MideTra.Logger;
 
 namespace Game.Session.Entities.Components
 {

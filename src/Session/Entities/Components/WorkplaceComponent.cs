@@ -1,6 +1,5 @@
 using Game.Session.Entities.Config;
 using Game.Session.Entities.Data;
-using Game.Session.Scripting;
 using Game.Session.Sim;
 
 namespace Game.Session.Entities.Components

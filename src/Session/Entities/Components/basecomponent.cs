@@ -1,8 +1,6 @@
 using Game.Entities.Config;
 using Game.Session.Entities.Config;
 using Game.Session.Entities.Data;
-using Game.Session.AI;
-using Game.Session.Map;
 using UnityEngine;
 
 namespace Game.Session.Entities.Components {

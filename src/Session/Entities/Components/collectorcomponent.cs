@@ -6,7 +6,6 @@ using Game.Session.Board;
 using Game.Session.Assets;
 using Game.Session.Entities.Config;
 using Game.Session.Entities.Data;
-using Game.Session.Map;
 using Game.Session.Sim;
 using Game.Systems.Events;
 using Game.AI;

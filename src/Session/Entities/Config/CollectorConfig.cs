@@ -22,6 +22,8 @@ namespace Game.Session.Entities.Config
         {
             Bin,
             Destroyer,
+            // A bin that sends what it holds on to a destroyer.
+            Compactor = Bin,
         }
 
         public UnitType type;

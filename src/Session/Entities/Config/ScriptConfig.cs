@@ -1,5 +1,4 @@
 using Game.Session.Entities.Components;
-using Game.Session.Scripting;
 using System;
 
 namespace Game.Session.Entities.Config

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Game.Session.Entities.Components;
-using Logger = MideTra.Logger;
 
 namespace Game.Session.Entities.Config
 {

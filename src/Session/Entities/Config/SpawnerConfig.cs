@@ -1,7 +1,6 @@
 using Game.Session.Entities.Components;
 using Game.Systems.Values;
 using System;
-using UnityEngine.Serialization;
 
 namespace Game.Session.Entities.Config
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Game.Session.Sim;
-using Game.Systems.Planning;
 using MideTra.Utils;
 namespace Game.Session.Entities.Data {
 	public struct DailyRevenues {

@@ -1,11 +1,7 @@
 using System.Collections.Generic;
-using Game.Definition;
-using Game.Serialization;
 using Game.Session.Entities.Config;
 using Game.Session.Sim;
 using Game.Util;
-using PotatoBuffer;
-using PotatoBuffer.Wire;
 
 namespace Game.Session.Entities.Data
 {

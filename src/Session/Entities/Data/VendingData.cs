@@ -1,7 +1,3 @@
-using Game.Core.Simulation;
-using Game.Serialization;
-using PotatoBuffer;
-using PotatoBuffer.Wire;
 
 namespace Game.Session.Entities.Data
 {

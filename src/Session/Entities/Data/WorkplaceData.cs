@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using Game.Session.Sim;
-using PotatoBuffer;
-using PotatoBuffer.Wire;
 
 namespace Game.Session.Entities.Data
 {

@@ -28,16 +28,16 @@ namespace Game.UI.Session.Ada {
     /// <summary>
     /// The filter keeps values from Start up to End-1 inclusive, so End itself is never included.
     /// This relies on the enum values of each request group being declared contiguously between its
-    /// Start and End markers.
+    /// Start and End markers. Distinct drops the Start marker, which repeats its group's first value.
     /// </summary>
     private static readonly SupportTaskType[] SERVICES_RES =
-      Enum.GetValues(typeof(SupportTaskType)).Cast<SupportTaskType>().Where((type) => type >= SupportTaskType.ResidentRequestStart && type <= SupportTaskType.ResidentRequestEnd-1).ToArray();
+      Enum.GetValues(typeof(SupportTaskType)).Cast<SupportTaskType>().Where((type) => type >= SupportTaskType.ResidentRequestStart && type <= SupportTaskType.ResidentRequestEnd-1).Distinct().ToArray();
 
     private static readonly SupportTaskType[] SERVICES_BIZ =
-      Enum.GetValues(typeof(SupportTaskType)).Cast<SupportTaskType>().Where((type) => type >= SupportTaskType.BusinessRequestStart && type <= SupportTaskType.BusinessRequestEnd-1).ToArray();
+      Enum.GetValues(typeof(SupportTaskType)).Cast<SupportTaskType>().Where((type) => type >= SupportTaskType.BusinessRequestStart && type <= SupportTaskType.BusinessRequestEnd-1).Distinct().ToArray();
 
     private static readonly SupportTaskType[] SERVICES_HOTEL =
-      Enum.GetValues(typeof(SupportTaskType)).Cast<SupportTaskType>().Where((type) => type >= SupportTaskType.HotelRequestStart && type <= SupportTaskType.HotelRequestEnd-1).ToArray();
+      Enum.GetValues(typeof(SupportTaskType)).Cast<SupportTaskType>().Where((type) => type >= SupportTaskType.HotelRequestStart && type <= SupportTaskType.HotelRequestEnd-1).Distinct().ToArray();
 
     /// <summary>
     /// This is a scratch map shared by every call to GetInfrastructure. It is filled during one
@@ -949,7 +949,7 @@ namespace Game.UI.Session.Ada {
     /// Adds to the running totals passed by ref. Nothing is reset here, so the caller can sum
     /// several days.
     /// </summary>
-    private static void AddRatings(List<HotelManager.RoomThoughts> thoughts, Settings.HotelRoomDef def, ref int positive, ref int total) {
+    private static void AddRatings(List<HotelManager.RoomThoughts> thoughts, Services.Settings.HotelRoomDef def, ref int positive, ref int total) {
       for (int i = 0, count = thoughts.Count; i < count; ++i) {
         var room = thoughts[i];
         if (RoomMatchesDef(room.roomid, def)) {
@@ -960,7 +960,7 @@ namespace Game.UI.Session.Ada {
       }
     }
 
-    private static bool RoomMatchesDef(int roomid, Settings.HotelRoomDef def) {
+    private static bool RoomMatchesDef(int roomid, Services.Settings.HotelRoomDef def) {
       var entities = Game.ctx.entityman;
       var room = entities.Find(roomid);
       // A rating whose room no longer exists matches no definition and is left out.

@@ -1,10 +1,6 @@
-using EasyStrings;
-using Game.Session.Scripting;
 using Game.Session.Sim;
 using Game.Util;
-using Game.UI.Util;
 using Game.UI.Popups;
-using Game.UI.Scenario;
 using UnityEngine;
 using UnityEngine.UI;
 

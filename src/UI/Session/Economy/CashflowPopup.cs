@@ -21,7 +21,7 @@ namespace Game.UI.Session.Economy {
 			UIUtil.GetTextMesh(_go, "Panel/Title").text = Loc.Get("budget.cash.title");
 			UIUtil.GetTextMesh(_go, "Panel/Explain Button/Text").text = Loc.Get("budget.explain");
 			UIUtil.GetButton(_go, "Panel/Explain Button").onClick.AddListener(delegate() {
-				Game.UI.Session.Ada.AdaReport.Show(Game.UI.Session.Ada.AdaReport.Type.BudgetDetails);
+				global::Game.UI.Session.Ada.AdaReport.Show(global::Game.UI.Session.Ada.AdaReport.Type.BudgetDetails);
 			});
 			UIUtil.GetButton(_go, "Panel/More Button").onClick.AddListener(OnMoreButton);
 			UIUtil.GetTextMesh(_go, "Panel/Toggle/Label").text = Loc.Get("budget.cash.toggle");

@@ -1,15 +1,10 @@
 using System;
 using System.Collections.Generic;
-using Game.Data;
-using Game.Data.Plot;
 using Game.UI.MouseOvers;
-using Game.Models;
 using Game.Util;
-using Game.Input;
-using Game.Modes;
 using Game.Systems.Events;
-using Game.Session.Sim.CaseSystem;
 using Game.Session.Board;
+using Game.Services.Settings;
 
 namespace Game.UI.Session.HUD {
 	public static class BuildRibbonTabCallbacks {

@@ -1,13 +1,8 @@
 using System;
 using System.Linq;
 
-using Game.Data;
-using Game.Data.Plot;
-using Game.Input;
-using Game.Modes;
 using Game.Services;
 using Game.Services.Settings;
-using Game.UI.Tooltips;
 using Game.Util;
 
 using UnityEngine;

@@ -1,15 +1,13 @@
 namespace Game.UI.Session.Hotels {
 using Assets.Code.Music;
-using Game.Services;
-using Game.Services.Settings;
-using Game.Session.Entities;
-using Game.Session.Entities.Entityset;
-using Game.Session.Happenings;
-using Game.Session.Sim;
-using Game.UI.MouseOvers;
-using Game.UI.Popups;
-using Game.UI.Session.Ada;
-using Game.Util;
+using global::Game.Services;
+using global::Game.Services.Settings;
+using global::Game.Session.Entities;
+using global::Game.Session.Sim;
+using global::Game.UI.MouseOvers;
+using global::Game.UI.Popups;
+using global::Game.UI.Session.Ada;
+using global::Game.Util;
 using MideTra.Utils;
 using UnityEngine;
 using UnityEngine.Events;

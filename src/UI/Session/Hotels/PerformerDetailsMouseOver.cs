@@ -1,8 +1,8 @@
 namespace Game.UI.Session.Hotels {
-using Game.UI.MouseOvers;
-using Game.Util;
-using Game.Services;
-using Game.Session.Sim;
+using global::Game.UI.MouseOvers;
+using global::Game.Util;
+using global::Game.Services;
+using global::Game.Session.Sim;
 using MideTra.Utils;
 using UnityEngine;
 using System.Text;

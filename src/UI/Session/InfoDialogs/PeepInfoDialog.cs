@@ -8,7 +8,6 @@ using Game.Session.Entities.Config;
 using Game.Session.Entities.Data;
 using Game.Session.Board;
 using Game.Services.Input;
-using Logger = Game.Services.Logger;
 using System.Linq;
 using System.Collections.Generic;
 using MideTra.AI;

@@ -6,7 +6,6 @@ using Game.Services;
 using Game.Session.Entities;
 using System;
 using System.Text;
-using Logger = Game.Services.Logger;
 using Game.Session.Sim;
 using Game.Session.Entities.Config;
 

@@ -13,12 +13,10 @@ using Game.Session.Entities.Config;
 using Game.Session.Entities.Data;
 using Game.Session.Sim;
 using Game.Util;
-using Logger = MideTra.Logger;
 using MideTra.Utils;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.UI.Extensions;
 
 namespace Game.UI.Session.InfoDialogs
 {

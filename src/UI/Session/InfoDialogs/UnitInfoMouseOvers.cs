@@ -13,7 +13,6 @@ using System.Linq;
 using Game.Session.Sim;
 using Game.Session.Entities.Data;
 using System.Collections.Generic;
-using Logger = Game.Services.Logger;
 
 namespace Game.UI.Session.InfoDialogs
 {

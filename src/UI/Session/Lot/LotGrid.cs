@@ -106,7 +106,7 @@ namespace Game.UI.Session.Lot
 			Vector3 vector = bg.transform.localPosition;
 			// Only depth is changed here, so the overlay sorts on the lot overlay layer while
 			// keeping the x and y set by the resize.
-			vector.z = Game.Entities.Config.AnimationEntry.FindDepth(Game.Entities.Config.AnimationLayer.LotOverlay);
+			vector.z = global::Game.Entities.Config.AnimationEntry.FindDepth(global::Game.Entities.Config.AnimationLayer.LotOverlay);
 			bg.transform.localPosition = vector;
 		}
 

@@ -2,7 +2,6 @@ using Game.Services;
 using Game.Session.Entities.Config;
 using Game.Session.Sim;
 using Game.UI.Popups;
-using Game.UI.Tweens;
 using Game.Util;
 using System;
 using System.Collections.Generic;

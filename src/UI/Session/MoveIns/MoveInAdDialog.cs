@@ -1,7 +1,6 @@
 using UnityEngine; // GameObject
 using UnityEngine.UI; // Button
 using TMPro; // TextMeshProUGUI
-using Game.Data; // TextKey
 using Game.Util;
 using Game.Services;
 using Game.Session.Entities;

@@ -7,7 +7,6 @@ using Game.Util;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using Game.Data;
 
 
 namespace Game.UI.Session.MoveIns
@@ -134,7 +133,7 @@ namespace Game.UI.Session.MoveIns
             string servicekey = "ui.services.name";
 
             SupportTaskType support_type = Game.ctx.sim.support.FindSingleSupportTaskProvidedByService(ctx.template);
-            if(support_type != SupportTaskType.NONE)
+            if(support_type != SupportTaskType.None)
             {
                 bool available = Game.ctx.sim.support.IsServiceUnitAvailable(support_type);
                 if(available)

@@ -7,8 +7,6 @@ using Game.Session.Entities.Data;
 using Game.Services.Settings;
 using UnityEngine;
 using Game.Util;
-using Game.Session.Hud;
-using Game.Data.Specs;
 using Game.Systems.Values;
 using Game.Systems.Requirements;
 using Game.Session.Sim;
@@ -69,7 +67,7 @@ namespace Game.UI.Session.MoveIns
         foreach(var x in unit.trashproduced)
         {
           // Any produced item other than trash is labelled as recycling.
-          string key = x.item == ItemType.Trash ? "ui.trashproduced.trash" : "ui.trashproduced.recycling";
+          string key = x.item == TrashType.Trash ? "ui.trashproduced.trash" : "ui.trashproduced.recycling";
           comments.Add(Loc.Get(key));
         }
       return comments.Count > 0;

@@ -7,6 +7,7 @@
  */
 using UnityEngine;
 using Game.Session.Board;
+using Game.Util;
 
 namespace Game.UI.Session.Tutorial {
 	public class TutorialArrowAnimator : MonoBehaviour {
@@ -107,7 +108,7 @@ namespace Game.UI.Session.Tutorial {
 			// reparent to canvas
 			this.go.transform.SetParent(UIUtil.FindCanvas().transform, true);
 
-			Game.Util.UnityKluges.KlugeGoddamnUnity2017LocalPositionBug(this.go);
+			global::Game.Util.UnityKluges.KlugeGoddamnUnity2017LocalPositionBug(this.go);
 
 			Vector2 basepos = this.go.GetComponent<RectTransform>().anchoredPosition;
 			animator.basepos += basepos;

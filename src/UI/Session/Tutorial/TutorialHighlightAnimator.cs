@@ -7,6 +7,7 @@
 using UnityEngine;
 using Game.Session.Board;
 using UnityEngine.UI;
+using Game.Util;
 
 namespace Game.UI.Session.Tutorial {
 	public class TutorialHighlightAnimator : MonoBehaviour {

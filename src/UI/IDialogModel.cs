@@ -1,0 +1,9 @@
+/*
+ * Marks the data type that a dialog controller and its view share.
+ */
+namespace Game.UI
+{
+    public interface IDialogModel
+    {
+    }
+}
