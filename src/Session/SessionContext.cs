@@ -307,7 +307,7 @@ namespace Game.Session
 			}
 		}
 
-		public void AutosaveGameAndMaybeQuit(bool quitting)
+		public void AutosaveGameAndMaybeQuit(bool quitting = false)
 		{
 			if (!CanAutosaveGame)
 			{
@@ -331,7 +331,7 @@ namespace Game.Session
 				return;
 			}
 			//show an autosave message
-			var msg = new TickerEntryText(Loc.Get("ui.options.autosave.ticker", "filename", id), halftime: 2.0f);
+			var msg = new TickerEntryText(Loc.Get("ui.options.autosave.ticker", "filename", id), 2.0f);
 			// The ticker shows the file name; the save itself waits one second so the message can
 			// appear first.
 			Game.ctx.hud.tickers.Add(msg);

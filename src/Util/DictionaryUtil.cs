@@ -8,7 +8,7 @@ namespace Game.Util
     /// <summary>
     /// A multi-map add utility method for associations of keys with multiple values. If the value exists already, do not add it again
     /// </summary>
-    public static void Add<T, U>(Dictionary<T, HashSet<U>> dict, T key, U value)
+    public static void Add<T, U>(this Dictionary<T, HashSet<U>> dict, T key, U value)
     {
       HashSet<U> set;
       if (!dict.TryGetValue(key, out set))
@@ -23,9 +23,19 @@ namespace Game.Util
     /// <summary>
     /// The list form of the multi-map add: values are appended, so the same value may occur twice.
     /// </summary>
-    public static void Add<T, U>(Dictionary<T, List<U>> dict, T key, U value)
+    public static void Add<T, U>(this Dictionary<T, List<U>> dict, T key, U value)
     {
       FindOrMakeSubList(dict, key).Add(value);
+    }
+
+    /// <summary>
+    /// Takes one value out of the set under key; other values and the set itself stay.
+    /// </summary>
+    public static void Remove<T, U>(this Dictionary<T, HashSet<U>> dict, T key, U value)
+    {
+      HashSet<U> set;
+      if (dict.TryGetValue(key, out set))
+        set.Remove(value);
     }
 
     public static V FindOrNull<K, V>(this IDictionary<K, V> dict, K key) where V : class

@@ -9,12 +9,12 @@ namespace Game.Util
 {
 	public static class MathUtil
 	{
-		public static int Clamp(int value, int min, int max)
+		public static int Clamp(this int value, int min, int max)
 		{
 			return value < min ? min : value > max ? max : value;
 		}
 
-		public static float Clamp(float value, float min, float max)
+		public static float Clamp(this float value, float min, float max)
 		{
 			return value < min ? min : value > max ? max : value;
 		}

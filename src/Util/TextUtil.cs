@@ -9,7 +9,7 @@ using System.Text;
 
 namespace Game.Util
 {
-	public class TextUtil
+	public static class TextUtil
 	{
 		static StringBuilder _sb = new StringBuilder();
 		/// <summary>
@@ -65,15 +65,15 @@ namespace Game.Util
 			return _sb.ToStringAndReset();
 		}
 
-		public static string ColorifyTextMesh(string text, string color, bool apply = true)
+		public static string ColorifyTextMesh(this string text, string color, bool force = true)
 		{
-			if (apply) {
+			if (force) {
 				_sb.Append( "<color=#" );
 				_sb.Append( color );
 				_sb.Append( ">" );
 			}
 			_sb.Append( text );
-			if (apply) {
+			if (force) {
 				_sb.Append( "</color>" );
 			}
 			return _sb.ToStringAndReset();

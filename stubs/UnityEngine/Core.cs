@@ -16,7 +16,8 @@ namespace UnityEngine
 
         public int GetInstanceID() => _id;
 
-        internal static bool IsNull(Object o) => o is null || o._destroyed;
+        // Destroyed objects, and components made with new rather than AddComponent, count as null.
+        internal static bool IsNull(Object o) => o is null || o._destroyed || (o is Component c && c._gameObject == null);
 
         public static bool operator ==(Object a, Object b)
         {
@@ -44,7 +45,6 @@ namespace UnityEngine
             if (!IsNull(obj))
                 Engine.DestroyNow(obj);
         }
-        public static void DontDestroyOnLoad(Object target) { }
 
         public static Object Instantiate(Object original) => Engine.Instantiate(original, null, false);
         public static Object Instantiate(Object original, Transform parent) => Engine.Instantiate(original, parent, false);
@@ -95,7 +95,6 @@ namespace UnityEngine
         public int layer { get; set; }
         public bool activeSelf => _activeSelf;
         public bool activeInHierarchy => _activeSelf && _inScene && (transform._parent == null || transform._parent.gameObject.activeInHierarchy);
-        public bool CompareTag(string tag) => _tag == tag;
 
         public void SetActive(bool value)
         {
@@ -182,7 +181,6 @@ namespace UnityEngine
 
         public static GameObject Find(string name) => Engine.Find(name);
         public static GameObject FindGameObjectWithTag(string tag) => Engine.FindWithTag(tag);
-        public static GameObject FindWithTag(string tag) => Engine.FindWithTag(tag);
 
         public static GameObject CreatePrimitive(PrimitiveType type)
         {
@@ -211,7 +209,6 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>() => _gameObject.GetComponentsInChildren<T>();
         public T[] GetComponentsInChildren<T>(bool includeInactive) => _gameObject.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => _gameObject.GetComponentInParent<T>();
-        public bool CompareTag(string tag) => _gameObject.CompareTag(tag);
     }
 
     public class Behaviour : Component
@@ -243,11 +240,8 @@ namespace UnityEngine
         internal List<Coroutine> _coroutines;
 
         public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
-        public void StopCoroutine(Coroutine routine) { if (routine != null) routine._stopped = true; }
         public void StopAllCoroutines() => Engine.StopCoroutines(this);
         public void Invoke(string methodName, float time) => Engine.Invoke(this, methodName, time);
-        public void CancelInvoke() => Engine.CancelInvoke(this, null);
-        public void CancelInvoke(string methodName) => Engine.CancelInvoke(this, methodName);
         public static void print(object message) => Debug.Log(message);
     }
 
@@ -331,7 +325,6 @@ namespace UnityEngine
             }
         }
 
-        public int GetSiblingIndex() => _parent == null ? 0 : _parent._children.IndexOf(this);
         public void SetAsFirstSibling() => SetSiblingIndex(0);
         public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
         public void SetSiblingIndex(int index)
@@ -372,14 +365,6 @@ namespace UnityEngine
                 t = next;
             }
             return t;
-        }
-
-        public bool IsChildOf(Transform p)
-        {
-            for (var t = this; t != null; t = t._parent)
-                if (t == p)
-                    return true;
-            return false;
         }
 
         public IEnumerator GetEnumerator() => _children.ToArray().GetEnumerator();

@@ -83,6 +83,15 @@ namespace UnityEngine
             Input.Reset();
         }
 
+        // Input for the next frame: the mouse position (in screen pixels, from the bottom left)
+        // applies at once, buttons, keys and scrolling at the start of the next frame.
+        public static void SetMousePosition(float x, float y) => Input.SetMousePosition(x, y);
+        public static void SetMouseButton(int button, bool down) => Input.SetKey(KeyCode.Mouse0 + button, down);
+        public static void SetKey(KeyCode key, bool down) => Input.SetKey(key, down);
+        // Down for the next frame, released the frame after.
+        public static void PressKey(KeyCode key) => Input.PressKey(key);
+        public static void Scroll(float delta) => Input.Scroll(delta);
+
         internal static void Write(string line) => output.WriteLine(line);
 
         internal static void Fail(Exception e)
@@ -565,9 +574,6 @@ namespace UnityEngine
         }
 
         internal static void Invoke(MonoBehaviour mb, string method, float time) => s_invokes.Add((mb, method, Time.time + time));
-
-        internal static void CancelInvoke(MonoBehaviour mb, string method) =>
-            s_invokes.RemoveAll(i => i.mb == mb && (method == null || i.method == method));
 
         static void RunInvokes()
         {

@@ -13,7 +13,6 @@ namespace UnityEngine.Events
         internal readonly List<Delegate> _listeners = new List<Delegate>();
 
         public void RemoveAllListeners() => _listeners.Clear();
-        public int listenerCount => _listeners.Count;
 
         protected void Call(Action<Delegate> call)
         {

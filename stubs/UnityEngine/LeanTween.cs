@@ -57,7 +57,7 @@ public static class LeanTween
     public static LTDescr value(GameObject gameObject, Action<float> callOnUpdate, float from, float to, float time) =>
         Add(gameObject, time, t => callOnUpdate(from + (to - from) * t));
 
-    public static LTDescr value(GameObject gameObject, Action<Vector3> callOnUpdate, Vector3 from, Vector3 to, float time) =>
+    public static LTDescr value(GameObject gameObject, Action<Vector2> callOnUpdate, Vector2 from, Vector2 to, float time) =>
         Add(gameObject, time, t => callOnUpdate(from + (to - from) * t));
 
     public static LTDescr moveX(GameObject gameObject, float to, float time)
@@ -100,8 +100,6 @@ public static class LeanTween
                 d.done = true;
         s_tweens.RemoveAll(d => d.done);
     }
-
-    public static bool isTweening(GameObject gameObject) => s_tweens.Exists(d => !d.done && d.target == gameObject);
 
     // Called by the engine each frame: moves every tween by the frame's time and completes the
     // finished ones; a tween whose object is destroyed stops.

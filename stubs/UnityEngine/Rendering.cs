@@ -56,7 +56,6 @@ namespace UnityEngine
         public Rendering.ShadowCastingMode shadowCastingMode { get; set; }
         public Rendering.LightProbeUsage lightProbeUsage { get; set; }
         public Rendering.ReflectionProbeUsage reflectionProbeUsage { get; set; }
-        public int sortingOrder { get; set; }
 
         public Material sharedMaterial { get => _shared; set { _shared = value; _instanced = false; } }
 
@@ -96,7 +95,6 @@ namespace UnityEngine
     public sealed class MeshFilter : Component
     {
         public Mesh mesh { get; set; }
-        public Mesh sharedMesh { get => mesh; set => mesh = value; }
     }
 
     public sealed class Mesh : Object
@@ -262,16 +260,14 @@ namespace UnityEngine
     public sealed class ParticleSystem : Component
     {
         float _time;
+        bool _playing;
 
-        public bool isPlaying { get; private set; }
-        public float time => _time;
         public EmissionModule emission => new EmissionModule(this);
         public MainModule main => new MainModule(this);
         internal bool _emission = true;
         internal float _duration = 5f;
 
-        public void Play() => isPlaying = true;
-        public void Stop() => isPlaying = false;
+        public void Play() => _playing = true;
         public void Simulate(float t, bool withChildren, bool restart)
         {
             _time = restart ? t : _time + t;
@@ -314,12 +310,7 @@ namespace UnityEngine
         public AudioClip clip { get; set; }
         public float volume { get; set; } = 1f;
         public float panStereo { get; set; }
-        public float pitch { get; set; } = 1f;
-        public bool loop { get; set; }
-        public bool mute { get; set; }
-        public bool isPlaying => false;
         public void Play() { }
-        public void Stop() { }
         public void PlayOneShot(AudioClip clip) { }
         public void PlayOneShot(AudioClip clip, float volumeScale) { }
     }

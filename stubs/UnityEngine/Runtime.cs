@@ -11,19 +11,20 @@ namespace UnityEngine
         public static int targetFrameRate { get; set; } = -1;
         public static string version => "1.0";
 
-        // The folder named by GAME_DATA_PATH, else one under the user's home.
+        // The folder named by GAME_DATA_PATH, else one under the user's home; made if missing.
         public static string persistentDataPath
         {
             get
             {
                 var env = Environment.GetEnvironmentVariable("GAME_DATA_PATH");
-                return !string.IsNullOrEmpty(env) ? env
+                var path = !string.IsNullOrEmpty(env) ? env
                     : System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".local", "share", "towergame");
+                System.IO.Directory.CreateDirectory(path);
+                return path;
             }
         }
 
         public static string streamingAssetsPath => System.IO.Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
-        public static string dataPath => AppContext.BaseDirectory.TrimEnd('/', '\\');
 
         public static void OpenURL(string url) => Engine.Write("OpenURL: " + url);
         public static void Quit() => Engine.quitRequested = true;
@@ -58,8 +59,8 @@ namespace UnityEngine
         }
     }
 
-    // Input state for the current frame, fed by the host through the setters below; a press or
-    // release takes effect at the start of the next frame.
+    // Input state for the current frame, fed by the host through Engine; a press or release takes
+    // effect at the start of the next frame.
     public static class Input
     {
         static readonly HashSet<KeyCode> s_held = new HashSet<KeyCode>(), s_down = new HashSet<KeyCode>(), s_up = new HashSet<KeyCode>();
@@ -69,7 +70,6 @@ namespace UnityEngine
 
         public static Vector3 mousePosition { get; private set; }
         public static Vector2 mouseScrollDelta { get; private set; }
-        public static bool anyKey => s_held.Count > 0;
         public static bool anyKeyDown => s_down.Count > 0;
 
         public static bool GetKey(KeyCode key) => s_held.Contains(key);
@@ -78,19 +78,15 @@ namespace UnityEngine
         public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
-        public static float GetAxis(string axisName) => axisName == "Mouse ScrollWheel" ? mouseScrollDelta.y * 0.1f : 0f;
 
-        // Host side.
-        public static void SetMousePosition(float x, float y) => mousePosition = new Vector3(x, y, 0);
-        public static void SetKey(KeyCode key, bool down) => s_pending.Add((key, down));
-        public static void SetMouseButton(int button, bool down) => SetKey(KeyCode.Mouse0 + button, down);
-        // Down for the next frame, released the frame after.
-        public static void PressKey(KeyCode key)
+        internal static void SetMousePosition(float x, float y) => mousePosition = new Vector3(x, y, 0);
+        internal static void SetKey(KeyCode key, bool down) => s_pending.Add((key, down));
+        internal static void PressKey(KeyCode key)
         {
             s_pending.Add((key, true));
             s_release.Add(key);
         }
-        public static void Scroll(float delta) => s_pendingScroll += delta;
+        internal static void Scroll(float delta) => s_pendingScroll += delta;
 
         internal static void BeginFrame()
         {

@@ -13,16 +13,11 @@ namespace TMPro
     public struct TMP_LinkInfo
     {
         internal string linkId;
-        public int linkTextfirstCharacterIndex;
-        public int linkTextLength;
         public string GetLinkID() => linkId;
-        public string GetLinkText() => linkText;
-        internal string linkText;
     }
 
     public class TMP_TextInfo
     {
-        public int linkCount;
         public TMP_LinkInfo[] linkInfo = new TMP_LinkInfo[0];
     }
 
@@ -31,7 +26,6 @@ namespace TMPro
         static readonly Regex s_link = new Regex("<link=\"?([^\">]*)\"?>(.*?)</link>", RegexOptions.Singleline);
 
         [SerializeField] protected string m_text = "";
-        [SerializeField] float m_fontSize = 36f;
         TMP_TextInfo _textInfo;
 
         public virtual string text
@@ -44,8 +38,6 @@ namespace TMPro
             }
         }
 
-        public float fontSize { get => m_fontSize; set => m_fontSize = value; }
-
         // The links of the text (<link="id">text</link>); no characters are laid out.
         public TMP_TextInfo textInfo
         {
@@ -55,8 +47,8 @@ namespace TMPro
                     return _textInfo;
                 var links = new List<TMP_LinkInfo>();
                 foreach (Match m in s_link.Matches(m_text))
-                    links.Add(new TMP_LinkInfo { linkId = m.Groups[1].Value, linkText = m.Groups[2].Value, linkTextfirstCharacterIndex = m.Groups[2].Index, linkTextLength = m.Groups[2].Length });
-                return _textInfo = new TMP_TextInfo { linkCount = links.Count, linkInfo = links.ToArray() };
+                    links.Add(new TMP_LinkInfo { linkId = m.Groups[1].Value });
+                return _textInfo = new TMP_TextInfo { linkInfo = links.ToArray() };
             }
         }
     }

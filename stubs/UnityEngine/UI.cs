@@ -117,14 +117,10 @@ namespace UnityEngine
         }
     }
 
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
-
     public sealed class Canvas : Behaviour
     {
-        public RenderMode renderMode { get; set; }
         public bool pixelPerfect { get; set; }
         public float scaleFactor { get; set; } = 1f;
-        public int sortingOrder { get; set; }
     }
 
     public interface ICanvasRaycastFilter
@@ -145,28 +141,18 @@ namespace UnityEngine.EventSystems
 
     public class BaseEventData : AbstractEventData
     {
-        public BaseEventData(EventSystem eventSystem) { currentInputModule = eventSystem; }
-        internal EventSystem currentInputModule;
-        public GameObject selectedObject { get; set; }
+        public BaseEventData(EventSystem eventSystem) { }
     }
-
-    public enum PointerButton { Left, Right, Middle }
 
     public class PointerEventData : BaseEventData
     {
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
         public Vector2 position { get; set; }
-        public PointerButton button { get; set; }
-        public GameObject pointerEnter { get; set; }
-        public GameObject pointerPress { get; set; }
-        public int clickCount { get; set; } = 1;
     }
 
     public struct RaycastResult
     {
         public GameObject gameObject { get; set; }
-        public float distance;
-        public Vector2 screenPosition;
     }
 
     public interface IEventSystemHandler { }
@@ -244,7 +230,7 @@ namespace UnityEngine.EventSystems
         public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
         {
             foreach (var g in Raycast(eventData.position))
-                raycastResults.Add(new RaycastResult { gameObject = g.gameObject, screenPosition = eventData.position });
+                raycastResults.Add(new RaycastResult { gameObject = g.gameObject });
         }
 
         // The graphics under a screen point, topmost (last drawn) first.
@@ -298,14 +284,12 @@ namespace UnityEngine.EventSystems
                 if (_hover != null)
                     Send<IPointerExitHandler>(_hover, h => h.OnPointerExit(data));
                 _hover = hover;
-                data.pointerEnter = hover;
                 if (hover != null)
                     Send<IPointerEnterHandler>(hover, h => h.OnPointerEnter(data));
             }
             if (Input.GetMouseButtonDown(0) && hover != null)
             {
                 _press = Handler<IPointerClickHandler>(hover);
-                data.pointerPress = _press;
                 Send<IPointerDownHandler>(hover, h => h.OnPointerDown(data));
             }
             if (Input.GetMouseButtonUp(0) && _press != null)
@@ -346,7 +330,7 @@ namespace UnityEngine.EventSystems
         // A click on the object as the event system makes it: pointer down, up and click.
         public static bool Click(GameObject go, PointerEventData data = null)
         {
-            data ??= new PointerEventData(current) { pointerPress = go };
+            data ??= new PointerEventData(current);
             Send<IPointerDownHandler>(go, h => h.OnPointerDown(data));
             Send<IPointerUpHandler>(go, h => h.OnPointerUp(data));
             return Send<IPointerClickHandler>(go, h => h.OnPointerClick(data));
@@ -386,7 +370,6 @@ namespace UnityEngine.UI
     {
         [SerializeField] Sprite m_Sprite;
         public Sprite sprite { get => m_Sprite; set => m_Sprite = value; }
-        public float fillAmount { get; set; } = 1f;
     }
 
     public class RawImage : MaskableGraphic
@@ -404,20 +387,12 @@ namespace UnityEngine.UI
     public struct ColorBlock
     {
         public Color normalColor;
-        public Color highlightedColor;
-        public Color pressedColor;
-        public Color disabledColor;
-        public static ColorBlock defaultColorBlock => new ColorBlock
-        {
-            normalColor = Color.white, highlightedColor = new Color(0.96f, 0.96f, 0.96f), pressedColor = new Color(0.78f, 0.78f, 0.78f),
-            disabledColor = new Color(0.78f, 0.78f, 0.78f, 0.5f)
-        };
     }
 
     public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler
     {
         [SerializeField] bool m_Interactable = true;
-        [SerializeField] ColorBlock m_Colors = ColorBlock.defaultColorBlock;
+        [SerializeField] ColorBlock m_Colors = new ColorBlock { normalColor = Color.white };
 
         public bool interactable { get => m_Interactable; set => m_Interactable = value; }
         public ColorBlock colors { get => m_Colors; set => m_Colors = value; }
@@ -483,6 +458,10 @@ namespace UnityEngine.UI
             }
         }
 
+        // An enabled toggle belongs to its group.
+        void OnEnable() => m_Group?.Register(this);
+        void OnDisable() => m_Group?.Unregister(this);
+
         public virtual void OnPointerClick(PointerEventData eventData)
         {
             if (!isActiveAndEnabled || !IsInteractable())
@@ -525,27 +504,18 @@ namespace UnityEngine.UI
 
         [SerializeField] float m_MinValue;
         [SerializeField] float m_MaxValue = 1f;
-        [SerializeField] bool m_WholeNumbers;
         [SerializeField] float m_Value;
         public SliderEvent onValueChanged = new SliderEvent();
 
         public float minValue { get => m_MinValue; set { m_MinValue = value; Set(m_Value, false); } }
         public float maxValue { get => m_MaxValue; set { m_MaxValue = value; Set(m_Value, false); } }
-        public bool wholeNumbers { get => m_WholeNumbers; set { m_WholeNumbers = value; Set(m_Value, false); } }
-        public float normalizedValue
-        {
-            get => Mathf.Approximately(m_MinValue, m_MaxValue) ? 0 : Mathf.InverseLerp(m_MinValue, m_MaxValue, m_Value);
-            set => this.value = Mathf.Lerp(m_MinValue, m_MaxValue, value);
-        }
 
-        // Clamped to the range (and rounded for whole numbers); a change fires onValueChanged.
+        // Clamped to the range; a change fires onValueChanged.
         public float value { get => m_Value; set => Set(value, true); }
 
         void Set(float v, bool notify)
         {
             v = Mathf.Clamp(v, Math.Min(m_MinValue, m_MaxValue), Math.Max(m_MinValue, m_MaxValue));
-            if (m_WholeNumbers)
-                v = Mathf.Round(v);
             if (m_Value == v)
                 return;
             m_Value = v;
@@ -582,11 +552,9 @@ namespace UnityEngine.UI
 
         [SerializeField] MovementType m_MovementType = MovementType.Elastic;
         [SerializeField] float m_VerticalNormalizedPosition = 1f;
-        [SerializeField] float m_HorizontalNormalizedPosition;
 
         public MovementType movementType { get => m_MovementType; set => m_MovementType = value; }
         public float verticalNormalizedPosition { get => m_VerticalNormalizedPosition; set => m_VerticalNormalizedPosition = value; }
-        public float horizontalNormalizedPosition { get => m_HorizontalNormalizedPosition; set => m_HorizontalNormalizedPosition = value; }
     }
 
     public class InputField : Selectable, IPointerClickHandler
@@ -597,25 +565,21 @@ namespace UnityEngine.UI
         public class OnChangeEvent : UnityEvent<string> { }
 
         [SerializeField] string m_Text = "";
-        [SerializeField] int m_CharacterLimit;
         [SerializeField] SubmitEvent m_OnEndEdit = new SubmitEvent();
         [SerializeField] OnChangeEvent m_OnValueChanged = new OnChangeEvent();
         bool _focused;
 
         public SubmitEvent onEndEdit { get => m_OnEndEdit; set => m_OnEndEdit = value; }
         public OnChangeEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
-        public int characterLimit { get => m_CharacterLimit; set => m_CharacterLimit = value; }
         public bool isFocused => _focused;
 
-        // Setting the text (cut to the limit) fires onValueChanged when it changes.
+        // Setting the text fires onValueChanged when it changes.
         public string text
         {
             get => m_Text;
             set
             {
                 value ??= "";
-                if (m_CharacterLimit > 0 && value.Length > m_CharacterLimit)
-                    value = value.Substring(0, m_CharacterLimit);
                 if (m_Text == value)
                     return;
                 m_Text = value;
@@ -685,7 +649,6 @@ namespace UnityEngine.UI
         }
 
         public void AddOptions(List<OptionData> options) => m_Options.AddRange(options);
-        public void ClearOptions() => m_Options.Clear();
 
         // Opening shows a child named "Dropdown List"; Hide removes it.
         public void Show()
@@ -708,33 +671,21 @@ namespace UnityEngine.UI
 
     public abstract class LayoutGroup : UIBehaviour
     {
-        [SerializeField] protected RectOffset m_Padding = new RectOffset();
-        public RectOffset padding { get => m_Padding; set => m_Padding = value; }
+        // The height the group needs for its active children, as it lays them out.
+        public virtual float preferredHeight => ChildHeights(out _);
 
-        // The children's heights (or widths) plus spacing and padding, as the group lays them out.
-        public virtual float preferredHeight => m_Padding.vertical + ChildSizes(false, out _);
-        public virtual float preferredWidth => m_Padding.horizontal + ChildSizes(true, out _);
-
-        internal float ChildSizes(bool horizontal, out int count)
+        internal float ChildHeights(out int count)
         {
             float total = 0;
             count = 0;
             foreach (Transform c in transform)
                 if (c.gameObject.activeSelf && c is RectTransform rt)
                 {
-                    total += horizontal ? rt.rect.width : rt.rect.height;
+                    total += rt.rect.height;
                     count++;
                 }
             return total;
         }
-    }
-
-    [Serializable]
-    public class RectOffset
-    {
-        public int left, right, top, bottom;
-        public int horizontal => left + right;
-        public int vertical => top + bottom;
     }
 
     public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
@@ -749,20 +700,8 @@ namespace UnityEngine.UI
         {
             get
             {
-                float sizes = ChildSizes(false, out int n);
-                return m_Padding.vertical + sizes + m_Spacing * Math.Max(0, n - 1);
-            }
-        }
-    }
-
-    public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup
-    {
-        public override float preferredWidth
-        {
-            get
-            {
-                float sizes = ChildSizes(true, out int n);
-                return m_Padding.horizontal + sizes + m_Spacing * Math.Max(0, n - 1);
+                float heights = ChildHeights(out int n);
+                return heights + m_Spacing * Math.Max(0, n - 1);
             }
         }
     }
@@ -784,6 +723,5 @@ namespace UnityEngine.UI
     public static class LayoutRebuilder
     {
         public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) { }
-        public static void MarkLayoutForRebuild(RectTransform rect) { }
     }
 }

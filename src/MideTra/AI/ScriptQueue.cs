@@ -70,7 +70,12 @@ namespace MideTra.AI
 			}
 		}
 
-		public virtual void StopCurrentScript(bool success, object context = null)
+		public void StopCurrentScript(bool success)
+		{
+			StopCurrentScript(success, null);
+		}
+
+		public virtual void StopCurrentScript(bool success, object context)
 		{
 			Script script = Head;
 			if (script == null)
@@ -81,7 +86,12 @@ namespace MideTra.AI
 			script.Stop(success);
 		}
 
-		public virtual void StopAllScripts(bool success, object context = null)
+		public void StopAllScripts(bool success)
+		{
+			StopAllScripts(success, null);
+		}
+
+		public virtual void StopAllScripts(bool success, object context)
 		{
 			var scripts = _scripts.ToArray();
 			_scripts.Clear();

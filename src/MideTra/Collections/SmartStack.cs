@@ -2,8 +2,6 @@
  * Stack that tells its elements where they stand. Only the top element is active:
  * - Push: the old top gets OnDeactivated, then the new element OnPushed(stack) and OnActivated.
  * - Pop: the top gets OnDeactivated and OnPopped, then the element below gets OnActivated.
- * - Replace: the top gets OnDeactivated and OnPopped, then the new element OnPushed and
- *   OnActivated, with no activation of the element below in between.
  * - Clear: the top gets OnDeactivated, then every element OnPopped from the top down.
  * An element may push or pop from inside these calls; each call is the last step of its operation.
  */
@@ -34,7 +32,9 @@ namespace MideTra.Collections
 			{
 				Peek().OnDeactivated();
 			}
-			Add(element);
+			_elements.Add(element);
+			element.OnPushed(this);
+			element.OnActivated();
 		}
 
 		/// <summary>
@@ -46,21 +46,15 @@ namespace MideTra.Collections
 			{
 				return default(T);
 			}
-			T top = RemoveTop();
+			T top = Peek();
+			top.OnDeactivated();
+			_elements.RemoveAt(_elements.Count - 1);
+			top.OnPopped();
 			if (_elements.Count > 0)
 			{
 				Peek().OnActivated();
 			}
 			return top;
-		}
-
-		public void Replace(T element)
-		{
-			if (_elements.Count > 0)
-			{
-				RemoveTop();
-			}
-			Add(element);
 		}
 
 		public void Clear()
@@ -75,22 +69,6 @@ namespace MideTra.Collections
 				_elements.RemoveAt(_elements.Count - 1);
 				top.OnPopped();
 			}
-		}
-
-		private void Add(T element)
-		{
-			_elements.Add(element);
-			element.OnPushed(this);
-			element.OnActivated();
-		}
-
-		private T RemoveTop()
-		{
-			T top = Peek();
-			top.OnDeactivated();
-			_elements.RemoveAt(_elements.Count - 1);
-			top.OnPopped();
-			return top;
 		}
 	}
 }

@@ -1,7 +1,7 @@
 /*
  * Reflection over the public instance fields of an object, selected by type: a field is picked
- * when its declared type can hold a T. Fields come in declaration order (base class first), which
- * callers use as their start order.
+ * when its declared type is T or derives from T. Fields come in declaration order (base class
+ * first), which callers use as their start order.
  */
 using System;
 using System.Collections.Generic;

@@ -52,5 +52,11 @@ namespace Game.Services.Input
         FloorNormal,
         Elevator,
         AdaReport = 50,
+        // Other names for the actions above.
+        ToggleUI = HideUI,
+        Save = Quicksave,
+        Deleter = Bulldoze,
+        NewFloor = FloorNormal,
+        ToggleNotifReport = AdaReport,
     }
 }

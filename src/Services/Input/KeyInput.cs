@@ -33,15 +33,16 @@ namespace Game.Services.Input
             { KeyAction.ToggleNotifReport, KeyCode.R },
         };
 
-        public readonly KeyCode key;
-        public readonly Action callback;
-        public readonly PressType press;
+        private readonly KeyCode _key;
+        private readonly Action _callback;
 
+        /// <summary>
+        /// Pressed is the only press type.
+        /// </summary>
         public KeyInput(KeyCode key, Action callback, PressType press = PressType.Pressed)
         {
-            this.key = key;
-            this.callback = callback;
-            this.press = press;
+            _key = key;
+            _callback = callback;
         }
 
         public KeyInput(KeyAction action, Action callback, PressType press = PressType.Pressed)
@@ -49,9 +50,15 @@ namespace Game.Services.Input
         {
         }
 
-        public bool IsTriggered()
+        /// <summary>
+        /// Runs the callback when the key went down this frame.
+        /// </summary>
+        public void RunIfPressed()
         {
-            return key != KeyCode.None && UnityEngine.Input.GetKeyDown(key);
+            if (_key != KeyCode.None && UnityEngine.Input.GetKeyDown(_key))
+            {
+                _callback();
+            }
         }
     }
 }

@@ -56,10 +56,7 @@ namespace Game.Services.Input
                 {
                     foreach (var input in inputs.ToList())
                     {
-                        if (input.IsTriggered())
-                        {
-                            input.callback();
-                        }
+                        input.RunIfPressed();
                     }
                 }
 

@@ -24,6 +24,8 @@ namespace Game.Services.Screens
             ContextManagersInitCompleted,
             ContextManagersReleaseStarting,
             ContextManagersReleaseCompleted,
+            // Sent once a session has started or finished loading its save.
+            Loaded = ContextManagersInitCompleted,
         };
 
         /// <summary>

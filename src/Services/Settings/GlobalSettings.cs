@@ -17,6 +17,7 @@ using Game.Session.Quests;
 using Game.Entities;
 using Game.Services.Input;
 using Game.Services.Platform;
+using MideTra.Serializer;
 
 namespace Game.Services.Settings {
     /// <summary>

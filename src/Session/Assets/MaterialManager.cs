@@ -331,7 +331,7 @@ namespace Game.Session.Assets
 			{ MaterialName.HDServices, new ResourceConfig { 
 				material = "HDServicesMaterial", 				atlasjson = "HDServices_Config",		scale = 2 }},
 
-			{ MaterialName.Backdrops, 	new ResourceConfig { 
+			{ MaterialName.Backdrop, 	new ResourceConfig { 
 				material = "BackdropsMaterial", 				atlasjson = "Backdrops_Config",			scale = 2 }},
 			{ MaterialName.BackdropBuildings, 	new ResourceConfig { 
 				material = "BackdropBuildingsMaterial", 		atlasjson = "Backdrops_Config",			scale = 2 }},

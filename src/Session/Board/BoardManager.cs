@@ -101,7 +101,7 @@ namespace Game.Session.Board
 			DoSelect(null);
 		}
 
-		public Entity CreateEntity(EntityTemplate template, GridPos gridpos, bool enabled, Action<Entity> preprocessor = null)
+		public Entity CreateEntity(EntityTemplate template, GridPos gridpos, bool enabled = true, Action<Entity> preprocessor = null)
 		{
 			return CreateEntity(template, Game.ctx.board.grid.GridPosToWorldPos(gridpos), enabled, preprocessor);
 		}
@@ -115,14 +115,14 @@ namespace Game.Session.Board
 		/// The preprocessor runs before placement and enabling, so it can adjust the entity before
 		/// it appears on the board.
 		/// </summary>
-		public Entity CreateEntity(EntityTemplate template, WorldPos worldpos, bool enabled, Action<Entity> preprocessor = null)
+		public Entity CreateEntity(EntityTemplate template, WorldPos worldpos, bool enabled = true, Action<Entity> preprocessor = null)
 		{
 			var entity = Game.ctx.entityman.CreateByTemplate(template);
 			preprocessor?.Invoke(entity);
 			return InsertEntityIntoGameBoard(entity, worldpos, enabled);
 		}
 
-		public Entity CreateEntity(string templatename, GridPos gridpos, bool enabled, Action<Entity> preprocessor = null)
+		public Entity CreateEntity(string templatename, GridPos gridpos, bool enabled = true, Action<Entity> preprocessor = null)
 		{
 			return CreateEntity(templatename, Game.ctx.board.grid.GridPosToWorldPos(gridpos), enabled, preprocessor);
 		}

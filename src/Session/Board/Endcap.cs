@@ -12,6 +12,7 @@ namespace Game.Session.Board
         Left = 1,
         Right = 2,
         Both = 3,
+        LeftRight = Both,
         TopLeft = 10,
         TopRight = 11,
         TopMiddle = 12,
@@ -19,6 +20,10 @@ namespace Game.Session.Board
         LTopLeft = 20,
         LTopRight = 21,
         LTopBoth = 22,
-        BasementPylon = 30
+        BasementPylon = 30,
+        BottomTopLeftRight = 40,
+        BottomRightTopLeft = 41,
+        BottomLeftTopRight = 42,
+        BottomTopBoth = 43
     }
 }

@@ -14,6 +14,7 @@ namespace Game.Session.Board
         TallLobbyBottom = 30,
         TallLobbyMiddle = 31,
         TallLobbyTop = 32,
+        Unknown = -1,
 
     }
 }

@@ -134,7 +134,7 @@ namespace Game.Session.Board {
 			return new GridPosF(x * scalar, y * scalar);
 		}
 
-		public static explicit operator GridPosF(GridPos pos) {
+		public static implicit operator GridPosF(GridPos pos) {
 			return new GridPosF(pos.x, pos.y);
 		}
 

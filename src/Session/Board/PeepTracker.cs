@@ -132,9 +132,9 @@ namespace Game.Session.Board {
 		}
 
 		private void TrackPeep(int id, PeepType type, bool added, bool removed) {
-			// People of type Invalid take part in floor tracking but are never counted by type.
-			if (added && type != PeepType.Invalid) { _peepTypes.Add(type, id); }
-			if (removed && type != PeepType.Invalid) { _peepTypes.Remove(type, id); }
+			// Peeps of a not yet computed type take part in floor tracking but are never counted.
+			if (added && type != PeepType.NotYetComputed) { _peepTypes.Add(type, id); }
+			if (removed && type != PeepType.NotYetComputed) { _peepTypes.Remove(type, id); }
 			_supportPeepsStale = _supportPeepsStale || added || removed;
 		}
 

@@ -15,6 +15,7 @@ namespace Game.Session.Board
         UtilPhone,
         UtilCable,
         UtilHVAC,
-        TOTAL
+        TOTAL,
+        Unknown
     }
 }

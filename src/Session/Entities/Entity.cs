@@ -25,7 +25,7 @@ namespace Game.Session.Entities
 			get => data != null && data.ident.enabled;
 			// Throws if data is null; listeners always hear ENABLED or DISABLED, even when the
 			// value is unchanged.
-			set { data.ident.enabled = value; events.Invoke(value ? EntityEventType.ENABLED : EntityEventType.DISABLED); }
+			set { data.ident.enabled = value; events.Invoke(value ? EntityEventType.EntityEnabled : EntityEventType.EntityDisabled); }
 		}
 
 		public bool destroyed => events == null;

@@ -79,19 +79,19 @@ namespace Game.Session.Entities
                 new KeyInput(KeyCode.LeftBracket, delegate
                 {
                     Game.ctx.backdrop.rain.debugRainGoal = 0f;
-                    Game.ctx.hud.tickers.Add(new TickerEntryText("DBG set rain to 0", 3f, null));
+                    Game.ctx.hud.tickers.Add(new TickerEntryText("DBG set rain to 0", 3f));
                 }, KeyInput.PressType.Pressed),
                 new KeyInput(KeyCode.RightBracket, delegate
                 {
                     Game.ctx.backdrop.rain.debugRainGoal = 1f;
-                    Game.ctx.hud.tickers.Add(new TickerEntryText("DBG set rain to 1", 3f, null));
+                    Game.ctx.hud.tickers.Add(new TickerEntryText("DBG set rain to 1", 3f));
                 }, KeyInput.PressType.Pressed),
                 new KeyInput(KeyCode.F8, delegate
                 {
-                    Game.ctx.hud.tickers.Add(new TickerEntryText("Test yo", 3f, null));
+                    Game.ctx.hud.tickers.Add(new TickerEntryText("Test yo", 3f));
                     Game.ctx.hud.tickers.Add(new TickerEntryText(TickerEntryText.ICON_BULLDOZER, "Test callback", () => {
                         Debug.Log("YO");
-                    }, 3f, null));
+                    }, 3f));
                 }, KeyInput.PressType.Pressed),
                 new KeyInput(KeyCode.F9, DebugToggleCameraBits, KeyInput.PressType.Pressed),
                 new KeyInput(KeyCode.F10, DebugEnableScreenshotMode, KeyInput.PressType.Pressed),
@@ -360,7 +360,7 @@ namespace Game.Session.Entities
 
         private static void DebugEnableScreenshotMode()
         {
-            Game.ctx.hud.tickers.Add(new TickerEntryText("DEBUG: placement requirements disabled, happiness updated.", 5f, null));
+            Game.ctx.hud.tickers.Add(new TickerEntryText("DEBUG: placement requirements disabled, happiness updated.", 5f));
 
             // These cheat flags are set but never cleared here. They remain on for the rest of the
             // session.
@@ -410,7 +410,7 @@ namespace Game.Session.Entities
                 // old value until that frame runs.
                 TimerUtil.RunNextFrame(delegate
                 {
-                    Game.ctx.hud.tickers.Add(new TickerEntryText("TRAILER CHEATS ON", 2, null));
+                    Game.ctx.hud.tickers.Add(new TickerEntryText("TRAILER CHEATS ON", 2));
                     _extras = new DebugCameraHandler();
                     Game.serv.keyboard.PushHandler(_extras);
                 });
@@ -422,7 +422,7 @@ namespace Game.Session.Entities
                     Game.serv.keyboard.RemoveHandler(_extras);
                     _extras.Reset();
                     _extras = null;
-                    Game.ctx.hud.tickers.Add(new TickerEntryText("TRAILER CHEATS OFF", 2, null));
+                    Game.ctx.hud.tickers.Add(new TickerEntryText("TRAILER CHEATS OFF", 2));
                 });
             }
         }

@@ -68,7 +68,7 @@ public class BaseInputMode : IInputHandler
     {
     }
 
-    public virtual bool OnPan(Vector2 delta, bool tween)
+    public virtual bool OnPan(Vector2 delta, bool tween = false)
     {
         var world = delta * Game.serv.camera.ratioWorldUnitsPerPixel;
         var cpos = Game.serv.camera.GetPosition();

@@ -215,7 +215,7 @@ namespace Game.Session.Input {
 
             // An empty string means no hint applied, so no mouseover is shown.
             if (result.Length > 0) {
-                TryShowMouseover(result, delayModifier: -20.0f);
+                TryShowMouseover(result, yoffset: -20.0f);
             }
         }
     }

@@ -169,7 +169,7 @@ namespace Game.Session.Input {
                 _lastDeleted = LastDeleted.Lobby;
                 PlayPaintSound(true);
             } else {
-                TryShowMouseover(Loc.Get("ui.mohint.deleteinlobby"), delayModifier: -20.0f);
+                TryShowMouseover(Loc.Get("ui.mohint.deleteinlobby"), yoffset: -20.0f);
             }
         }
 
@@ -220,7 +220,7 @@ namespace Game.Session.Input {
             string result = StringBuilderPool.Instance.ProduceValueAndFree(builder);
 
             if (result.Length > 0) {
-                TryShowMouseover(result, delayModifier: -20.0f);
+                TryShowMouseover(result, yoffset: -20.0f);
             }
         }
     }

@@ -165,7 +165,7 @@ namespace Game.Session.Input {
             string result = StringBuilderPool.Instance.ProduceValueAndFree(builder);
 
             if (result.Length > 0) {
-                TryShowMouseover(result, delayModifier: -20.0f);
+                TryShowMouseover(result, yoffset: -20.0f);
             }
         }
     }

@@ -23,7 +23,7 @@ namespace Game.Session.Sim
 		/// </summary>
 		public WaitListManager waitlists { get; private set; }
 
-		public override void Initialize(SimManager manager)
+		public void Initialize(SimManager manager)
 		{
 			waitlists = new WaitListManager();
 			waitlists.Initialize(this);
@@ -39,7 +39,7 @@ namespace Game.Session.Sim
 		/// Listeners are removed before the waitlist manager is released, so no late event can
 		/// reach a nulled waitlists field.
 		/// </summary>
-		public override void Release()
+		public void Release()
 		{
 			ctx.events.RemoveListener(GameEventType.ApartmentMoveIn, RemoveFromRentables);
 			ctx.events.RemoveListener(GameEventType.ApartmentMoveOut, AddToRentables);

@@ -389,7 +389,7 @@ public class BackdropManager : BaseManager {
 			_lastColorUpdateTimeSimSeconds = Game.ctx.clock.elapsedSimSeconds;
 
 			for (int i = 0; i < _buildingPieces.Count; i++) {
-				_buildingPieces[i].components.sprite.SetColor(_bgcolor, tinted: true);
+				_buildingPieces[i].components.sprite.SetColor(_bgcolor, checkEmissive: true);
 			}
 
 			for (int i = 0; i < _rockPieces.Count; i++) {

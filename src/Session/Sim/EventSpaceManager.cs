@@ -651,7 +651,7 @@ namespace Game.Session.Sim {
 			string name = performer.name;
 			if( room == null ) {
 				// no items available (player got unlucky)
-				string template = performer.gender == Gender.Male ? "ui.performerticker.roommissing.m" : "ui.performerticker.roommissing.f";
+				string template = performer.gender == Gender.M ? "ui.performerticker.roommissing.m" : "ui.performerticker.roommissing.f";
 				ctx.hud.tickers.Add( new TickerEntryText( Loc.Get( template, "name", name ), 30 ) );
 				// Without a room the show cannot go ahead, so the booking is cancelled and the
 				// player is shown a ticker message.
@@ -661,7 +661,7 @@ namespace Game.Session.Sim {
 				performer.roomid = room.id;
 				if( !preferred ) { 
 					// they could not find their preferred room, so we work with any of their alternates
-					string template = performer.gender == Gender.Male ? "ui.performerticker.roomnotideal.m" : "ui.performerticker.roomnotideal.f";
+					string template = performer.gender == Gender.M ? "ui.performerticker.roomnotideal.m" : "ui.performerticker.roomnotideal.f";
 					ctx.hud.tickers.Add( new TickerEntryText( Loc.Get( template, "name", name ), 30 ) );
 				}
 			}

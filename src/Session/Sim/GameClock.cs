@@ -310,7 +310,7 @@ namespace Game.Session.Sim
 		}
 
 		// Did calendar minute change during this frame? (offset is inverse offset, e.g. 2 to get value from 2 minutes ago)
-		public bool DidMinuteChangeOnLastFrame(float offset)
+		public bool DidMinuteChangeOnLastFrame(float offset = 0)
 		{
 			float now   = this.elapsedSimSeconds - offset * GameClock.SIM_SECONDS_PER_CALENDAR_MINUTE;
 			float prev  = now - this.deltaTimeSim;
@@ -322,7 +322,7 @@ namespace Game.Session.Sim
 		}
 
 		// Did calendar hour change during this frame? (offset is inverse offset, e.g. 2 to get value from 2 hours ago)
-		public bool DidHourChangeOnLastFrame(float offset)
+		public bool DidHourChangeOnLastFrame(float offset = 0)
 		{
 			float now = this.elapsedSimSeconds - offset * GameClock.SIM_SECONDS_PER_CALENDAR_HOUR;
 			float prev = now - this.deltaTimeSim;

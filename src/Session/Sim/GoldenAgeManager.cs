@@ -83,7 +83,7 @@ namespace Game.Session.Sim
 			if (IsAnyAgeActive())
 				return GoldenAgeStatus.Active;
 			
-			return (CanPayForAny() ?  GoldenAgeStatus.CanAfford : GoldenAgeStatus.CannotAfford);
+			return (CanPayForAny() ?  GoldenAgeStatus.Available : GoldenAgeStatus.None);
 		}
 
 		// check if any are active

@@ -1,8 +1,8 @@
 /*
  * An amount of cash in whole units, signed: income is positive and spending negative. Ints and
  * floats turn into money implicitly, a float dropping its fraction as an int cast does (2.9 gives
- * 2, -2.9 gives -2); money turns back into a number only by an explicit cast. Saved as its one
- * public field.
+ * 2, -2.9 gives -2). Money reads as a float where one is expected, so scaling it by a rate gives a
+ * float; turning it into an int takes an explicit cast. Saved as its one public field.
  */
 namespace Game.Session.Sim
 {
@@ -25,15 +25,11 @@ namespace Game.Session.Sim
 		public static implicit operator Money(int value) { return new Money(value); }
 		public static implicit operator Money(float value) { return new Money(value); }
 		public static explicit operator int(Money money) { return money.value; }
-		public static explicit operator float(Money money) { return money.value; }
+		public static implicit operator float(Money money) { return money.value; }
 
 		public static Money operator -(Money a) { return new Money(-a.value); }
 		public static Money operator +(Money a, Money b) { return new Money(a.value + b.value); }
 		public static Money operator -(Money a, Money b) { return new Money(a.value - b.value); }
-		/// <summary>
-		/// The product is truncated like a float cast: 3 times 1.5 gives 4.
-		/// </summary>
-		public static Money operator *(Money a, float factor) { return new Money((int)(a.value * (double)factor)); }
 
 		public static bool operator ==(Money a, Money b) { return a.value == b.value; }
 		public static bool operator !=(Money a, Money b) { return a.value != b.value; }

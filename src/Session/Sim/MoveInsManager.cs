@@ -522,9 +522,9 @@ namespace Game.Session.Sim
                 serv.audio.PlayUISFX(UIEffectType.Purchase);
                 
             // destroy the emptry space entity and replace it with a new one, skipping the destroy costs (since it's replaced and all that)
-            ctx.board.DestroyEntity(emptyspace, recyclemoney: true, "move-in");
+            ctx.board.DestroyEntity(emptyspace, playerInitiated: true, "move-in");
             // Created immediately, so the components below exist when the recipe is applied.
-            Entity unitentity = ctx.board.CreateEntity(template, gridpos, immediate:true);
+            Entity unitentity = ctx.board.CreateEntity(template, gridpos, enabled:true);
             unitentity.components.unit.PopulateFromRecipe(unit);
             // Must follow PopulateFromRecipe, so the base values saved are those of the new
             // tenant.
@@ -796,7 +796,7 @@ namespace Game.Session.Sim
             _lastMoveOutIndex = (_lastMoveOutIndex + 1) % stats.records.Count;
             MoveOutUnitRecord record = stats.records[_lastMoveOutIndex];
             WorldPos worldPos = ((GridPosF)record.pos).ToWorldPos();
-            serv.camera.SetPosition(worldPos, pan: true);
+            serv.camera.SetPosition(worldPos, tween: true);
         }
 
         public void OnRubbleRemoval(Entity rubble)
@@ -837,7 +837,7 @@ namespace Game.Session.Sim
             MoveOutUnitRecord record = RecordMoveOut(entity, type);
             serv.audio.PlayUISFX(FindSFX(type, entity.config, entity.data.ident.rng));
 
-            ctx.board.DestroyEntity(entity, recyclemoney: true, "move-out");
+            ctx.board.DestroyEntity(entity, playerInitiated: true, "move-out");
 
             // create temporary blockers to keep it clean and break up the tiles
             bool add_trash = type != MoveOutType.DeletedNoTrash;
@@ -921,7 +921,7 @@ namespace Game.Session.Sim
                 ctx.hud.tickers.Add(new TickerEntryText(TickerEntryText.ICON_BULLDOZER,
                                                         Loc.Get("ui.unitinfo.rubble.ticker"),
                                                         PanToMoveOutLocations,
-                                                        timeout: 60));
+                                                        seconds: 60));
             }
         }
 

@@ -17,6 +17,8 @@ namespace Game.Session.Sim
 		Renovations,
 		HotelRevenues,
 		EventRevenues,
-		EventBookingExpense
+		EventBookingExpense,
+		DebugManualAdd,
+		DebugLaundering
     }
 }

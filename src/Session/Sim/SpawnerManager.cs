@@ -137,7 +137,7 @@ public class SpawnerManager : SubManager<SimManager>, ISaveLoadProvider {
     for(int i = 0; i < _data.spawners.Count; ++i) {
       var s = Game.ctx.entityman.Find(_data.spawners[i]);
       var result = s.components.spawner.TryAddSpawnRequest(request);
-      if (result == SpawnRequestResult.Succeeded) {
+      if (result == SpawnRequestResult.Success) {
         return true;
       } else if (result == SpawnRequestResult.NotEnoughCapacity) {
         wouldHaveSpawned = true;

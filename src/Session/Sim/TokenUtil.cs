@@ -25,7 +25,7 @@ namespace Game.Session.Sim
       return Loc.Get(_sb.ToStringAndReset());
     }
 
-    public static string GetTokenNumLoc(TokenType type, int qty, bool prependPlus)
+    public static string GetTokenNumLoc(TokenType type, int qty, bool prependPlus = false)
     {
       _sb.Append("ui.token.");
       _sb.Append(type.ToString().ToLowerInvariant());

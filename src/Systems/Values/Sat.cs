@@ -302,7 +302,7 @@ namespace Game.Systems.Values
 						_tmp.Add(peep.data.peep.happiness.current);
 					}
 				}
-				float? amount = _tmp.Average();
+				float? amount = _tmp.Count == 0 ? (float?)null : _tmp.Average();
 				// With no counted workers, the average is 0 and only the base value remains.
 				avg = !amount.HasValue ? 0 : amount.Value;
 			}
@@ -356,7 +356,7 @@ namespace Game.Systems.Values
 					    }
 					}
 				}
-				float? amount = _tmp.Average();
+				float? amount = _tmp.Count == 0 ? (float?)null : _tmp.Average();
 				avg = !amount.HasValue ? 0 : amount.Value;
 			}
 			if (this.onlyunhappy && avg >= PeepConstants.HappinessOk)

@@ -30,11 +30,11 @@ namespace Game.UI.Session {
 		}
 		
 		/// <summary>
-		/// The newlines are added even when the list is empty.
+		/// The newlines are added even when the list is empty. At most max entries are written.
 		/// </summary>
-		public void PopulateString(StringBuilder sb, int prependNewlines) {
+		public void PopulateString(StringBuilder sb, int prependNewlines = 1, int max = int.MaxValue) {
 			for (int x = 0; x < prependNewlines; x++) { sb.AppendLine(); }
-			for (int x = 0, xlen = Count; x < xlen; x++) {
+			for (int x = 0, xlen = System.Math.Min(Count, max); x < xlen; x++) {
 				var feedbackentry = this[x];
 				FeedbackUtil.AddRequirementFeedbackString(sb, feedbackentry.req, feedbackentry.valid);
 			}

@@ -163,7 +163,7 @@ namespace Game.UI.Session {
         /// before and after use. Returns false and appends nothing when reqs is empty.
         /// </summary>
         public static bool PopulateGameStateRequirements(
-                GameStateRequirements reqs, StringBuilder sb, int newlines, 
+                GameStateRequirements reqs, StringBuilder sb, int newlines = 1, 
                 Entity caller = null) {
             _gsreqs.Clear();
             for (int i = 0; i < reqs.Count; i++) {

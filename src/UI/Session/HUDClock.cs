@@ -124,7 +124,7 @@ namespace Game.UI.Session
         var b = tr.GetComponent<Button>();
         if (b != null)
           b.onClick.RemoveAllListeners();
-      }, includeInactive: true);
+      }, recursive: true);
     }
 
     void OnQuitClick() => ctx.hud.TryAutosaveAndQuit();

@@ -24,8 +24,8 @@ namespace Game.AI.Actions.Tutorial
 		{
 			base.OnStarted();
 			
-			// Flagged as not started by a tool.
-			DefaultInputMode.Start(startedbytool:false);
+			// Keeps a default mode that is already on top.
+			DefaultInputMode.Start(force:false);
 			
 			Stop(true);
 		}

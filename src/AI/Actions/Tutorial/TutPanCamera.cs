@@ -53,9 +53,9 @@ namespace Game.AI.Actions.Tutorial
 				Game.serv.camera.TutorialTweenPositionAndZoom(worldpos, zoom, seconds);
 			} else if (movingCamera) {
 				// With seconds equal to 0 the change is instant.
-				Game.serv.camera.SetPosition(worldpos, useTween:seconds > 0, tweenTime: seconds);
+				Game.serv.camera.SetPosition(worldpos, tween:seconds > 0, tweenSeconds: seconds);
 			} else if (zoomingCamera) {
-				Game.serv.camera.SetZoom(zoom, useTween: seconds > 0, tweenDuration: seconds);
+				Game.serv.camera.SetZoom(zoom, tween: seconds > 0, tweenSeconds: seconds);
 			}
 			
 			// A blocking pan waits out the full duration in real time, so it is unaffected by game

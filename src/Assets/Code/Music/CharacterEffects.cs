@@ -7,6 +7,7 @@
  */
 using System.Collections.Generic;
 using UnityEngine;
+using MideTra.Math;
 
 
 namespace Assets.Code.Music

@@ -573,7 +573,7 @@ namespace Game.Session.Entities.Components {
             return map[j];
         }
 
-        public bool PlayAnimation(PeepAnim anim, bool forcerestart, bool randomizeFrameOnRestart = false) {
+        public bool PlayAnimation(PeepAnim anim, bool forcerestart = false, bool randomizeFrameOnRestart = false) {
             string animname = FindAnimation(data.gender, anim);
             bool changed = _entity.components.sprite.SetAnimation(animname, forcerestart);
             // Randomising the start frame when an animation changes keeps walking peeps from
@@ -781,7 +781,7 @@ namespace Game.Session.Entities.Components {
             if (workplace.config.office != null) {
                 return PeepType.OfficeWorker;
             }
-            if (workplace.config.service != null && workplace.config.service.servicetype == ServiceType.Customer) {
+            if (workplace.config.service != null && workplace.config.service.servicetype == ScoringType.Service) {
                 return PeepType.ServiceWorker;
             }
             return PeepType.OtherWorker;

@@ -592,7 +592,7 @@ namespace Game.Session.Entities.Components
             data.broken = broken;
 
             UpdateBrokenVisuals();
-            Game.ctx.events.Send(broken ? GameEventType.EntityBreak : GameEventType.EntityFix, _entity.id);
+            Game.ctx.events.Send(broken ? GameEventType.EntityBroken : GameEventType.EntityUnbroken, _entity.id);
 
             if (broken)
             {

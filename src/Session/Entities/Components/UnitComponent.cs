@@ -222,7 +222,7 @@ namespace Game.Session.Entities.Components
         /// A call that is not immediate only raises a flag. The real work happens at most once per
         /// sim second in DoSecondUpdate, which merges bursts of requests into one.
         /// </summary>
-        public void UpdateSatisfaction(bool immediate)
+        public void UpdateSatisfaction(bool immediate = true)
         {
             if (immediate)
             {
@@ -440,9 +440,9 @@ namespace Game.Session.Entities.Components
 
             if (sum != 0f)
             {
-                // Reqs is only written when the sum is non-zero. The reasons were already cleared
-                // at the start of the satisfaction update.
-                _entity.data.unit.satreasons[(int)SatisfactionReason.Reqs] = sum;
+                // ReasonPlacementReq is only written when the sum is non-zero. The reasons were
+                // already cleared at the start of the satisfaction update.
+                _entity.data.unit.satreasons[(int)SatisfactionReason.ReasonPlacementReq] = sum;
             }
 
             return sum;
@@ -1188,8 +1188,8 @@ namespace Game.Session.Entities.Components
                     return TrashTransferResult.Ok;
                 }
             }
-            // NoBin means no bin was available at all. BinFull means every bin refused the trash.
-            return bins.Count == 0 ? TrashTransferResult.NoBin : TrashTransferResult.BinFull;
+            // NoUnitsAvailable means no bin was available at all. AllUnitsFull means every bin refused the trash.
+            return bins.Count == 0 ? TrashTransferResult.NoUnitsAvailable : TrashTransferResult.AllUnitsFull;
         }
     }
 }

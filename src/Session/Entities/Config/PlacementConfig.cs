@@ -23,7 +23,7 @@ namespace Game.Session.Entities.Config
         /// Zero build hours by default.
         /// </summary>
         public float                                buildhours              = 0.0F;
-        public RemoveType                           onremove                = RemoveType.Normal;
+        public RemoveType                           onremove                = RemoveType.Delete;
         public SmartValueConfig                     breakage                = new SmartValueConfig();
         /// <summary>
         /// Defaults to 1 repair hour.
@@ -68,7 +68,7 @@ namespace Game.Session.Entities.Config
         /// Visits every cell of the footprint row by row, bottom to top. With insideGridOnly set,
         /// cells off the grid are skipped rather than visited.
         /// </summary>
-        public void ForEachFootprintPosition(Grid grid, GridPos gridpos, Grid.GridPosFn proc, bool insideGridOnly)
+        public void ForEachFootprintPosition(Grid grid, GridPos gridpos, Grid.GridPosFn proc, bool insideGridOnly = false)
         {
             // GridPos is reused and passed by value, so proc gets a copy of each position.
             GridPos curpos = gridpos;

@@ -1,5 +1,6 @@
 /*
- * Which scoring category a business uses: service, restaurant, retail or casino.
+ * Which scoring category a business uses: service, restaurant, retail or casino. Workplace marks
+ * a service that only employs support workers.
  */
 namespace Game.Session.Entities.Config
 {
@@ -8,6 +9,7 @@ namespace Game.Session.Entities.Config
 		Service,
 		Restaurant,
 		Retail,
-		Casino
+		Casino,
+		Workplace
 	}
 }

@@ -30,6 +30,7 @@ namespace Game.Session.Entities.Config
 		HotelFrontDesk,
 		HotelRoom,
 		EventSpace,
-		Casino
+		Casino,
+		Placement
 	}
 }

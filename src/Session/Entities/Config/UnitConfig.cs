@@ -139,7 +139,7 @@ namespace Game.Session.Entities.Config
         }
 
 
-        public static Money GetRentMarketRate(GridPos pos, EntityTemplate template, string unitname) {
+        public static Money GetRentMarketRate(GridPos pos, EntityTemplate template, string unitname = null) {
             float baserate = template.unit.pays.Evaluate(pos, template);           
             // Only a non-residence with a base rate of at least 50 gets the wobble; everything
             // else is the plain base rate.

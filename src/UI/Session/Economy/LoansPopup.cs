@@ -150,7 +150,7 @@ namespace Game.UI.Session.Economy {
 				GameObject bannersobj = UIUtil.GetChild(childcard, "Banners");
 				// Hide every active banner, then show exactly one, chosen by imageindex clamped to
 				// the existing children so an out-of-range index cannot throw.
-				UIUtil.WalkChildren(bannersobj, delegate (Transform btr) { btr.gameObject.SetActive(false); }, walkInactiveChildren:false);
+				UIUtil.WalkChildren(bannersobj, delegate (Transform btr) { btr.gameObject.SetActive(false); }, recursive:false);
 				int randix = MathUtil.Clamp(ldef.imageindex, 0, bannersobj.transform.childCount - 1);
 				bannersobj.transform.GetChild(randix).gameObject.SetActive(true);
 			}

@@ -274,7 +274,7 @@ namespace Game.UI.Session.HUD {
     /// and, for PlaceTemplate, somewhere to place the template; then it is Enabled if seen,
     /// NewlyEnabled if not, else Disabled.
     /// </summary>
-    public States RefreshState(UIBuildElementDef def, bool isInit) {
+    public States RefreshState(UIBuildElementDef def, bool isInit = false) {
 			// !rqs && !place -> enabled
 			// rqs && rqsbad -> disabled
 			// rqs && rqsok !placeok  -> disabled

@@ -228,6 +228,8 @@ namespace Game.UI.Session.HUD
 
     public class TickerPanel : BaseDialog
     {
+        private List<TickerEntry> _entries;
+
         public TickerPanel() : base(true)
         {
         }

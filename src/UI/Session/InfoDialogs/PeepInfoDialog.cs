@@ -229,7 +229,7 @@ namespace Game.UI.Session.InfoDialogs
             Entity peep = GetEntity();
 
             Gender g = peep.data.peep.gender;
-            peep.data.peep.gender = g == Gender.Female ? Gender.Male : Gender.Female;
+            peep.data.peep.gender = g == Gender.F ? Gender.M : Gender.F;
             UIUtil.GetTextMesh(_go, "Debug/Gender/Text").text = peep.data.peep.gender.ToString();
 
             // _animindex starts at -1, so before the animation button is pressed this cast gives a

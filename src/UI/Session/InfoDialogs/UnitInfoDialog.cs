@@ -639,7 +639,7 @@ namespace Game.UI.Session.InfoDialogs
             var entity = Game.ctx.entityman.Find(peeps[currentPeep]);
             GridPosF pos;
             entity.components.placement.GetFootprintCenter(out pos);
-            Game.serv.camera.SetPosition(pos.ToWorldPos(), transition: 1.0f);
+            Game.serv.camera.SetPosition(pos.ToWorldPos(), true, 1.0f);
         }
 
         void ToggleUnitRentSlider()

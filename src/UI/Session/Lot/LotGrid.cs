@@ -153,7 +153,7 @@ namespace Game.UI.Session.Lot
 				// The first and last lines are the lot edges and use the border prefab; the rest
 				// are grid lines.
 				bool first = (i == 0) || (i == vcount - 1);
-				UIPrefab prefab = first ? UIPrefab.LotVerticalBorderLine : UIPrefab.LotVerticalGridLine;
+				UIPrefab prefab = first ? UIPrefab.LotVLineBorder : UIPrefab.LotVLine;
 				_vlines.Add(UIUtil.MakeUIPrefab(prefab, _container));
 			}
 
@@ -161,7 +161,7 @@ namespace Game.UI.Session.Lot
 			for (int i = 0; i < hcount; i++)
 			{
 				bool first = (i == 0) || (i == hcount - 1);
-				UIPrefab prefab = first ? UIPrefab.LotHorizontalBorderLine : UIPrefab.LotHorizontalGridLine;
+				UIPrefab prefab = first ? UIPrefab.LotHLineBorder : UIPrefab.LotHLine;
 				_hlines.Add(UIUtil.MakeUIPrefab(prefab, _container));
 			}
 

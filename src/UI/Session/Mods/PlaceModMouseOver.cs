@@ -43,7 +43,7 @@ namespace Game.UI.Session.Mods
 			// it logs and leaves the text unchanged.
 			if (context.template == null)
 			{
-				("Malformed button context: " + context).Error();
+				Logger.Error("Malformed button context: " + context);
 				return;
 			}
 

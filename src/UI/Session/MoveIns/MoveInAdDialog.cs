@@ -121,7 +121,7 @@ namespace Game.UI.Session.MoveIns
         {
             GameObject images = UIUtil.GetChild(_go, "Images");
             // Every image is hidden first so that exactly one stays active after the switch.
-            UIUtil.WalkChildren(images, tr => tr.gameObject.SetActive(false), walk_root: false);
+            UIUtil.WalkChildren(images, tr => tr.gameObject.SetActive(false), recursive: false);
             switch(def.type) {
                 case EmptySpaceType.Retail:
                     UIUtil.GetChild(images, "Retail").SetActive(true);

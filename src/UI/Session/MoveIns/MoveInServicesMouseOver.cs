@@ -104,15 +104,15 @@ namespace Game.UI.Session.MoveIns
             // notes together.
             if(MoveInUtil.PopulateSatisfactionMods(unit, _comments))
             {
-                _comments.PopulateString(_sb, short_strings: true);
+                _comments.PopulateString(_sb, true);
             }
             if(MoveInUtil.PopulateNeedTrash(unit, _comments))
             {
-                _comments.PopulateString(_sb, short_strings: true);
+                _comments.PopulateString(_sb, true);
             }
             if(MoveInUtil.PopulateNeedServices(template, _comments))
             {
-                _comments.PopulateString(_sb, short_strings: true);
+                _comments.PopulateString(_sb, true);
             }
 
             _sb.AppendLine();

@@ -26,7 +26,7 @@ namespace Game.UI.Session.MoveIns
             // _instant must be set before the base class creates the object, which is why Show(e,
             // entryid, instant) assigns it before calling Show(e); the prefab cannot change
             // afterwards.
-            var which = _instant ? UIPrefab.MoveInInstantTenantDialog : UIPrefab.MoveInTenantDialog;
+            var which = _instant ? UIPrefab.MoveInsTenantsDialogResidential : UIPrefab.MoveInsTenantsDialog;
             return UIUtil.MakeUIPrefab(which, UIUtil.FindCanvas());
         }
 
@@ -192,7 +192,7 @@ namespace Game.UI.Session.MoveIns
 
         private GameObject MakeEntry()
         {
-            var which = _instant ? UIPrefab.MoveInInstantTenantDialogEntry : UIPrefab.MoveInTenantDialogEntry;
+            var which = _instant ? UIPrefab.MoveInsTenantEntryResidential : UIPrefab.MoveInsTenantEntry;
             var go = UIUtil.MakeUIPrefab(which);
             var ctx = go.AddComponent<TenantEntryContext>();
             // The lambda captures this row's context, so a reused row acts on whatever UpdateEntry

@@ -1,0 +1,81 @@
+// Stand-in for the Unity engine's scene: the objects the game finds by name, tag and component.
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+namespace Player
+{
+    public static class Scene
+    {
+        // Empties the engine and builds the scene; the object with the Game component starts the
+        // game on the first frame. Returns the canvas.
+        public static GameObject Build()
+        {
+            Engine.Reset();
+
+            var cam = new GameObject("Main Camera") { tag = "MainCamera" };
+            cam.transform.position = new Vector3(0, 0, -10);
+            cam.AddComponent<Camera>().orthographic = true;
+            Add(cam, "CameraCallback");
+
+            var shot = new GameObject("Screenshot Camera");
+            shot.AddComponent<Camera>().orthographic = true;
+            Add(shot, "FullsizeScreenshot");
+
+            // A screen-space canvas: its world units are screen pixels.
+            var canvas = new GameObject("Canvas", typeof(RectTransform)) { tag = "MainCanvas" };
+            var rt = (RectTransform)canvas.transform;
+            rt.sizeDelta = new Vector2(Screen.width, Screen.height);
+            rt.position = new Vector3(Screen.width / 2f, Screen.height / 2f, 0);
+            canvas.AddComponent<Canvas>();
+            canvas.AddComponent<CanvasScaler>();
+
+            new GameObject("EventSystem").AddComponent<EventSystem>();
+
+            Add(new GameObject("MusicPlayer"), "MusicPlayer");
+
+            // The mixer's sources, each on its own object with the effects that play on it.
+            var fx = new GameObject("UI FX All");
+            var mixer = Add(fx, "UIEffectsMixer");
+            foreach (var name in new[] { "ClickFX", "EventFX", "BuildFX", "UIFX", "CharacterFX" })
+            {
+                var child = new GameObject(name);
+                child.transform.SetParent(fx.transform, false);
+                var source = child.AddComponent<AudioSource>();
+                Add(child, name == "CharacterFX" ? "CharacterEffects" : "UIEffects");
+                mixer?.GetType().GetField(name)?.SetValue(mixer, source);
+            }
+
+            var audio = new GameObject("Audio");
+            new GameObject("Effects").transform.SetParent(audio.transform, false);
+
+            // Added last, as it starts the game, once the scene is there.
+            Add(new GameObject("Game"), "Game");
+            return canvas;
+        }
+
+        static System.Reflection.Assembly Game
+        {
+            get
+            {
+                try { return System.Reflection.Assembly.Load("Game"); }
+                catch (IOException) { return null; }
+            }
+        }
+
+        // Adds the game's component of that class name, when the game has it.
+        static Component Add(GameObject go, string typeName)
+        {
+            var type = Game?.GetTypes().FirstOrDefault(t => t.Name == typeName && typeof(Component).IsAssignableFrom(t));
+            if (type == null)
+            {
+                Debug.LogWarning("Scene: the game has no component " + typeName);
+                return null;
+            }
+            return go.AddComponent(type);
+        }
+    }
+}
