@@ -294,14 +294,14 @@ namespace Game.Util
         }
 
         /* Convenience methods for getting objects/components under a game object. So far, stupid and unnecessary. */
-        public static GameObject GetChild(GameObject dialog, string name)
+        public static GameObject GetChild(this GameObject dialog, string name)
         {
             // These helpers do not check for null. A missing name throws NullReferenceException on
             // the call to .gameObject.
             return dialog.transform.Find(name).gameObject;
         }
 
-        public static Button GetButton(GameObject dialog, string name)
+        public static Button GetButton(this GameObject dialog, string name)
         {
             return dialog.transform.Find(name).gameObject.GetComponent<Button>();
         }
@@ -312,7 +312,7 @@ namespace Game.Util
             return dialog.transform.Find(name).gameObject.GetComponent<Text>();
         }
 
-        public static TextMeshProUGUI GetTextMesh(GameObject dialog, string name)
+        public static TextMeshProUGUI GetTextMesh(this GameObject dialog, string name)
         {
             return dialog.transform.Find(name).gameObject.GetComponent<TextMeshProUGUI>();
         }
@@ -322,12 +322,12 @@ namespace Game.Util
             return dialog.GetComponentInChildren<TextMeshProUGUI>();
         }
 
-        public static TextMeshProUGUI GetButtonTextMesh(Button dialog)
+        public static TextMeshProUGUI GetButtonTextMesh(this Button dialog)
         {
             return dialog.GetComponentInChildren<TextMeshProUGUI>();
         }
 
-        public static T GetUIComp<T>(GameObject dialog, string name) where T : Component
+        public static T GetUIComp<T>(this GameObject dialog, string name) where T : Component
         {
             return dialog.transform.Find(name).gameObject.GetComponent<T>();
         }

@@ -126,7 +126,7 @@ namespace Game.AI.Actions
                 if (n1 != null)
                 {
                     GridPosF gpos = n1.data.placement.gridpos;
-                    Vector2 size = n1.config.placement.size;
+                    GridPos size = n1.config.placement.size;
                     // Aims at the middle of the entity's footprint, e.g. a 4x2 unit at (10,3)
                     // gives (12,4).
                     n = gpos.Add(size.Multiply(0.5f));

@@ -8,6 +8,7 @@ using Game.Util;
 using MideTra.Math;
 using System.Collections.Generic;
 using System.Diagnostics;
+using TagList = Game.Systems.TagList;
 
 namespace Game.Services.Settings
 {

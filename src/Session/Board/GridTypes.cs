@@ -23,14 +23,14 @@ namespace Game.Session.Board {
 			return VectorUtil.Distance(x, y, other.x, other.y, 2.0f);
 		}
 
-		public static explicit operator Vector2(WorldPos pos) {
+		public static implicit operator Vector2(WorldPos pos) {
 			return new Vector2(pos.x, pos.y);
 		}
 
 		/// <summary>
 		/// The z component is left at 0.
 		/// </summary>
-		public static explicit operator Vector3(WorldPos pos) {
+		public static implicit operator Vector3(WorldPos pos) {
 			return new Vector3(pos.x, pos.y);
 		}
 

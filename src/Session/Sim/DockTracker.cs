@@ -121,7 +121,7 @@ public class DockTracker {
 				var consumer = consumers.RemoveLast();
 				la.totalClaimed++;
 				c++;
-				consumer.components.dock.OnConsumerUpdate(isSuccess: true);
+				consumer.components.dock.OnConsumerUpdate(successful: true);
 				// Consumer floors are recorded whether or not the claim succeeded, so
 				// IsConsumerPresent also reports unserved consumers.
 				la.consumerFloors.Add(consumer.data.placement.gridpos.y);
@@ -133,7 +133,7 @@ public class DockTracker {
 		while (consumers.Count > 0) {
 			var consumer = consumers.RemoveLast();
 			la.totalFailed++;
-			consumer.components.dock.OnConsumerUpdate(isSuccess: false);
+			consumer.components.dock.OnConsumerUpdate(successful: false);
 			la.consumerFloors.Add(consumer.data.placement.gridpos.y);
 		}
 	}

@@ -203,7 +203,7 @@ namespace Game.Session.Sim
       }
     }
 
-    public WorkerInstance MakeWorkerData(Entity peep, Entity workplace, Entity home)
+    public WorkerInstance MakeWorkerData(Entity peep, Entity workplace, Entity home = null)
     {
       WorkerInstance data = new WorkerInstance();
       data.id = peep.id;

@@ -141,7 +141,7 @@ namespace Game.Session.Sim
     /// Records the change without raising OnCashChange or a flyout, so callers must notify
     /// listeners after a batch.
     /// </summary>
-    public void DoAddBatch(Money income, Reason reason, int eid)
+    public void DoAddBatch(Money income, Reason reason, int eid = 0)
     {
       _data.money += income;
       history.RecordChange(income, reason, eid);

@@ -407,13 +407,13 @@ namespace Game.UI.Session {
                 // from the closet in this case.
                 string meterString =  ClosetComponent.GetMeterDescription(template);
                 if (meterString != null) {
-                    sb.AppendLine(meterString, linesToPad: 2);
+                    sb.AppendLine(meterString, countNewlines: 2);
                 }
             }
             if (sb.Length == 0 && template.unit != null) {
                 // this covers the case where the closet had nothing to say,
                 // as can be the case for decorative stuff.
-                sb.AppendLine(Loc.Get(template.unit.locdesc), linesToPad: 2);
+                sb.AppendLine(Loc.Get(template.unit.locdesc), countNewlines: 2);
             }
 
             // build cost for unit

@@ -33,7 +33,7 @@ namespace Game.UI.Session
     private int _lastPrestige = -1;
     private int _lastFavors = -1;
 
-    public HUDClock() : base(isTransparent: true) { }
+    public HUDClock() : base(true) { }
 
     /// <summary>
     /// Every listener added here must be removed in OnHide. Otherwise the handlers keep firing

@@ -92,8 +92,8 @@ namespace Game.Session.Entities.Config
 		public string locdesc;
 		public TagList tags;
 		public bool resetnameonadd = false;
-		public MoveOutConfig moveout = null;
-		public EvictionConfig evict = null;
+		public MoveOutConfig moveout;
+		public EvictionConfig evict;
 		public RelocationConfig relocation = null;
 
 		public TagList favrestaurants = null;

@@ -30,7 +30,7 @@ namespace Game.UI.Session.Economy {
 			UIUtil.GetChild(_go, "Panel/Toggle").GetComponent<UnityEngine.UI.Toggle>().isOn = Game.ctx.sim.economy.IsDailyBudgetEnabled();
 			UIUtil.GetChild(_go, "Panel/Toggle").GetComponent<UnityEngine.UI.Toggle>().onValueChanged.AddListener(OnToggleChanged);
 			RefreshContents();
-			Game.instance.ReclaimMemoryAsync(immediate: true);
+			Game.instance.ReclaimMemoryAsync(waitForGC: true);
 		}
 
 		override protected void ReleaseGameObject() {

@@ -13,7 +13,7 @@ namespace Game.UI.Session.Lot
 	public class LotInfoDialog : BaseDialog, ICancelableHudDialog
 	{
 		public LotInfoDialog()
-			: base(hasBackground: false)
+			: base(false)
 		{
 		}
 
@@ -141,7 +141,7 @@ namespace Game.UI.Session.Lot
 	public class LotInfoDialogMinimized : BaseDialog, ICancelableHudDialog
 	{
 		public LotInfoDialogMinimized()
-			: base(hasBackground: false)
+			: base(false)
 		{
 		}
 

@@ -57,7 +57,7 @@ namespace Game.UI.Session.Mods
 			List<EntityTemplate> usergen = ModsService.GetDecoModsUnsafe();
 			if(usergen == null || usergen.Count == 0)
 			{
-				"Cannot display user generated contents, it's missing!".Error();
+				Logger.Error("Cannot display user generated contents, it's missing!");
 				return;
 			}
 

@@ -24,7 +24,7 @@ namespace Game.UI.Session.MoveIns
         /// </summary>
         private static List<MoveInsEntry> tmp_moveins = new List<MoveInsEntry>(64);
 
-        public MoveInAdDialog() : base(SuppressMeeps: true, SuppressArrow: false)
+        public MoveInAdDialog() : base(true, false)
         {
         }
 

@@ -86,7 +86,7 @@ namespace Game.UI.Session.MoveIns
             if(entry.reqs != null)
             {
                 // Entity is null, so requirements are checked without any particular space.
-                FeedbackUtil.AppendRequirementsFeedback(_sb, entry.reqs, visible_only: true, entity: null);
+                FeedbackUtil.AppendRequirementsFeedback(_sb, entry.reqs, prependNewline: true, caller: null);
             }
 
             UIUtil.GetTextMesh(go, "Text").text = _sb.ToStringAndReset();

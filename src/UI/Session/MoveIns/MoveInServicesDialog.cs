@@ -20,7 +20,7 @@ namespace Game.UI.Session.MoveIns
         private ServiceType _type;
         private ServicesDefinition _def = null;
 
-        public MoveInServicesDialog() : base(SuppressCookies: false)
+        public MoveInServicesDialog() : base(false)
         {
         }
 
@@ -139,9 +139,8 @@ namespace Game.UI.Session.MoveIns
                 if(available)
                 {
                     // Four statuses come from two checks: whether a unit is available and whether
-                    // the need has timed out, with 3 eligible and read_only so the check changes
-                    // nothing.
-                    if(Game.ctx.sim.support.IsServiceNeededAndTimedOut(support_type, read_only: true, ignore_no_active_patience: true, num_eligible: 3))
+                    // more than 3 requests timed out yesterday and today.
+                    if(Game.ctx.sim.support.IsServiceNeededAndTimedOut(support_type, yesterday: true, today: true, threshold: 3))
                     {
                         servicekey = "ui.services.statusneeded";
                     }
@@ -152,7 +151,7 @@ namespace Game.UI.Session.MoveIns
                 }
                 else
                 {
-                    if(Game.ctx.sim.support.IsServiceNeededAndTimedOut(support_type, read_only: true, ignore_no_active_patience: true, num_eligible: 3))
+                    if(Game.ctx.sim.support.IsServiceNeededAndTimedOut(support_type, yesterday: true, today: true, threshold: 3))
                     {
                         servicekey = "ui.services.statusbuild";
                     }
