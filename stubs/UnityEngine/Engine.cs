@@ -184,11 +184,21 @@ namespace UnityEngine
                 if (go.GetComponent(req.m_Type0) == null)
                     AddComponent(go, req.m_Type0, sync);
             var comp = (Component)Activator.CreateInstance(type, true);
+            InitCollections(comp);
             comp._gameObject = go;
             go._components.Add(comp);
             if (sync && comp is MonoBehaviour mb)
                 Sync(mb);
             return comp;
+        }
+
+        // As Unity's serializer does, a new component's serialized lists and arrays start empty.
+        static void InitCollections(Component comp)
+        {
+            for (var t = comp.GetType(); t != null && t != typeof(Component); t = t.BaseType)
+                foreach (var f in t.GetFields(Members))
+                    if (IsSerialized(f) && f.GetValue(comp) == null && (f.FieldType.IsArray || typeof(IList).IsAssignableFrom(f.FieldType)))
+                        f.SetValue(comp, f.FieldType.IsArray ? Array.CreateInstance(f.FieldType.GetElementType(), 0) : Activator.CreateInstance(f.FieldType));
         }
 
         static MethodInfo[] Messages(Type type)
