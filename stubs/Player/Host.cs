@@ -86,12 +86,33 @@ namespace Player
 
         static GameObject Canvas => GameObject.FindGameObjectWithTag("MainCanvas");
 
-        // An object under the canvas by hierarchy path; a part also matches a name without its
+        // An object under the canvas by hierarchy path, from the canvas or else from the nearest
+        // object under it (so a dialog's own paths work); a part also matches a name without its
         // "(Clone)" suffix, and active objects are preferred.
         public static GameObject Find(string path)
         {
-            var t = Canvas?.transform;
-            foreach (var part in path.Split('/', StringSplitOptions.RemoveEmptyEntries))
+            var canvas = Canvas?.transform;
+            var parts = path.Split('/', StringSplitOptions.RemoveEmptyEntries);
+            var roots = new System.Collections.Generic.Queue<Transform>();
+            GameObject inactive = null;
+            if (canvas != null && parts.Length > 0)
+                roots.Enqueue(canvas);
+            while (roots.Count > 0)
+            {
+                var root = roots.Dequeue();
+                var t = FindFrom(root, parts);
+                if (t != null && t.gameObject.activeInHierarchy)
+                    return t.gameObject;
+                inactive ??= t?.gameObject;
+                foreach (Transform child in root)
+                    roots.Enqueue(child);
+            }
+            return inactive;
+        }
+
+        static Transform FindFrom(Transform t, string[] parts)
+        {
+            foreach (var part in parts)
             {
                 Transform found = null;
                 foreach (Transform child in t)
@@ -101,7 +122,7 @@ namespace Player
                 if (t == null)
                     break;
             }
-            return t != null && t != Canvas?.transform ? t.gameObject : null;
+            return t;
         }
 
         static GameObject Require(string path)
@@ -120,10 +141,13 @@ namespace Player
                 throw new ArgumentException("nothing to click at " + path);
         }
 
+        // The path is the longest leading part that names an object (paths may hold spaces).
         static (string path, string rest) Split(string arg)
         {
-            int sp = arg.IndexOf(' ');
-            return sp < 0 ? (arg, "") : (arg.Substring(0, sp), arg.Substring(sp + 1));
+            for (int sp = arg.LastIndexOf(' '); sp > 0; sp = arg.LastIndexOf(' ', sp - 1))
+                if (Find(arg.Substring(0, sp)) != null)
+                    return (arg.Substring(0, sp), arg.Substring(sp + 1));
+            return (arg, "");
         }
 
         static void Type(string arg)
@@ -139,11 +163,13 @@ namespace Player
         {
             var (path, text) = Split(arg);
             var go = Require(path);
-            if (go.GetComponent<Slider>() is Slider slider)
+            // GetComponents, as GetComponent would add a missing one to a placeholder.
+            var comps = go.GetComponents<Component>();
+            if (Array.Find(comps, c => c is Slider) is Slider slider)
                 slider.value = Number(text);
-            else if (go.GetComponent<Scrollbar>() is Scrollbar bar)
+            else if (Array.Find(comps, c => c is Scrollbar) is Scrollbar bar)
                 bar.value = Number(text);
-            else if (go.GetComponent<Dropdown>() is Dropdown dropdown)
+            else if (Array.Find(comps, c => c is Dropdown) is Dropdown dropdown)
                 dropdown.value = (int)Number(text);
             else
                 throw new ArgumentException("no slider at " + path);

@@ -45,12 +45,17 @@ namespace Player
                 var child = new GameObject(name);
                 child.transform.SetParent(fx.transform, false);
                 var source = child.AddComponent<AudioSource>();
-                Add(child, name == "CharacterFX" ? "CharacterEffects" : "UIEffects");
+                Add(child, "UIEffects");
+                if (name == "CharacterFX")
+                    Add(child, "CharacterEffects");
                 mixer?.GetType().GetField(name)?.SetValue(mixer, source);
             }
 
             var audio = new GameObject("Audio");
             new GameObject("Effects").transform.SetParent(audio.transform, false);
+
+            // The game adds its layout pieces itself; a child without one is no layout piece.
+            Engine.scriptsNotOnPrefabs.Add("LayoutSubsprite");
 
             // Added last, as it starts the game, once the scene is there.
             Add(new GameObject("Game"), "Game");

@@ -112,8 +112,16 @@ namespace UnityEngine
             foreach (var c in _components)
                 if (!c._destroyed && type.IsInstanceOfType(c))
                     return c;
-            if (_placeholder && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract)
-                return AddComponent(type);
+            if (_placeholder && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && !Engine.scriptsNotOnPrefabs.Contains(type.Name))
+            {
+                // A placeholder's mesh is a quad and its renderer has a blank material.
+                var added = AddComponent(type);
+                if (added is MeshFilter mf)
+                    mf.mesh = Mesh.Quad();
+                else if (added is Renderer r)
+                    r.sharedMaterial = new Material((Shader)null);
+                return added;
+            }
             return null;
         }
 
@@ -476,7 +484,13 @@ namespace UnityEngine
             switch (file == null ? ".prefab" : System.IO.Path.GetExtension(file).ToLowerInvariant())
             {
                 case ".prefab":
-                    return new GameObject(name, false, true) { _placeholder = true };
+                    // A prefab file lists the child paths the placeholder has from the start, one a line.
+                    var prefab = new GameObject(name, false, true) { _placeholder = true };
+                    if (file != null)
+                        foreach (var line in System.IO.File.ReadAllLines(file))
+                            if (line.Trim().Length > 0)
+                                prefab.transform.Find(line.Trim());
+                    return prefab;
                 case ".mat":
                     return new Material((Shader)null) { name = name };
                 case ".png":

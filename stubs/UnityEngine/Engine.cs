@@ -29,6 +29,8 @@ namespace UnityEngine
         public static readonly List<Exception> errors = new List<Exception>();
         // Set by Application.Quit; the host ends its loop.
         public static bool quitRequested;
+        // Names of the game's scripts that no prefab carries, so a placeholder never makes one up.
+        public static readonly HashSet<string> scriptsNotOnPrefabs = new HashSet<string>();
 
         public static IReadOnlyList<GameObject> sceneObjects => s_objects;
 

@@ -355,7 +355,9 @@ namespace UnityEngine.UI
         [SerializeField] bool m_RaycastTarget = true;
 
         public virtual Color color { get => m_Color; set => m_Color = value; }
-        public virtual Material material { get => m_Material; set => m_Material = value; }
+        // With none set, the graphic uses the default material that all graphics share.
+        public virtual Material material { get => m_Material != null ? m_Material : s_defaultMaterial ??= new Material((Shader)null); set => m_Material = value; }
+        static Material s_defaultMaterial;
         public bool raycastTarget { get => m_RaycastTarget; set => m_RaycastTarget = value; }
         public RectTransform rectTransform => transform as RectTransform;
 

@@ -66,14 +66,14 @@ namespace Game.Tests
             Assert.NotNull(office.data.placement);
             Assert.Null(office.components.peep);
 
-            // Ids go on from the highest one in use, and backdrop pieces made with id 0 are never
-            // registered.
+            // Backdrop pieces are made with id 0 and never registered.
             var piece = ctx.entityman.CreateByName("backdrop-cloud-small", 0);
             Assert.Null(ctx.entityman.Find(0));
             Assert.DoesNotContain(piece, ctx.entityman.GetAllEntities());
             Assert.Null(ctx.entityman.CreateByName("no-such-template"));
 
-            var saved = ctx.entityman.Save();
+            // Saved as a save file holds it, and made again with its id; new ids go on past it.
+            var saved = MideTra.SION.SION.Parse(MideTra.SION.SION.Print(ctx.entityman.Save())) as System.Collections.Hashtable;
             ctx.board.DestroyEntity(office, false, "test");
             Assert.Null(ctx.entityman.Find(office.id));
             Assert.Null(ctx.board.grid.FindEntityOrNull(pos));

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Game.Services;
-using Game.Services.Filesystem;
 using Game.Session.Assets;
 using Game.Session.Entities.Components;
 using Game.Session.Entities.Config;
@@ -313,6 +312,9 @@ namespace Game.Session.Entities
                 component.OnBeforeDestroyed();
             }
 
+            // Deactivated at once, so its components get no more updates in the frame before the
+            // object goes.
+            entity.go.SetActive(false);
             UnityEngine.Object.Destroy(entity.go);
             entity.go = null;
             entity.events = null;
