@@ -13,7 +13,8 @@ namespace Player
         {
             var input = args.Length > 0 ? new StreamReader(args[0]) : Console.In;
             Scene.Build();
-            Console.Write(Host.RunFrames(1));
+            // A second of frames, so the game has started before the first command.
+            Console.Write(Host.RunFrames(30));
             string line;
             while (!Engine.quitRequested && (line = input.ReadLine()) != null)
                 Console.Write(Host.Execute(line));

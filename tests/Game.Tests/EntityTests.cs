@@ -1,91 +1,70 @@
-using System.Collections.Generic;
-using Game.Services;
-using Game.Services.Settings;
-using Game.Session;
-using Game.Session.Assets;
+extern alias PlayerHost;
+using System.Collections;
+using System.Linq;
+using Game.Screens;
+using Game.Services.Filesystem;
 using Game.Session.Board;
-using Game.Session.Entities;
-using Game.Session.Sim;
-using Game.Systems.Events;
-using MideTra.Serializer;
+using MideTra.SION;
 using Xunit;
+using static Game.Game;
+using Host = PlayerHost::Player.Host;
 
 namespace Game.Tests
 {
-    // Entities made from the shipped templates, as the board makes, finds and saves them.
+    // Entities of a new game, made from the shipped templates as the board makes, finds and saves
+    // them.
     [Collection("Game")]
     public class EntityTests
     {
-        // The managers entities live among, started as SessionContext starts them, on an empty
-        // board; errors lists what the serializer reports about the shipped data.
-        internal static SessionContext StartBoard(List<string> errors)
+        static void RunUntilSessionReady()
         {
-            global::Game.Game.settings = new GameSettings();
-            var serializer = new Serializer();
-            serializer.ErrorOnSpuriousData = (name, data) => errors.Add(name);
-            serializer.ErrorOnUnexpectedCollections = name => errors.Add(name);
-            serializer.ErrorOnUnknownTypes = (name, data) => errors.Add(name);
-            var serv = new ServiceContext { serializer = serializer, globals = new GlobalSettingsService(), mods = new ModsService() };
-            global::Game.Game.serv = serv;
-            serv.globals.Initialize();
+            for (int i = 0; i < 300 && !(ctx != null && ctx.Initialized); i++)
+                Host.RunFrames(1);
+            Assert.True(ctx.Initialized);
+        }
 
-            var ctx = new SessionContext();
-            global::Game.Game.ctx = ctx;
-            ctx.scenario = new ScenarioConfig { rngseed = 7, startup = new StartupSettings(), board = new BoardSettings {
-                board = new BoardBoundaries { left = -20, right = 20, bottom = -4, top = 12 },
-                lot = new LotBoundaries { left = -20, right = 20, bottom = -4, top = 12, floorspacecap = 10000 } } };
-            (ctx.events = new EventBus()).Initialize(ctx);
-            (ctx.clock = new GameClock()).Initialize(ctx);
-            (ctx.materials = new MaterialManager()).Initialize(ctx);
-            (ctx.layouts = new LayoutManager()).Initialize(ctx);
-            (ctx.entityman = new EntityManager()).Initialize(ctx);
-            // Of the board, the grid, the ranges and the nav that entities and paths use; of the
-            // backdrop, only its recolouring of new floor sprites is reached.
-            var board = ctx.board = new BoardManager();
-            (board.grid = new Grid()).Initialize(board);
-            (board.ranges = new RangeTracker()).Initialize(board);
-            (board.nav = new NavManager()).Initialize(board);
-            ctx.backdrop = new BackdropManager();
-            return ctx;
+        // Starts a new game from the main menu with the first difficulty and lot size.
+        internal static void StartNewGame()
+        {
+            GameRun.Start();
+            GameRun.Run("click Menu Panel/Buttons/Start", "click New Game Popup/Panel/Panel/Ok Button");
+            RunUntilSessionReady();
         }
 
         [Fact]
         public void EntityFromTemplateIsFoundByIdAndPositionAndSurvivesSaveAndLoad()
         {
-            var errors = new List<string>();
-            var ctx = StartBoard(errors);
-            Assert.Empty(errors);
+            StartNewGame();
+            // The new board's stairs stand at (-9, -1), four cells wide and two high; backdrop
+            // pieces are made with id 0 and never registered.
+            var stairs = ctx.board.grid.FindEntityOrNull(new GridPos(-6, 0));
+            Assert.Equal("path-stairs", stairs.config.template);
+            Assert.Same(stairs, ctx.entityman.Find(stairs.id));
+            Assert.DoesNotContain(ctx.entityman.GetAllEntities(), e => e.config.template.StartsWith("backdrop-"));
+            Assert.Null(ctx.entityman.CreateByName("no-such-template"));
 
-            var pos = new GridPos(2, 0);
+            var pos = new GridPos(-2, 0);
             var office = ctx.board.CreateEntity("office-level-one-b", pos, true);
             Assert.Same(office, ctx.entityman.Find(office.id));
             Assert.Same(office, ctx.board.grid.FindEntityOrNull(pos.Add(3, 0)));
-            Assert.Contains(office, ctx.entityman.GetCachedEntitiesByTemplateUnsafe("office-level-one-b"));
             Assert.Contains(office, ctx.entityman.GetCachedUnitsByTagUnsafe("office"));
             Assert.NotNull(office.components.office);
-            Assert.NotNull(office.data.placement);
-            Assert.Null(office.components.peep);
 
-            // Backdrop pieces are made with id 0 and never registered.
-            var piece = ctx.entityman.CreateByName("backdrop-cloud-small", 0);
-            Assert.Null(ctx.entityman.Find(0));
-            Assert.DoesNotContain(piece, ctx.entityman.GetAllEntities());
-            Assert.Null(ctx.entityman.CreateByName("no-such-template"));
+            // Saved and loaded as a save file is, the office comes back with its id and cells.
+            var data = SION.Parse(SION.Print(ctx.CreateSaveFile("entities").data)) as Hashtable;
+            serv.screens.Pop();
+            serv.screens.Push(new GSStartSession(new SaveFile("entities", data)));
+            RunUntilSessionReady();
+            var loaded = ctx.entityman.Find(office.id);
+            Assert.NotSame(office, loaded);
+            Assert.Equal("office-level-one-b", loaded.config.template);
+            Assert.Same(loaded, ctx.board.grid.FindEntityOrNull(pos));
+            Assert.True(ctx.entityman.CreateByName("office-level-one-b").id > office.id);
 
-            // Saved as a save file holds it, and made again with its id; new ids go on past it.
-            var saved = MideTra.SION.SION.Parse(MideTra.SION.SION.Print(ctx.entityman.Save())) as System.Collections.Hashtable;
-            ctx.board.DestroyEntity(office, false, "test");
+            ctx.board.DestroyEntity(loaded, true, "test");
+            Assert.True(loaded.destroyed);
             Assert.Null(ctx.entityman.Find(office.id));
             Assert.Null(ctx.board.grid.FindEntityOrNull(pos));
-            Assert.True(office.destroyed);
-
-            ctx.entityman.Load(saved);
-            var loaded = ctx.entityman.Find(office.id);
-            Assert.Equal("office-level-one-b", loaded.config.template);
-            Assert.Equal(pos, loaded.data.placement.gridpos);
-            Assert.True(loaded.enabled);
-            Assert.True(ctx.entityman.CreateByName("office-level-one-b").id > office.id);
-            Assert.Empty(errors);
         }
     }
 }

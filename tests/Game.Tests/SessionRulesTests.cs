@@ -15,8 +15,15 @@ namespace Game.Tests
 {
     // Rules of the session simulation: money, goals, prestige and random events.
     [Collection("Game")]
-    public class SessionRulesTests
+    public class SessionRulesTests : System.IDisposable
     {
+        // The session is static: the tests that start the game after these find none.
+        public void Dispose()
+        {
+            global::Game.Game.ctx = null;
+            global::Game.Game.serv = null;
+        }
+
         // The session pieces these rules use, started as SessionContext and SimManager start them,
         // under the shipped global settings.
         static SessionContext StartSession(bool randomevents, System.Action<GlobalSettings> tune = null)
