@@ -230,7 +230,8 @@ namespace UnityEngine
         }
 
         public byte[] EncodeToPNG() => ImageCodec.EncodePng(this);
-        public byte[] EncodeToJPG(int quality) => ImageCodec.EncodeJpg(this, quality);
+        // No job reaches a JPEG: screenshot sharing is not there.
+        public byte[] EncodeToJPG(int quality) => throw new NotSupportedException("JPEG encoding is not in the engine stand-in");
 
         // Decodes PNG bytes and resizes the texture to the image.
         public bool LoadImage(byte[] data) => ImageCodec.Decode(this, data);
@@ -451,7 +452,6 @@ namespace UnityEngine
             return pa <= pb && pa <= pc ? a : pb <= pc ? b : c;
         }
 
-        internal static byte[] EncodeJpg(Texture2D tex, int quality) => Jpeg.Encode(tex, quality);
     }
 }
 

@@ -18,6 +18,8 @@ namespace Game.Tests
         public static string Start(string data = null)
         {
             Environment.SetEnvironmentVariable("GAME_DATA_PATH", data ?? NewDataFolder());
+            // A fresh program has no session; tests that build one by hand leave theirs behind.
+            global::Game.Game.ctx = null;
             PlayerHost::Player.Scene.Build();
             return PlayerHost::Player.Host.RunFrames(5);
         }
