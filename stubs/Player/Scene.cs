@@ -54,8 +54,9 @@ namespace Player
             var audio = new GameObject("Audio");
             new GameObject("Effects").transform.SetParent(audio.transform, false);
 
-            // The game adds its layout pieces itself; a child without one is no layout piece.
-            Engine.scriptsNotOnPrefabs.Add("LayoutSubsprite");
+            // The game adds its layout pieces and its list entries' contexts itself; a child
+            // without one is no such piece or entry.
+            Engine.scriptsNotOnPrefabs.UnionWith(new[] { "LayoutSubsprite", "QuestEntryContext", "GoldenAgeButtonContext" });
 
             // Added last, as it starts the game, once the scene is there.
             Add(new GameObject("Game"), "Game");

@@ -448,8 +448,9 @@ namespace UnityEngine
         public override string ToString() => text;
     }
 
-    // Loads files from the Resources folder beside the program: .mat as a Material, .png/.jpg as a
-    // Texture2D, .prefab or no file as a blank placeholder prefab, anything else as a TextAsset.
+    // Loads files from the Resources folder beside the program: .mat as a Material on a blank texture
+    // (the art is not shipped), .png/.jpg as a Texture2D, .prefab or no file as a blank placeholder
+    // prefab, anything else as a TextAsset.
     public static class Resources
     {
         static readonly Dictionary<string, Object> s_cache = new Dictionary<string, Object>();
@@ -492,7 +493,7 @@ namespace UnityEngine
                                 prefab.transform.Find(line.Trim());
                     return prefab;
                 case ".mat":
-                    return new Material((Shader)null) { name = name };
+                    return new Material((Shader)null) { name = name, mainTexture = new Texture2D(1, 1) };
                 case ".png":
                 case ".jpg":
                     var tex = new Texture2D(2, 2) { name = name };

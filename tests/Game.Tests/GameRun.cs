@@ -18,8 +18,10 @@ namespace Game.Tests
         public static string Start(string data = null)
         {
             Environment.SetEnvironmentVariable("GAME_DATA_PATH", data ?? NewDataFolder());
-            // A fresh program has no session; tests that build one by hand leave theirs behind.
+            // A fresh program has no session; tests that build one by hand, or start a game and don't
+            // quit it, leave theirs behind, with the build ribbon's button states.
             global::Game.Game.ctx = null;
+            global::Game.UI.Session.HUD.BuildButtonState.ClearConfigs();
             PlayerHost::Player.Scene.Build();
             return PlayerHost::Player.Host.RunFrames(5);
         }

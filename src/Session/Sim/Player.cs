@@ -192,9 +192,10 @@ namespace Game.Session.Sim
       Xorshift rng;
       if (!_data.rngs.TryGetValue(id, out rng))
       {
-        // Each generator's seed mixes the scenario seed with the id's hash. Once created, the
-        // generator is stored and saved, so its sequence continues across loads.
-        uint seed = Game.ctx.scenario.rngseed ^ (uint)id.GetHashCode();
+        // Each generator's seed mixes the scenario seed with the id's FNV-1a hash, which unlike
+        // string.GetHashCode on .NET is the same in every run. Once created, the generator is
+        // stored and saved, so its sequence continues across loads.
+        uint seed = Game.ctx.scenario.rngseed ^ System.Linq.Enumerable.Aggregate(id, 2166136261u, (h, c) => (h ^ c) * 16777619u);
         rng = new Xorshift();
         rng.Init(seed);
         _data.rngs[id] = rng;
