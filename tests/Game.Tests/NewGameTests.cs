@@ -89,6 +89,23 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void HudLoansTakesALoanAndRepaysItInFull()
+        {
+            StartNewGame();
+            var player = ctx.sim.player;
+            int cash = (int)player.cash;
+            const string card = "Loans Dialog/Panel/Scroll View/Contents/Loan Card/Accept Button";
+            GameRun.Run("click Clock/LoanButton", "click " + card);
+            Assert.Equal(cash + 25000, (int)player.cash);
+            Assert.Single(ctx.sim.economy.GetActiveLoansUnsafe());
+
+            // The same button now repays, after asking, what is still owed: 10 days of 2,750.
+            GameRun.Run("click " + card, "click Ok Cancel Popup/Panel/Ok Button");
+            Assert.Equal(cash + 25000 - 27500, (int)player.cash);
+            Assert.Empty(ctx.sim.economy.GetActiveLoansUnsafe());
+        }
+
+        [Fact]
         public void StartupLevelLaysTwoFloorsAndPlacesTheFiveStartingPiecesBuilt()
         {
             StartNewGame();
