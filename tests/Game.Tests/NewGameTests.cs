@@ -103,6 +103,7 @@ namespace Game.Tests
             GameRun.Run("click " + card, "click Ok Cancel Popup/Panel/Ok Button");
             Assert.Equal(cash + 25000 - 27500, (int)player.cash);
             Assert.Empty(ctx.sim.economy.GetActiveLoansUnsafe());
+            Assert.Empty(Engine.errors);
         }
 
         [Fact]
