@@ -37,7 +37,6 @@ namespace Galaxy.Api
 	{
 		public enum FailureReason
 		{
-			FAILURE_REASON_UNDEFINED,
 		}
 
 		public abstract void OnAuthSuccess();

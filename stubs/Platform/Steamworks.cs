@@ -12,7 +12,6 @@ namespace Steamworks
 
 	public enum EResult
 	{
-		k_EResultOK,
 		k_EResultServiceUnavailable,
 	}
 

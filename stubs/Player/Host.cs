@@ -15,14 +15,7 @@ namespace Player
         static readonly StringWriter s_log = new StringWriter();
 
         // Runs n frames and returns what they printed.
-        public static string RunFrames(int n)
-        {
-            return Capture(() =>
-            {
-                for (int i = 0; i < n && !Engine.quitRequested; i++)
-                    Engine.RunFrame();
-            });
-        }
+        public static string RunFrames(int n) => Capture(() => Frames(n));
 
         // Carries out one command line and returns what it printed.
         public static string Execute(string line)

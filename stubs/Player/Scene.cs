@@ -1,6 +1,4 @@
 // Stand-in for the Unity engine's scene: the objects the game finds by name, tag and component.
-using System;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -11,18 +9,18 @@ namespace Player
     public static class Scene
     {
         // Empties the engine and builds the scene; the object with the Game component starts the
-        // game on the first frame. Returns the canvas.
-        public static GameObject Build()
+        // game on the first frame.
+        public static void Build()
         {
             Engine.Reset();
 
             var cam = new GameObject("Main Camera") { tag = "MainCamera" };
             cam.transform.position = new Vector3(0, 0, -10);
-            cam.AddComponent<Camera>().orthographic = true;
+            cam.AddComponent<Camera>();
             Add(cam, "CameraCallback");
 
             var shot = new GameObject("Screenshot Camera");
-            shot.AddComponent<Camera>().orthographic = true;
+            shot.AddComponent<Camera>();
             Add(shot, "FullsizeScreenshot");
 
             // A screen-space canvas: its world units are screen pixels.
@@ -60,22 +58,12 @@ namespace Player
 
             // Added last, as it starts the game, once the scene is there.
             Add(new GameObject("Game"), "Game");
-            return canvas;
-        }
-
-        static System.Reflection.Assembly Game
-        {
-            get
-            {
-                try { return System.Reflection.Assembly.Load("Game"); }
-                catch (IOException) { return null; }
-            }
         }
 
         // Adds the game's component of that class name, when the game has it.
         static Component Add(GameObject go, string typeName)
         {
-            var type = Game?.GetTypes().FirstOrDefault(t => t.Name == typeName && typeof(Component).IsAssignableFrom(t));
+            var type = System.Reflection.Assembly.Load("Game").GetTypes().FirstOrDefault(t => t.Name == typeName && typeof(Component).IsAssignableFrom(t));
             if (type == null)
             {
                 Debug.LogWarning("Scene: the game has no component " + typeName);

@@ -14,8 +14,6 @@ namespace UnityEngine
 
         public virtual string name { get => _name; set => _name = value ?? ""; }
 
-        public int GetInstanceID() => _id;
-
         // Destroyed objects, and components made with new rather than AddComponent, count as null.
         internal static bool IsNull(Object o) => o is null || o._destroyed || (o is Component c && c._gameObject == null);
 
@@ -48,9 +46,6 @@ namespace UnityEngine
 
         public static Object Instantiate(Object original) => Engine.Instantiate(original, null, false);
         public static Object Instantiate(Object original, Transform parent) => Engine.Instantiate(original, parent, false);
-        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) => Engine.Instantiate(original, parent, instantiateInWorldSpace);
-        public static T Instantiate<T>(T original) where T : Object => (T)Engine.Instantiate(original, null, false);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Engine.Instantiate(original, parent, false);
 
         // Clones a plain asset (material, texture ...); game objects and components go through Engine.Instantiate.
         internal virtual Object CloneAsset()
@@ -92,7 +87,6 @@ namespace UnityEngine
         public Transform transform => (Transform)_components[0];
         public GameObject gameObject => this;
         public string tag { get => _tag; set => _tag = value; }
-        public int layer { get; set; }
         public bool activeSelf => _activeSelf;
         public bool activeInHierarchy => _activeSelf && _inScene && (transform._parent == null || transform._parent.gameObject.activeInHierarchy);
 
@@ -119,7 +113,7 @@ namespace UnityEngine
                 if (added is MeshFilter mf)
                     mf.mesh = Mesh.Quad();
                 else if (added is Renderer r)
-                    r.sharedMaterial = new Material((Shader)null);
+                    r.sharedMaterial = new Material();
                 return added;
             }
             return null;
@@ -159,7 +153,6 @@ namespace UnityEngine
             return default;
         }
 
-        public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive)
         {
             var list = new List<T>();
@@ -206,17 +199,12 @@ namespace UnityEngine
 
         public GameObject gameObject => _gameObject;
         public Transform transform => _gameObject.transform;
-        public string tag { get => _gameObject.tag; set => _gameObject.tag = value; }
         public override string name { get => _gameObject.name; set => _gameObject.name = value; }
 
         public T GetComponent<T>() => _gameObject.GetComponent<T>();
-        public Component GetComponent(Type type) => _gameObject.GetComponent(type);
         public T[] GetComponents<T>() => _gameObject.GetComponents<T>();
         public T GetComponentInChildren<T>() => _gameObject.GetComponentInChildren<T>();
-        public T GetComponentInChildren<T>(bool includeInactive) => _gameObject.GetComponentInChildren<T>(includeInactive);
-        public T[] GetComponentsInChildren<T>() => _gameObject.GetComponentsInChildren<T>();
         public T[] GetComponentsInChildren<T>(bool includeInactive) => _gameObject.GetComponentsInChildren<T>(includeInactive);
-        public T GetComponentInParent<T>() => _gameObject.GetComponentInParent<T>();
     }
 
     public class Behaviour : Component
@@ -250,13 +238,11 @@ namespace UnityEngine
         public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
         public void StopAllCoroutines() => Engine.StopCoroutines(this);
         public void Invoke(string methodName, float time) => Engine.Invoke(this, methodName, time);
-        public static void print(object message) => Debug.Log(message);
     }
 
     public class ScriptableObject : Object
     {
         public static ScriptableObject CreateInstance(Type type) => (ScriptableObject)Activator.CreateInstance(type, true);
-        public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
     }
 
     public class Transform : Component, IEnumerable
@@ -284,8 +270,6 @@ namespace UnityEngine
         }
 
         public Vector3 lossyScale => _parent == null ? _localScale : Vector3.Scale(_parent.lossyScale, _localScale);
-        public Vector3 right => rotation * Vector3.right;
-        public Vector3 up => rotation * Vector3.up;
 
         public Vector3 TransformPoint(Vector3 p)
         {
@@ -304,7 +288,6 @@ namespace UnityEngine
         static float Div(float a, float b) => b == 0 ? 0 : a / b;
 
         public Transform parent { get => _parent; set => SetParent(value); }
-        public Transform root => _parent == null ? this : _parent.root;
         public int childCount => _children.Count;
         public Transform GetChild(int index) => _children[index];
 
@@ -388,13 +371,10 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Field)]
     public sealed class SerializeField : Attribute { }
 
-    public abstract class PropertyAttribute : Attribute { }
-
     [AttributeUsage(AttributeTargets.Field)]
-    public class HeaderAttribute : PropertyAttribute
+    public class HeaderAttribute : Attribute
     {
-        public readonly string header;
-        public HeaderAttribute(string header) { this.header = header; }
+        public HeaderAttribute(string header) { }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
@@ -414,14 +394,6 @@ namespace UnityEngine
 
     public sealed class WaitForEndOfFrame : YieldInstruction { }
 
-    public abstract class CustomYieldInstruction : IEnumerator
-    {
-        public abstract bool keepWaiting { get; }
-        public object Current => null;
-        public bool MoveNext() => keepWaiting;
-        public void Reset() { }
-    }
-
     public sealed class Coroutine : YieldInstruction
     {
         internal MonoBehaviour _owner;
@@ -432,16 +404,11 @@ namespace UnityEngine
         internal Coroutine _waitFor;
     }
 
-    public class AsyncOperation : YieldInstruction
-    {
-        public bool isDone => true;
-        public float progress => 1f;
-    }
+    public class AsyncOperation : YieldInstruction { }
 
     public class TextAsset : Object
     {
         readonly byte[] _bytes;
-        public TextAsset(string text) { _bytes = System.Text.Encoding.UTF8.GetBytes(text ?? ""); }
         internal TextAsset(byte[] bytes) { _bytes = bytes; }
         public string text => System.Text.Encoding.UTF8.GetString(_bytes);
         public byte[] bytes => _bytes;
@@ -449,8 +416,8 @@ namespace UnityEngine
     }
 
     // Loads files from the Resources folder beside the program: .mat as a Material on a blank texture
-    // (the art is not shipped), .png/.jpg as a Texture2D, .prefab or no file as a blank placeholder
-    // prefab, anything else as a TextAsset.
+    // (the art is not shipped), .prefab or no file as a blank placeholder prefab, anything else as a
+    // TextAsset.
     public static class Resources
     {
         static readonly Dictionary<string, Object> s_cache = new Dictionary<string, Object>();
@@ -465,8 +432,6 @@ namespace UnityEngine
             s_cache[path] = obj;
             return obj;
         }
-
-        public static T Load<T>(string path) where T : Object => Load(path) as T;
 
         public static AsyncOperation UnloadUnusedAssets() => new AsyncOperation();
 
@@ -493,12 +458,7 @@ namespace UnityEngine
                                 prefab.transform.Find(line.Trim());
                     return prefab;
                 case ".mat":
-                    return new Material((Shader)null) { name = name, mainTexture = new Texture2D(1, 1) };
-                case ".png":
-                case ".jpg":
-                    var tex = new Texture2D(2, 2) { name = name };
-                    tex.LoadImage(System.IO.File.ReadAllBytes(file));
-                    return tex;
+                    return new Material() { name = name, mainTexture = new Texture2D(1, 1) };
                 default:
                     return new TextAsset(System.IO.File.ReadAllBytes(file)) { name = name };
             }

@@ -89,7 +89,6 @@ namespace UnityEngine
         // applies at once, buttons, keys and scrolling at the start of the next frame.
         public static void SetMousePosition(float x, float y) => Input.SetMousePosition(x, y);
         public static void SetMouseButton(int button, bool down) => Input.SetKey(KeyCode.Mouse0 + button, down);
-        public static void SetKey(KeyCode key, bool down) => Input.SetKey(key, down);
         // Down for the next frame, released the frame after.
         public static void PressKey(KeyCode key) => Input.PressKey(key);
         public static void Scroll(float delta) => Input.Scroll(delta);
@@ -147,16 +146,6 @@ namespace UnityEngine
             foreach (var go in s_objects)
                 if (!go._destroyed && go.tag == tag && go.activeInHierarchy)
                     return go;
-            return null;
-        }
-
-        internal static T FindObjectOfType<T>() where T : Object
-        {
-            foreach (var go in s_objects)
-                if (!go._destroyed && go.activeInHierarchy)
-                    foreach (var c in go._components)
-                        if (!c._destroyed && c is T t)
-                            return t;
             return null;
         }
 
@@ -419,7 +408,7 @@ namespace UnityEngine
         {
             var go = new GameObject(src.name, false, src.transform is RectTransform)
             {
-                _activeSelf = src._activeSelf, _placeholder = src._placeholder, tag = src.tag, layer = src.layer
+                _activeSelf = src._activeSelf, _placeholder = src._placeholder, tag = src.tag
             };
             go.transform.CopyFrom(src.transform);
             map[src] = go;

@@ -7,7 +7,7 @@ namespace UnityEngine.Events
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
 
-    // Listeners added at run time; RemoveAllListeners removes only those.
+    // Listeners added at run time.
     public abstract class UnityEventBase
     {
         internal readonly List<Delegate> _listeners = new List<Delegate>();
@@ -25,7 +25,6 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => _listeners.Add(call);
-        public void RemoveListener(UnityAction call) => _listeners.Remove(call);
         public void Invoke() => Call(d => ((UnityAction)d)());
     }
 

@@ -3,7 +3,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-public enum LeanTweenType { notUsed, linear, easeOutQuad, easeInQuad, easeInOutQuad, easeInSine, easeOutSine, easeInOutSine }
+public enum LeanTweenType { linear, easeOutQuad, easeInOutQuad, easeInSine }
 
 public class LTDescr
 {
@@ -13,8 +13,6 @@ public class LTDescr
     internal Action<float> apply;
     internal Action onComplete;
     internal bool done;
-    static int s_nextId;
-    public int id { get; } = ++s_nextId;
 
     public LTDescr setEase(LeanTweenType easeType)
     {
@@ -33,11 +31,8 @@ public class LTDescr
         switch (ease)
         {
             case LeanTweenType.easeOutQuad: return 1f - (1f - t) * (1f - t);
-            case LeanTweenType.easeInQuad: return t * t;
             case LeanTweenType.easeInOutQuad: return t < 0.5f ? 2f * t * t : 1f - 2f * (1f - t) * (1f - t);
             case LeanTweenType.easeInSine: return 1f - (float)Math.Cos(t * Math.PI / 2);
-            case LeanTweenType.easeOutSine: return (float)Math.Sin(t * Math.PI / 2);
-            case LeanTweenType.easeInOutSine: return (float)(1 - Math.Cos(t * Math.PI)) / 2f;
             default: return t;
         }
     }

@@ -8,9 +8,7 @@ namespace UnityEngine
 {
     public sealed class Camera : Behaviour
     {
-        public bool orthographic { get; set; } = true;
         public float orthographicSize { get; set; } = 5f;
-        public Color backgroundColor { get; set; } = Color.black;
         public RenderTexture targetTexture { get; set; }
         public int pixelWidth => targetTexture != null ? targetTexture.width : Screen.width;
         public int pixelHeight => targetTexture != null ? targetTexture.height : Screen.height;
@@ -42,8 +40,8 @@ namespace UnityEngine
                                ((p.y - c.y) / (2f * orthographicSize) + 0.5f) * pixelHeight, p.z - c.z);
         }
 
-        // Nothing is drawn: the target texture is cleared to the background colour.
-        public void Render() => targetTexture?.Fill(backgroundColor);
+        // Nothing is drawn: the target texture is cleared to black.
+        public void Render() => targetTexture?.Fill(Color.black);
     }
 
     public class Renderer : Component
@@ -80,15 +78,11 @@ namespace UnityEngine
     public sealed class SpriteRenderer : Renderer
     {
         public Sprite sprite { get; set; }
-        public Color color { get; set; } = Color.white;
     }
 
     public sealed class Sprite : Object { }
 
-    public class Collider : Component
-    {
-        public bool enabled { get; set; } = true;
-    }
+    public class Collider : Component { }
 
     public class MeshCollider : Collider { }
 
@@ -99,48 +93,40 @@ namespace UnityEngine
 
     public sealed class Mesh : Object
     {
-        public Vector3[] vertices { get; set; } = new Vector3[0];
-        public int[] triangles { get; set; } = new int[0];
         public Vector2[] uv { get; set; } = new Vector2[0];
         public Vector2[] uv2 { get; set; } = new Vector2[0];
         public Color[] colors { get; set; } = new Color[0];
         public Vector4[] tangents { get; set; } = new Vector4[0];
 
-        // Unity's quad: vertex order (-.5,-.5), (.5,.5), (.5,-.5), (-.5,.5).
+        // Unity's quad: uv order (0,0), (1,1), (1,0), (0,1).
         internal static Mesh Quad() => new Mesh
         {
             name = "Quad",
-            vertices = new[] { new Vector3(-0.5f, -0.5f, 0), new Vector3(0.5f, 0.5f, 0), new Vector3(0.5f, -0.5f, 0), new Vector3(-0.5f, 0.5f, 0) },
             uv = new[] { new Vector2(0, 0), new Vector2(1, 1), new Vector2(1, 0), new Vector2(0, 1) },
-            triangles = new[] { 0, 1, 2, 1, 0, 3 },
         };
     }
 
-    public sealed class Shader : Object { }
-
     public class Material : Object
     {
-        public Material(Shader shader) { this.shader = shader; }
+        internal Material() { }
         public Material(Material source)
         {
             name = source.name;
-            shader = source.shader;
             color = source.color;
             mainTexture = source.mainTexture;
             mainTextureScale = source.mainTextureScale;
         }
 
-        public Shader shader { get; set; }
         public Color color { get; set; } = Color.white;
         public Texture mainTexture { get; set; }
         public Vector2 mainTextureScale { get; set; } = Vector2.one;
         public bool SetPass(int pass) => true;
     }
 
-    public enum FilterMode { Point, Bilinear, Trilinear }
+    public enum FilterMode { Bilinear }
     public enum TextureWrapMode { Repeat, Clamp }
-    public enum TextureFormat { ARGB32 = 5, RGB24 = 3, RGBA32 = 4 }
-    public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
+    public enum TextureFormat { ARGB32 = 5, RGBA32 = 4 }
+    public enum PrimitiveType { Quad }
 
     public class Texture : Object
     {
@@ -230,7 +216,6 @@ namespace UnityEngine
         }
 
         public byte[] EncodeToPNG() => ImageCodec.EncodePng(this);
-        // No job reaches a JPEG: screenshot sharing is not there.
         public byte[] EncodeToJPG(int quality) => throw new NotSupportedException("JPEG encoding is not in the engine stand-in");
 
         // Decodes PNG bytes and resizes the texture to the image.
@@ -293,12 +278,11 @@ namespace UnityEngine
         }
     }
 
-    public enum AudioDataLoadState { Unloaded, Loading, Loaded, Failed }
+    public enum AudioDataLoadState { Unloaded, Loaded }
 
     public sealed class AudioClip : Object
     {
         public AudioDataLoadState loadState { get; private set; } = AudioDataLoadState.Unloaded;
-        public float length => 0f;
         public bool LoadAudioData()
         {
             loadState = AudioDataLoadState.Loaded;
@@ -313,10 +297,9 @@ namespace UnityEngine
         public float panStereo { get; set; }
         public void Play() { }
         public void PlayOneShot(AudioClip clip) { }
-        public void PlayOneShot(AudioClip clip, float volumeScale) { }
     }
 
-    // PNG encode/decode (8-bit RGBA, zlib through System.IO.Compression) and a baseline JPEG encoder.
+    // PNG encode/decode (8-bit RGBA, zlib through System.IO.Compression).
     static class ImageCodec
     {
         static readonly byte[] Signature = { 137, 80, 78, 71, 13, 10, 26, 10 };
@@ -457,7 +440,7 @@ namespace UnityEngine
 
 namespace UnityEngine.Rendering
 {
-    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
-    public enum LightProbeUsage { Off, BlendProbes, UseProxyVolume = 4 }
-    public enum ReflectionProbeUsage { Off, BlendProbes, BlendProbesAndSkybox, Simple }
+    public enum ShadowCastingMode { Off }
+    public enum LightProbeUsage { Off }
+    public enum ReflectionProbeUsage { Off }
 }

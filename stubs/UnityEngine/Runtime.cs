@@ -7,9 +7,7 @@ namespace UnityEngine
     public static class Application
     {
         public static bool isMobilePlatform => false;
-        public static bool isEditor => false;
         public static int targetFrameRate { get; set; } = -1;
-        public static string version => "1.0";
 
         // The folder named by GAME_DATA_PATH, else one under the user's home; made if missing.
         public static string persistentDataPath
@@ -127,20 +125,14 @@ namespace UnityEngine
 
     public enum KeyCode
     {
-        None = 0, Backspace = 8, Tab = 9, Clear = 12, Return = 13, Pause = 19, Escape = 27, Space = 32,
-        Exclaim = 33, DoubleQuote = 34, Hash = 35, Dollar = 36, Ampersand = 38, Quote = 39, LeftParen = 40, RightParen = 41,
-        Asterisk = 42, Plus = 43, Comma = 44, Minus = 45, Period = 46, Slash = 47,
-        Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-        Colon = 58, Semicolon = 59, Less = 60, Equals = 61, Greater = 62, Question = 63, At = 64,
-        LeftBracket = 91, Backslash = 92, RightBracket = 93, Caret = 94, Underscore = 95, BackQuote = 96,
+        None = 0, Tab = 9, Return = 13, Escape = 27, Space = 32, Comma = 44, Period = 46,
+        Alpha1 = 49, Alpha2, Alpha3,
+        LeftBracket = 91, RightBracket = 93,
         A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        Delete = 127,
-        Keypad0 = 256, Keypad1, Keypad2, Keypad3, Keypad4, Keypad5, Keypad6, Keypad7, Keypad8, Keypad9,
-        KeypadPeriod = 266, KeypadDivide, KeypadMultiply, KeypadMinus, KeypadPlus, KeypadEnter, KeypadEquals,
-        UpArrow = 273, DownArrow, RightArrow, LeftArrow, Insert, Home, End, PageUp, PageDown,
-        F1 = 282, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12, F13, F14, F15,
-        Numlock = 300, CapsLock, ScrollLock, RightShift, LeftShift, RightControl, LeftControl, RightAlt, LeftAlt,
-        Mouse0 = 323, Mouse1, Mouse2, Mouse3, Mouse4, Mouse5, Mouse6
+        KeypadEnter = 271, Home = 278,
+        F5 = 286, F8 = 289, F9, F10, F11, F12,
+        RightShift = 303, LeftShift,
+        Mouse0 = 323
     }
 
     public struct Resolution
@@ -156,11 +148,10 @@ namespace UnityEngine
     {
         public static int width { get; private set; } = 1920;
         public static int height { get; private set; } = 1080;
-        public static bool fullScreen { get; set; }
         public static float dpi => 96f;
         public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = 60 };
         public static Resolution[] resolutions => new[] { currentResolution };
-        public static void SetResolution(int width, int height, bool fullscreen) => fullScreen = fullscreen;
+        public static void SetResolution(int width, int height, bool fullscreen) { }
     }
 
     public static class Debug
@@ -173,11 +164,6 @@ namespace UnityEngine
         {
             if (!condition)
                 Engine.Write("Error: Assertion failed");
-        }
-        public static void Assert(bool condition, object message)
-        {
-            if (!condition)
-                Engine.Write("Error: Assertion failed: " + message);
         }
     }
 
@@ -202,10 +188,8 @@ namespace UnityEngine
         public static int hotControl { get; set; }
     }
 
-    public sealed class WWW : CustomYieldInstruction, IDisposable
+    public sealed class WWW
     {
         public static string EscapeURL(string s) => Uri.EscapeDataString(s ?? "").Replace("%20", "+");
-        public override bool keepWaiting => false;
-        public void Dispose() { }
     }
 }

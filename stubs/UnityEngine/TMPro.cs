@@ -6,9 +6,7 @@ using UnityEngine.UI;
 
 namespace TMPro
 {
-    public class TMP_Asset : ScriptableObject { }
-
-    public class TMP_FontAsset : TMP_Asset { }
+    public class TMP_FontAsset : ScriptableObject { }
 
     public struct TMP_LinkInfo
     {

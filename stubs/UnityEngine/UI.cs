@@ -14,9 +14,6 @@ namespace UnityEngine
         Vector2 _anchorMin = new Vector2(0.5f, 0.5f), _anchorMax = new Vector2(0.5f, 0.5f), _pivot = new Vector2(0.5f, 0.5f);
         Vector2 _anchoredPosition, _sizeDelta = new Vector2(100, 100);
 
-        public Vector2 anchorMin { get => _anchorMin; set => _anchorMin = value; }
-        public Vector2 anchorMax { get => _anchorMax; set => _anchorMax = value; }
-        public Vector2 pivot { get => _pivot; set => _pivot = value; }
         public Vector2 anchoredPosition { get => _anchoredPosition; set => _anchoredPosition = value; }
         public Vector2 sizeDelta { get => _sizeDelta; set => _sizeDelta = value; }
 
@@ -133,13 +130,7 @@ namespace UnityEngine.EventSystems
 {
     public abstract class UIBehaviour : MonoBehaviour { }
 
-    public abstract class AbstractEventData
-    {
-        public virtual void Use() { used = true; }
-        public virtual bool used { get; private set; }
-    }
-
-    public class BaseEventData : AbstractEventData
+    public class BaseEventData
     {
         public BaseEventData(EventSystem eventSystem) { }
     }
@@ -161,12 +152,10 @@ namespace UnityEngine.EventSystems
     public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
     public interface IPointerEnterHandler : IEventSystemHandler { void OnPointerEnter(PointerEventData eventData); }
     public interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData eventData); }
-    public interface IScrollHandler : IEventSystemHandler { void OnScroll(PointerEventData eventData); }
 
     public enum EventTriggerType
     {
-        PointerEnter, PointerExit, PointerDown, PointerUp, PointerClick, Drag, Drop, Scroll,
-        UpdateSelected, Select, Deselect, Move, InitializePotentialDrag, BeginDrag, EndDrag, Submit, Cancel
+        PointerEnter, PointerExit, PointerDown, PointerUp, PointerClick
     }
 
     public class EventTrigger : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler, IPointerDownHandler, IPointerUpHandler, IPointerClickHandler
@@ -340,13 +329,7 @@ namespace UnityEngine.EventSystems
 
 namespace UnityEngine.UI
 {
-    public enum CanvasUpdate { Prelayout, Layout, PostLayout, PreRender, LatePreRender, MaxUpdateValue }
-
-    public interface ICanvasElement
-    {
-        void Rebuild(CanvasUpdate executing);
-        Transform transform { get; }
-    }
+    public enum CanvasUpdate { }
 
     public abstract class Graphic : UIBehaviour
     {
@@ -356,7 +339,7 @@ namespace UnityEngine.UI
 
         public virtual Color color { get => m_Color; set => m_Color = value; }
         // With none set, the graphic uses the default material that all graphics share.
-        public virtual Material material { get => m_Material != null ? m_Material : s_defaultMaterial ??= new Material((Shader)null); set => m_Material = value; }
+        public virtual Material material { get => m_Material != null ? m_Material : s_defaultMaterial ??= new Material(); set => m_Material = value; }
         static Material s_defaultMaterial;
         public bool raycastTarget { get => m_RaycastTarget; set => m_RaycastTarget = value; }
         public RectTransform rectTransform => transform as RectTransform;
@@ -368,11 +351,7 @@ namespace UnityEngine.UI
 
     public abstract class MaskableGraphic : Graphic { }
 
-    public class Image : MaskableGraphic
-    {
-        [SerializeField] Sprite m_Sprite;
-        public Sprite sprite { get => m_Sprite; set => m_Sprite = value; }
-    }
+    public class Image : MaskableGraphic { }
 
     public class RawImage : MaskableGraphic
     {
@@ -399,7 +378,6 @@ namespace UnityEngine.UI
         public bool interactable { get => m_Interactable; set => m_Interactable = value; }
         public ColorBlock colors { get => m_Colors; set => m_Colors = value; }
 
-        // Interactable, and no CanvasGroup-like parent blocks it: the element takes input.
         public virtual bool IsInteractable() => m_Interactable;
         public virtual void OnPointerDown(PointerEventData eventData) { }
         public virtual void OnPointerUp(PointerEventData eventData) { }
@@ -468,7 +446,7 @@ namespace UnityEngine.UI
         {
             if (!isActiveAndEnabled || !IsInteractable())
                 return;
-            if (m_IsOn && m_Group != null && !m_Group.allowSwitchOff)
+            if (m_IsOn && m_Group != null)
                 return;
             isOn = !isOn;
         }
@@ -477,9 +455,6 @@ namespace UnityEngine.UI
     public class ToggleGroup : UIBehaviour
     {
         readonly List<Toggle> _toggles = new List<Toggle>();
-        [SerializeField] bool m_AllowSwitchOff;
-
-        public bool allowSwitchOff { get => m_AllowSwitchOff; set => m_AllowSwitchOff = value; }
 
         internal void Register(Toggle t)
         {
@@ -528,29 +503,14 @@ namespace UnityEngine.UI
 
     public class Scrollbar : Selectable
     {
-        [Serializable]
-        public class ScrollEvent : UnityEvent<float> { }
-
         [SerializeField] float m_Value;
-        public ScrollEvent onValueChanged = new ScrollEvent();
 
-        public float value
-        {
-            get => m_Value;
-            set
-            {
-                value = Mathf.Clamp01(value);
-                if (m_Value == value)
-                    return;
-                m_Value = value;
-                onValueChanged.Invoke(value);
-            }
-        }
+        public float value { get => m_Value; set => m_Value = Mathf.Clamp01(value); }
     }
 
     public class ScrollRect : UIBehaviour
     {
-        public enum MovementType { Unrestricted, Elastic, Clamped }
+        public enum MovementType { Elastic, Clamped }
 
         [SerializeField] MovementType m_MovementType = MovementType.Elastic;
         [SerializeField] float m_VerticalNormalizedPosition = 1f;
@@ -563,31 +523,15 @@ namespace UnityEngine.UI
     {
         [Serializable]
         public class SubmitEvent : UnityEvent<string> { }
-        [Serializable]
-        public class OnChangeEvent : UnityEvent<string> { }
 
         [SerializeField] string m_Text = "";
         [SerializeField] SubmitEvent m_OnEndEdit = new SubmitEvent();
-        [SerializeField] OnChangeEvent m_OnValueChanged = new OnChangeEvent();
         bool _focused;
 
         public SubmitEvent onEndEdit { get => m_OnEndEdit; set => m_OnEndEdit = value; }
-        public OnChangeEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
         public bool isFocused => _focused;
 
-        // Setting the text fires onValueChanged when it changes.
-        public string text
-        {
-            get => m_Text;
-            set
-            {
-                value ??= "";
-                if (m_Text == value)
-                    return;
-                m_Text = value;
-                m_OnValueChanged.Invoke(value);
-            }
-        }
+        public string text { get => m_Text; set => m_Text = value ?? ""; }
 
         public void ActivateInputField()
         {
@@ -612,11 +556,9 @@ namespace UnityEngine.UI
         public class OptionData
         {
             [SerializeField] string m_Text;
-            [SerializeField] Sprite m_Image;
             public OptionData() { }
             public OptionData(string text) { m_Text = text; }
             public string text { get => m_Text; set => m_Text = value; }
-            public Sprite image { get => m_Image; set => m_Image = value; }
         }
 
         [Serializable]
@@ -674,46 +616,25 @@ namespace UnityEngine.UI
     public abstract class LayoutGroup : UIBehaviour
     {
         // The height the group needs for its active children, as it lays them out.
-        public virtual float preferredHeight => ChildHeights(out _);
-
-        internal float ChildHeights(out int count)
-        {
-            float total = 0;
-            count = 0;
-            foreach (Transform c in transform)
-                if (c.gameObject.activeSelf && c is RectTransform rt)
-                {
-                    total += rt.rect.height;
-                    count++;
-                }
-            return total;
-        }
-    }
-
-    public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
-    {
-        [SerializeField] protected float m_Spacing;
-        public float spacing { get => m_Spacing; set => m_Spacing = value; }
-    }
-
-    public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup
-    {
-        public override float preferredHeight
+        public float preferredHeight
         {
             get
             {
-                float heights = ChildHeights(out int n);
-                return heights + m_Spacing * Math.Max(0, n - 1);
+                float total = 0;
+                foreach (Transform c in transform)
+                    if (c.gameObject.activeSelf && c is RectTransform rt)
+                        total += rt.rect.height;
+                return total;
             }
         }
     }
 
+    public class VerticalLayoutGroup : LayoutGroup { }
+
     public class GridLayoutGroup : LayoutGroup
     {
         [SerializeField] Vector2 m_CellSize = new Vector2(100, 100);
-        [SerializeField] Vector2 m_Spacing;
         public Vector2 cellSize { get => m_CellSize; set => m_CellSize = value; }
-        public Vector2 spacing { get => m_Spacing; set => m_Spacing = value; }
     }
 
     public class CanvasScaler : UIBehaviour
