@@ -435,6 +435,33 @@ namespace UnityEngine
 
         public static AsyncOperation UnloadUnusedAssets() => new AsyncOperation();
 
+        // "PATH" makes the child; "PATH: Full.Type.member = VALUE" also sets a member of its component,
+        // as the editor does: VALUE is true, false, a number, or @PATH for the component of the
+        // member's type at PATH (an empty PATH is the prefab itself).
+        static void SetMember(GameObject prefab, string[] line)
+        {
+            var go = prefab.transform.Find(line[0].Trim()).gameObject;
+            if (line.Length < 2)
+                return;
+            var sides = line[1].Split('=', 2);
+            var name = sides[0].Trim();
+            string typeName = name.Substring(0, name.LastIndexOf('.')), memberName = name.Substring(typeName.Length + 1);
+            Type type = null;
+            foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
+                type ??= assembly.GetType(typeName);
+            var comp = go.GetComponent(type);
+            var field = type.GetField(memberName);
+            var property = type.GetProperty(memberName);
+            var valueType = field?.FieldType ?? property.PropertyType;
+            var text = sides[1].Trim();
+            var value = text.StartsWith("@") ? prefab.transform.Find(text.Substring(1)).gameObject.GetComponent(valueType)
+                                             : Convert.ChangeType(text, valueType, System.Globalization.CultureInfo.InvariantCulture);
+            if (field != null)
+                field.SetValue(comp, value);
+            else
+                property.SetValue(comp, value);
+        }
+
         static Object LoadFile(string path)
         {
             string name = path.Substring(path.LastIndexOf('/') + 1);
@@ -455,7 +482,7 @@ namespace UnityEngine
                     if (file != null)
                         foreach (var line in System.IO.File.ReadAllLines(file))
                             if (line.Trim().Length > 0)
-                                prefab.transform.Find(line.Trim());
+                                SetMember(prefab, line.Split(':', 2));
                     return prefab;
                 case ".mat":
                     return new Material() { name = name, mainTexture = new Texture2D(1, 1) };
