@@ -436,7 +436,7 @@ namespace UnityEngine
         public static AsyncOperation UnloadUnusedAssets() => new AsyncOperation();
 
         // "PATH" makes the child; "PATH: Full.Type.member = VALUE" also sets a member of its component,
-        // as the editor does: VALUE is true, false, a number, or @PATH for the component of the
+        // as the editor does: VALUE is true, false, a number, an enum value's name, or @PATH for the component of the
         // member's type at PATH (an empty PATH is the prefab itself).
         static void SetMember(GameObject prefab, string[] line)
         {
@@ -455,7 +455,8 @@ namespace UnityEngine
             var valueType = field?.FieldType ?? property.PropertyType;
             var text = sides[1].Trim();
             var value = text.StartsWith("@") ? prefab.transform.Find(text.Substring(1)).gameObject.GetComponent(valueType)
-                                             : Convert.ChangeType(text, valueType, System.Globalization.CultureInfo.InvariantCulture);
+                      : valueType.IsEnum ? Enum.Parse(valueType, text)
+                                         : Convert.ChangeType(text, valueType, System.Globalization.CultureInfo.InvariantCulture);
             if (field != null)
                 field.SetValue(comp, value);
             else
