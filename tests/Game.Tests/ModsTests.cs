@@ -90,6 +90,7 @@ namespace Game.Tests
 
             Logger.Warning("A mod's warning");
             Assert.Contains("Warning: A mod's warning", Host.Ui("Ticker Panel"));
+            Assert.Empty(Engine.errors);
         }
     }
 }
