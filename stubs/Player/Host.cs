@@ -103,13 +103,17 @@ namespace Player
             return inactive;
         }
 
+        // A part "Name[N]" is the Nth (from 1) of the children so named.
         static Transform FindFrom(Transform t, string[] parts)
         {
-            foreach (var part in parts)
+            foreach (var p in parts)
             {
+                int n = 0, bracket = p.LastIndexOf('[');
+                bool indexed = p.EndsWith("]") && bracket > 0 && int.TryParse(p.Substring(bracket + 1, p.Length - bracket - 2), out n);
+                var part = indexed ? p.Substring(0, bracket) : p;
                 Transform found = null;
                 foreach (Transform child in t)
-                    if ((child.name == part || child.name == part + "(Clone)") && (found == null || !found.gameObject.activeInHierarchy))
+                    if ((child.name == part || child.name == part + "(Clone)") && (indexed ? --n == 0 : found == null || !found.gameObject.activeInHierarchy))
                         found = child;
                 t = found;
                 if (t == null)

@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine's scene: the objects the game finds by name, tag and component.
 using System.Linq;
+using Assets.Code.Music;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -43,7 +44,10 @@ namespace Player
                 var child = new GameObject(name);
                 child.transform.SetParent(fx.transform, false);
                 var source = child.AddComponent<AudioSource>();
-                Add(child, "UIEffects");
+                var effects = (UIEffects)Add(child, "UIEffects");
+                // Each UI effect has a blank clip, on the UIFX source (the art is not shipped).
+                if (name == "UIFX")
+                    effects.Clips = System.Enum.GetValues<UIEffectType>().Distinct().Select(e => new UIEffectClip { fx = e, clip = new AudioClip() }).ToList();
                 if (name == "CharacterFX")
                     Add(child, "CharacterEffects");
                 mixer?.GetType().GetField(name)?.SetValue(mixer, source);

@@ -436,8 +436,8 @@ namespace UnityEngine
         public static AsyncOperation UnloadUnusedAssets() => new AsyncOperation();
 
         // "PATH" makes the child; "PATH: Full.Type.member = VALUE" also sets a member of its component,
-        // as the editor does: VALUE is true, false, a number, an enum value's name, or @PATH for the component of the
-        // member's type at PATH (an empty PATH is the prefab itself).
+        // as the editor does: VALUE is true, false, a number, an enum value's name, "x, y" for a Vector2, or @PATH for
+        // the component of the member's type at PATH (an empty PATH is the prefab itself).
         static void SetMember(GameObject prefab, string[] line)
         {
             var go = prefab.transform.Find(line[0].Trim()).gameObject;
@@ -456,12 +456,15 @@ namespace UnityEngine
             var text = sides[1].Trim();
             var value = text.StartsWith("@") ? prefab.transform.Find(text.Substring(1)).gameObject.GetComponent(valueType)
                       : valueType.IsEnum ? Enum.Parse(valueType, text)
+                      : valueType == typeof(Vector2) ? new Vector2(Number(text.Split(',')[0]), Number(text.Split(',')[1]))
                                          : Convert.ChangeType(text, valueType, System.Globalization.CultureInfo.InvariantCulture);
             if (field != null)
                 field.SetValue(comp, value);
             else
                 property.SetValue(comp, value);
         }
+
+        static float Number(string text) => float.Parse(text, System.Globalization.CultureInfo.InvariantCulture);
 
         static Object LoadFile(string path)
         {
