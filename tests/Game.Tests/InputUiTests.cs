@@ -47,7 +47,7 @@ namespace Game.Tests
             GameRun.Start(data);
             GameRun.Run("click Other Panel/Buttons/Tutorial", "click Tutorials Popup/Panel/Choices/Tutorial 1/Button", "frames 90",
                         "click Middle Center Info/Button", "click ui.build.floors", "click ui.build.floor");
-            // The drag crosses the screen centre, where the quest tickers used to lie.
+            // The row runs across the middle of the screen, clear of the HUD and the quest tickers.
             Drag(1, -10, 7);
             GameRun.Run("frames 5", "click ui.build.offices", "click ui.build.emptyoffice", Mouse(-8, 1), "down", "up", "frames 5",
                         "click Middle Center Info/Button", "frames 30");
