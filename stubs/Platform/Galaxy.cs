@@ -1,4 +1,4 @@
-// Stand-in for the GOG Galaxy SDK (Galaxy.Api): sign-in succeeds as a local user, stats and achievements are kept in memory, no DLC is installed.
+// Stand-in for the GOG Galaxy SDK (Galaxy.Api): sign-in succeeds as a local user, stats and achievements are kept in memory, no DLC is installed (a test may add one to Apps().owned).
 using System;
 using System.Collections.Generic;
 
@@ -160,8 +160,11 @@ namespace Galaxy.Api
 
 	public class GalaxyApps
 	{
+		// Ids of the DLCs owned: none; only a test adds to it.
+		public readonly HashSet<ulong> owned = new HashSet<ulong>();
+
 		public bool IsDlcInstalled(ulong productID) {
-			return false;
+			return owned.Contains(productID);
 		}
 	}
 

@@ -99,7 +99,11 @@ namespace Game.UI.Session.Hotels {
 
     void OnConfirm() {
       if (_lastcard == null) { return; }
-      _successFn.Invoke(_lastcard.room);
+      // Closes first, so the caller's own pops start from the popup beneath this one.
+      var room = _lastcard.room;
+      var successFn = _successFn;
+      Close();
+      successFn.Invoke(room);
     }
 
     internal class CardContext : MonoBehaviour {

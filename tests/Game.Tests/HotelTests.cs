@@ -1,0 +1,101 @@
+extern alias PlayerHost;
+using System;
+using System.Linq;
+using Galaxy.Api;
+using Game.Session.Board;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+using static Game.Game;
+using static Game.Tests.HudJobsTests;
+using State = Game.Session.Entities.Components.EventSpaceComponent.State;
+using Host = PlayerHost::Player.Host;
+
+namespace Game.Tests
+{
+    // Hotels, performers and event spaces, with the pack owned: the platform stand-in is told so here.
+    [Collection("Game")]
+    public class HotelTests : IDisposable
+    {
+        const ulong PackId = 2116077629;
+
+        public HotelTests() => GalaxyInstance.Apps().owned.Add(PackId);
+
+        public void Dispose() => GalaxyInstance.Apps().owned.Remove(PackId);
+
+        // Places the template of each hotel ribbon button on the ground floor, its left edge at x.
+        static void Build(params (string button, int x, float width)[] units)
+        {
+            GameRun.Run("click ui.build.hotels");
+            foreach (var (button, x, width) in units)
+                GameRun.Run("click " + button, Mouse(x, 0, width / 2), "down", "up");
+        }
+
+        // Lays a power line along the ground floor from its closet.
+        static void Power()
+        {
+            GameRun.Run("click ui.build.utilities", "click ui.build.pipe.power", Mouse(7, 0), "down");
+            for (int x = 6; x >= -5; x--)
+                GameRun.Run(Mouse(x, 0));
+            GameRun.Run("up", "click Info Placement/Cancel Button");
+        }
+
+        static void Click(string path, int child) => EventSystem.Click(Host.Find(path).transform.GetChild(child).gameObject);
+
+        [Fact]
+        public void AGuestBooksChecksInPaysReviewsAndHousekeepingCleansTheRoom()
+        {
+            StartNewGame();
+            Build(("ui.build.emptyhotelroom", -1, 3), ("ui.build.frontdesk", -5, 4));
+            GameRun.Run("click ui.build.services", "click ui.build.services.hotel");
+            Click("Services Dialog/Panel/Scroll View/Contents", 0);
+            GameRun.Run(Mouse(2, 0, 1.5f), "down", "up");
+            Power();
+            RunUntil(() => Built("hotel-front-desk") && Built("emptyspace-hotelroom") && Built("service-hotel-housekeeping"));
+            GameRun.Run(Mouse(0, 0), "down", "up", "click Move In Dialog Residential/Scroll View/Contents/Move In Entry Residential");
+            var room = ctx.entityman.GetCachedEntitiesByTemplateUnsafe("hotel-room-standard").Single();
+            var hotel = ctx.sim.hotel;
+
+            RunUntil(() => hotel.GetRoomReservationUnsafe(room).hasReservation, 60);
+            RunUntil(() => ctx.entityman.GetCachedPeepEntitiesUnsafe().Any(p => p.data.peep.homeid == room.id));
+            // At checkout the guest pays and leaves the room dirty; housekeeping cleans it.
+            RunUntil(() => hotel.IsRoomDirty(room), 60);
+            RunUntil(() => hotel.data.allratings.recent.total > 0 && !hotel.IsRoomDirty(room));
+            Assert.True(hotel.data.dailyrevs.today.Values.Sum() > 0);
+            GameRun.Run("click Clock/Texts/TextRooms");
+            Assert.Matches(@"Text ""\[\+\] \w+: .+\\n""", Host.Ui("Hotel Ratings Popup/Panel/Scroll View/Contents"));
+            Assert.Empty(Engine.errors);
+        }
+
+        [Fact]
+        public void APerformerBookedIntoTheBallroomPerformsAndTicketsAreSold()
+        {
+            StartNewGame();
+            GameRun.Run("click ui.build.floors", "click ui.build.floor", Mouse(7, 0), "down", Mouse(8, 0), Mouse(9, 0), Mouse(10, 0), Mouse(11, 0),
+                        "up", "click Info Placement/Cancel Button");
+            RunUntil(() => Enumerable.Range(8, 4).All(x => GridCell.FloorBuilt(ctx.board.grid.FindGridCellOrNull(new GridPos(x, 0)).wallId)));
+            Build(("ui.build.frontdesk", 8, 4), ("ui.build.emptyhotelroom", -5, 3));
+            GameRun.Run("click hotels-events", "click ui.build.eventspace", Mouse(-2, -1, 3f, 1f), "down", "up",
+                        "click ui.build.eventprep", Mouse(4, 0, 1.5f), "down", "up");
+            Power();
+            RunUntil(() => Built("hotel-front-desk") && Built("emptyspace-hotelroom") && Built("service-hotel-eventprep"));
+            GameRun.Run(Mouse(-4, 0), "down", "up", "click Move In Dialog Residential/Scroll View/Contents/Move In Entry Residential");
+            var events = ctx.sim.eventspaces;
+            RunUntil(() => events.data.performers.Count > 0, 60);
+
+            // The speaker is the one performer a ballroom and a standard room can take.
+            GameRun.Run("click ui.build.hotels", "click hotels-events", "click ui.build.performers");
+            Click("Performer List Popup/Panel/Scroll View/Contents", 0);
+            GameRun.Run("click Performer Details Popup/Panel/Buttons/Ok Button");
+            Click("Performer Room Popup/Panel/Scroll View/Contents", 0);
+            GameRun.Run("click Performer Room Popup/Panel/Ok Button");
+            Assert.Null(Host.Find("Performer List Popup"));
+            var rec = events.data.performers.Single(r => r.isBooked);
+            var ballroom = ctx.entityman.Find(rec.eventroom).components.eventspace;
+            RunUntil(() => ballroom.GetCurrentState() == State.Active && rec.attendeespaid > 0, 120);
+            RunUntil(() => ballroom.GetCurrentState() == State.Dirty);
+            RunUntil(() => ballroom.GetCurrentState() == State.Ready);
+            Assert.Empty(Engine.errors);
+        }
+    }
+}
