@@ -92,11 +92,12 @@ namespace Game.Services
         }
 
         /// <summary>
-        /// The service's own list, or null when the service is not running.
+        /// In a session: the enabled mods' templates as the EntityManager resolved them (a parent's
+        /// sections applied). Null when the service is not running.
         /// </summary>
         public static List<EntityTemplate> GetDecoModsUnsafe()
         {
-            return _decomods;
+            return _decomods?.ConvertAll(t => Game.ctx.entityman.FindTemplate(t.ident.template));
         }
 
         public List<ModDefinition> GetAllModDefinitions()
