@@ -1,7 +1,6 @@
 extern alias PlayerHost;
 using System.Linq;
 using Game.Session.Board;
-using Game.Session.Entities.Data;
 using Game.Util;
 using UnityEngine;
 using Xunit;
