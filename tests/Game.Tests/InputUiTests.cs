@@ -103,8 +103,8 @@ namespace Game.Tests
             StartNewGame();
             GameRun.Run("click Clock/LoanButton");
             var cards = "Loans Dialog/Panel/Scroll View/Contents/";
-            Assert.Contains(Services.Loc.Get("loans.large.name"), Host.Ui(cards + "Loan Card[2]"));
-            Assert.DoesNotContain(Services.Loc.Get("loans.large.name"), Host.Ui(cards + "Loan Card[1]"));
+            Assert.Contains(Services.Loc.Get("loans.medium.name"), Host.Ui(cards + "Loan Card[2]"));
+            Assert.DoesNotContain(Services.Loc.Get("loans.medium.name"), Host.Ui(cards + "Loan Card[1]"));
             Assert.Empty(Engine.errors);
         }
     }
