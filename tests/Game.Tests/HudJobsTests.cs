@@ -13,7 +13,7 @@ namespace Game.Tests
     [Collection("Game")]
     public class HudJobsTests
     {
-        static void StartNewGame()
+        internal static void StartNewGame()
         {
             GameRun.Start();
             GameRun.Run("click Menu Panel/Buttons/Start", "click New Game Popup/Panel/Advanced Toggle",
@@ -21,14 +21,14 @@ namespace Game.Tests
         }
 
         // Moves the mouse over the cell, offset by (dx, dy) cells, as a user would.
-        static string Mouse(int x, int y, float dx = .5f, float dy = .5f)
+        internal static string Mouse(int x, int y, float dx = .5f, float dy = .5f)
         {
             var p = serv.camera.WorldToScreenPos(new WorldPos((x + dx) * Grid.CELLSIZE.x, (y + dy) * Grid.CELLSIZE.y));
             return FormattableString.Invariant($"mouse {p.x} {p.y}");
         }
 
         // Runs at fast speed until the condition holds, closing the daily budget popup on the way.
-        static void RunUntil(Func<bool> done)
+        internal static void RunUntil(Func<bool> done)
         {
             GameRun.Run("click Clock/SpeedButton3");
             for (int i = 0; i < 40 && !done(); i++)

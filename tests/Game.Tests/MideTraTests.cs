@@ -43,6 +43,13 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void InfinitiesAndNaNReadBackAsPrinted()
+        {
+            var numbers = new ArrayList { double.NegativeInfinity, double.PositiveInfinity, double.NaN, -double.NaN, -2.5 };
+            Assert.Equal(numbers, (ArrayList)Sion.Parse(Sion.Print(numbers)));
+        }
+
+        [Fact]
         public void BadSettingsDataIsReported()
         {
             var errors = new List<string>();

@@ -358,9 +358,14 @@ namespace Game.Session.Entities
                 _units.Remove(e.id);
                 if (config.unit.tags != null)
                 {
+                    // A tag's set goes with its last unit: callers read no set as no units.
                     foreach (string tag in config.unit.tags)
                     {
-                        _unitsByTag.FindOrNull(tag)?.Remove(e);
+                        var tagged = _unitsByTag.FindOrNull(tag);
+                        if (tagged != null && tagged.Remove(e) && tagged.Count == 0)
+                        {
+                            _unitsByTag.Remove(tag);
+                        }
                     }
                 }
             }

@@ -252,8 +252,7 @@ namespace Game.Session.Sim
                     continue;
 
                 var matches = emgr.GetCachedUnitsByTagUnsafe(tags[i]);
-                // A tag with no cached units returns null and is skipped. If the list exists but
-                // is empty, Log(0) is negative infinity, and the score becomes negative infinity.
+                // A tag with no units returns null and is skipped.
                 if (matches == null)
                     continue;
 

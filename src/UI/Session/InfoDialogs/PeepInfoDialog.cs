@@ -94,6 +94,9 @@ namespace Game.UI.Session.InfoDialogs
             UIUtil.GetButton(_go, "Close Button").onClick.RemoveAllListeners();
             UIUtil.GetButton(_go, "Name/Button").onClick.RemoveAllListeners();
             UIUtil.GetButton(_go, "Location/Button").onClick.RemoveAllListeners();
+            // The object lasts to the end of the frame, but the dialog lets go of it now, so the
+            // trigger that follows the peep stops now.
+            _go.GetComponent<PeepInfoMoveTrigger>().enabled = false;
         }
 
         protected void ReleaseContents()
