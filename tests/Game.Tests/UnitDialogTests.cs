@@ -37,10 +37,10 @@ namespace Game.Tests
         public void OfficeAndApartmentDialogsOpenWholeAndTheRentSliderSetsTheRentPaidAtMidnight()
         {
             StartNewGame();
-            var office = MoveIn("office", -8);
-            MoveIn("residence", -4);
-            Assert.Contains("Residents: 0", Inspect(-3));
-            Assert.Contains("Evict Button", Inspect(-7));
+            var office = MoveIn("office", -5);
+            MoveIn("residence", -1);
+            Assert.Contains("Residents: 0", Inspect(0));
+            Assert.Contains("Evict Button", Inspect(-4));
 
             var rent = (int)office.components.unit.GetRentContractualActuallyPaid();
             if (!Host.Find(Dialog + "WorkplaceInfo/Rent Slider Area").activeInHierarchy)
@@ -71,15 +71,15 @@ namespace Game.Tests
         public void RelocatingChargesCashAndAFavorMovesTheUnitAndLeavesRubbleAndIsGreyedWithoutFavors()
         {
             StartNewGame();
-            var office = MoveIn("office", -8);
-            Assert.Contains("Relocate Button [button, disabled]", Inspect(-7));
+            var office = MoveIn("office", -5);
+            Assert.Contains("Relocate Button [button, disabled]", Inspect(-4));
 
             ctx.sim.player.SetTokens(TokenType.Favors, 1);
             int cash = (int)ctx.sim.player.cash;
-            Inspect(-7);
-            GameRun.Run("click " + Dialog + "Epilogue/Panel/Relocate Button", Mouse(4, 0), "down", "up");
-            Assert.Same(office, ctx.board.grid.FindEntityOrNull(new GridPos(4, 0)));
-            Assert.Equal("trash-relocate", ctx.board.grid.FindEntityOrNull(new GridPos(-8, 0)).config.template);
+            Inspect(-4);
+            GameRun.Run("click " + Dialog + "Epilogue/Panel/Relocate Button", Mouse(3, 0, 2f), "down", "up");
+            Assert.Equal(new GridPos(3, 0), office.data.placement.gridpos);
+            Assert.Equal("trash-relocate", ctx.board.grid.FindEntityOrNull(new GridPos(-5, 0)).config.template);
             Assert.Equal((cash + (int)office.components.unit.GetBuildCost() / 2, 0),
                          ((int)ctx.sim.player.cash, ctx.sim.player.GetTokens(TokenType.Favors)));
             Assert.Empty(Engine.errors);
@@ -89,8 +89,8 @@ namespace Game.Tests
         public void MaintenanceDialogOffersToRenovateEachKindOfUnit()
         {
             StartNewGame();
-            ctx.board.CreateEntity("support-maintenance", new GridPos(0, 0), true);
-            var dialog = Inspect(1);
+            ctx.board.CreateEntity("support-maintenance", new GridPos(3, 0), true);
+            var dialog = Inspect(4);
             Assert.Contains("Label \"Renovate\"", dialog);
             Assert.Contains("Everything", dialog);
             Assert.Empty(Engine.errors);
@@ -100,16 +100,16 @@ namespace Game.Tests
         public void ASaveMadeAfterAnEvictionLoadsWithTheRubble()
         {
             StartNewGame();
-            MoveIn("office", -8);
-            MoveIn("restaurant", -4);
-            Inspect(-7);
+            MoveIn("office", -5);
+            MoveIn("restaurant", -1);
+            Inspect(-4);
             GameRun.Run("click " + Dialog + "Epilogue/Panel/Evict Button", "click Clock/Quit", "click Ok Cancel Popup/Panel/Ok Button", "frames 5");
 
             GameRun.Run("click Menu Panel/Buttons/Load", "click Load Save Popup/Panel/Body/Saves List/Save File Panel",
                         "click Load Save Popup/Panel/Load Save Button", "frames 60");
             Assert.True(ctx.Initialized);
-            Assert.Equal("trash-moveout", ctx.board.grid.FindEntityOrNull(new GridPos(-8, 0)).config.template);
-            Assert.NotNull(ctx.board.grid.FindEntityOrNull(new GridPos(-4, 0)).config.service);
+            Assert.Equal("trash-moveout", ctx.board.grid.FindEntityOrNull(new GridPos(-5, 0)).config.template);
+            Assert.NotNull(ctx.board.grid.FindEntityOrNull(new GridPos(-1, 0)).config.service);
             Assert.Empty(Engine.errors);
         }
     }
