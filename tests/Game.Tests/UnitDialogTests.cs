@@ -1,6 +1,9 @@
 extern alias PlayerHost;
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using Game.AI;
+using Game.AI.Actions;
 using Game.Session.Board;
 using Game.Session.Entities;
 using Game.Session.Sim;
@@ -110,6 +113,22 @@ namespace Game.Tests
             Assert.True(ctx.Initialized);
             Assert.Equal("trash-moveout", ctx.board.grid.FindEntityOrNull(new GridPos(-5, 0)).config.template);
             Assert.NotNull(ctx.board.grid.FindEntityOrNull(new GridPos(-1, 0)).config.service);
+            Assert.Empty(Engine.errors);
+        }
+
+        [Fact]
+        public void APeepOnEvictionRubbleReactsToItsGrimeWithoutError()
+        {
+            StartNewGame();
+            MoveIn("office", -5);
+            Inspect(-4);
+            GameRun.Run("frames 2", "click " + Dialog + "Epilogue/Panel/Evict Button");
+            var peep = ctx.entityman.GetCachedPeepEntitiesUnsafe().First(p => p.go.activeSelf);
+            peep.components.script.Abort(false);
+            peep.components.placement.MoveWorld(ctx.board.grid.GridPosToWorldPos(new GridPos(-4, 0)));
+            peep.components.script.AddScript(new GameScript(new List<MideTra.AI.Action> { new ActionReactToGrime { grimethreshold = 0.5f } }));
+            Host.RunFrames(2);
+            Assert.Equal("trash-moveout", ctx.board.grid.FindEntityOrNull(peep.data.placement.gridpos).config.template);
             Assert.Empty(Engine.errors);
         }
     }
