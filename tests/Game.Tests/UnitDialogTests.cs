@@ -21,12 +21,16 @@ namespace Game.Tests
     {
         const string Dialog = "UnitInfoDialog/";
 
-        // Builds an empty space of the kind on the ground floor and moves a tenant in through its ad.
+        // Builds an empty space of the kind on the ground floor and moves a tenant in through its ad
+        // (an apartment's from its instant list).
         static Entity MoveIn(string kind, int x)
         {
             ctx.board.CreateEntity("emptyspace-" + kind, new GridPos(x, 0), true);
-            GameRun.Run(Mouse(x + 1, 0), "down", "up", "click Ad Dialog/Scroll View/Contents/Ad Entry",
-                        "click Move In Dialog/Scroll View/Contents/Move In Entry");
+            GameRun.Run(Mouse(x + 1, 0), "down", "up");
+            if (kind == "residence")
+                GameRun.Run("click Move In Dialog Residential/Scroll View/Contents/Move In Entry Residential");
+            else
+                GameRun.Run("click Ad Dialog/Scroll View/Contents/Ad Entry", "click Move In Dialog/Scroll View/Contents/Move In Entry");
             return ctx.board.grid.FindEntityOrNull(new GridPos(x, 0));
         }
 
