@@ -13,7 +13,7 @@ namespace Game.Tests
     [Collection("Game")]
     public class HudJobsTests
     {
-        static void StartNewGame()
+        internal static void StartNewGame()
         {
             GameRun.Start();
             GameRun.Run("click Menu Panel/Buttons/Start", "click New Game Popup/Panel/Advanced Toggle",
@@ -21,17 +21,18 @@ namespace Game.Tests
         }
 
         // Moves the mouse over the cell, offset by (dx, dy) cells, as a user would.
-        static string Mouse(int x, int y, float dx = .5f, float dy = .5f)
+        internal static string Mouse(int x, int y, float dx = .5f, float dy = .5f)
         {
             var p = serv.camera.WorldToScreenPos(new WorldPos((x + dx) * Grid.CELLSIZE.x, (y + dy) * Grid.CELLSIZE.y));
             return FormattableString.Invariant($"mouse {p.x} {p.y}");
         }
 
-        // Runs at fast speed until the condition holds, closing the daily budget popup on the way.
-        static void RunUntil(Func<bool> done)
+        // Runs at fast speed until the condition holds, closing the daily budget popup on the way;
+        // 40 steps are about a game day.
+        internal static void RunUntil(Func<bool> done, int steps = 40)
         {
             GameRun.Run("click Clock/SpeedButton3");
-            for (int i = 0; i < 40 && !done(); i++)
+            for (int i = 0; i < steps && !done(); i++)
             {
                 Host.RunFrames(100);
                 if (Host.Find("Budget Dialog/Panel/Close Button")?.activeInHierarchy == true)
@@ -102,7 +103,7 @@ namespace Game.Tests
             Assert.Empty(Engine.errors);
         }
 
-        static bool Built(string template) =>
+        internal static bool Built(string template) =>
             ctx.entityman.GetCachedEntitiesByTemplateUnsafe(template).Any(e => !e.components.placement.NeedsToBeBuilt());
     }
 }

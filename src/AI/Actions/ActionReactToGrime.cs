@@ -53,7 +53,8 @@ namespace Game.AI.Actions
                     unit = Game.ctx.board.grid.FindEntityOrNull(p);
                 }
 
-                if (unit != null)
+                // Rubble and other entities without a unit have no grime.
+                if (unit != null && unit.data.unit != null)
                 {
                     float grime = unit.data.unit.grime;
                     if (grime > grimethreshold)

@@ -454,6 +454,11 @@ namespace Game.Session.Entities
 
         public void Load(Hashtable data)
         {
+            // Entities made while loading (a custodian's cart) take new ids above the saved ones.
+            if (data.ContainsKey("nextid"))
+            {
+                _nextid = Math.Max(_nextid, Convert.ToInt32(data["nextid"]));
+            }
             var list = data["entities"] as ArrayList;
             if (list != null)
             {
@@ -470,10 +475,6 @@ namespace Game.Session.Entities
                     }
                     Create(template, edata.ident.id, edata, true);
                 }
-            }
-            if (data.ContainsKey("nextid"))
-            {
-                _nextid = Math.Max(_nextid, Convert.ToInt32(data["nextid"]));
             }
         }
 
