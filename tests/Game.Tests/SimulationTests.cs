@@ -6,6 +6,7 @@ using Game.Session.Board;
 using Game.Session.Entities;
 using Game.Session.Entities.Config;
 using Game.Session.Sim;
+using Game.Systems.Events;
 using Game.Systems.Values;
 using UnityEngine;
 using Xunit;
@@ -167,6 +168,25 @@ namespace Game.Tests
             GameRun.Run("click Menu Panel/Buttons/Load", "click Load Save Popup/Panel/Body/Saves List/Save File Panel",
                         "click Load Save Popup/Panel/Load Save Button", "frames 60");
             Assert.All(workers, id => Assert.Equal("peep-office-worker", ctx.entityman.Find(id)?.config.template));
+            Assert.Empty(Engine.errors);
+        }
+
+        [Fact]
+        public void FinishingTheFirstOfficesContractUnlocksTheContractsAchievement()
+        {
+            StartNewGame();
+            Galaxy.Api.GalaxyInstance.Stats().ResetStatsAndAchievements();
+            var office = ctx.entityman.FindTemplate("office-level-one-a");
+            // Three offices finish building.
+            for (int i = 0; i < 3; i++)
+                ctx.events.Send(GameEventType.EntityConstructionFinish, ctx.board.CreateEntity(office, new GridPos(-5 + 4 * i, 0)).id);
+            GameRun.Run("frames 30");
+
+            Assert.True(ctx.quest.IsQuestCompleted("quest-first-offices"));
+            bool unlocked = false;
+            uint time = 0;
+            Galaxy.Api.GalaxyInstance.Stats().GetAchievement("ACH_CONTRACTS_5", ref unlocked, ref time);
+            Assert.True(unlocked);
             Assert.Empty(Engine.errors);
         }
     }

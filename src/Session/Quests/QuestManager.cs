@@ -2,7 +2,7 @@
  * Runs the session's quests. Signing a quest pays its start cash, clones its goals into the goal
  * tracker and shows its ticker. GoalProgress events queue the quests that own the goal, and Update
  * reports their progress and completes any whose goals are all done: the end cash and grants are
- * paid and the quest moves to the completed records. Abandoning costs the start cash times the
+ * paid, the achievements are told, and the quest moves to the completed records. Abandoning costs the start cash times the
  * global cancel multiplier and puts the quest back among the unsigned ones. Starter quests are
  * signed at the start of a new game. A scenario uses its own quest list, plus the global quests
  * its globalimports name; other games use the global list.
@@ -237,6 +237,7 @@ namespace Game.Session.Quests {
           def.endgrants.Perform();
         }
       }
+      Game.serv.achievements.OnAfterContractCompleted(rec.id);
       onQuestComplete.Invoke(done);
     }
 
