@@ -27,11 +27,12 @@ namespace Game.Tests
             return FormattableString.Invariant($"mouse {p.x} {p.y}");
         }
 
-        // Runs at fast speed until the condition holds, closing the daily budget popup on the way.
-        internal static void RunUntil(Func<bool> done, int hundreds = 40)
+        // Runs at fast speed until the condition holds, closing the daily budget popup on the way;
+        // 40 steps are about a game day.
+        internal static void RunUntil(Func<bool> done, int steps = 40)
         {
             GameRun.Run("click Clock/SpeedButton3");
-            for (int i = 0; i < hundreds && !done(); i++)
+            for (int i = 0; i < steps && !done(); i++)
             {
                 Host.RunFrames(100);
                 if (Host.Find("Budget Dialog/Panel/Close Button")?.activeInHierarchy == true)
