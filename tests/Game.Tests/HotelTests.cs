@@ -31,20 +31,6 @@ namespace Game.Tests
                 GameRun.Run("click " + button, Mouse(x, 0, width / 2), "down", "up");
         }
 
-        // Rooms need power and phone: places a phone closet at x, then lays both lines along the ground floor.
-        static void Lines(int x)
-        {
-            GameRun.Run("click ui.build.utilities", "click utilities-phone", "click ui.build.closet.phone", Mouse(x, 0), "down", "up");
-            RunUntil(() => Built("closet-phone"));
-            foreach (var (pipe, from) in new[] { ("phone", x), ("power", 7) })
-            {
-                GameRun.Run("click utilities-" + pipe, "click ui.build.pipe." + pipe, Mouse(from, 0), "down");
-                for (int cell = from - 1; cell >= -5; cell--)
-                    GameRun.Run(Mouse(cell, 0));
-                GameRun.Run("up", "click Info Placement/Cancel Button");
-            }
-        }
-
         static void Click(string path, int child) => EventSystem.Click(Host.Find(path).transform.GetChild(child).gameObject);
 
         [Fact]
@@ -55,7 +41,7 @@ namespace Game.Tests
             GameRun.Run("click ui.build.services", "click ui.build.services.hotel");
             Click("Services Dialog/Panel/Scroll View/Contents", 0);
             GameRun.Run(Mouse(2, 0, 1.5f), "down", "up");
-            Lines(6);
+            Lines(6, "phone");
             RunUntil(() => Built("hotel-front-desk") && Built("emptyspace-hotelroom") && Built("service-hotel-housekeeping"));
             GameRun.Run(Mouse(0, 0), "down", "up", "click Move In Dialog Residential/Scroll View/Contents/Move In Entry Residential");
             var room = ctx.entityman.GetCachedEntitiesByTemplateUnsafe("hotel-room-standard").Single();
@@ -82,7 +68,7 @@ namespace Game.Tests
             Build(("ui.build.frontdesk", 8, 4), ("ui.build.emptyhotelroom", -5, 3));
             GameRun.Run("click hotels-events", "click ui.build.eventspace", Mouse(-2, -1, 3f, 1f), "down", "up",
                         "click ui.build.eventprep", Mouse(4, 0, 1.5f), "down", "up");
-            Lines(12);
+            Lines(12, "phone");
             RunUntil(() => Built("hotel-front-desk") && Built("emptyspace-hotelroom") && Built("service-hotel-eventprep"));
             GameRun.Run(Mouse(-4, 0), "down", "up", "click Move In Dialog Residential/Scroll View/Contents/Move In Entry Residential");
             var events = ctx.sim.eventspaces;

@@ -105,5 +105,24 @@ namespace Game.Tests
 
         internal static bool Built(string template) =>
             ctx.entityman.GetCachedEntitiesByTemplateUnsafe(template).Any(e => !e.components.placement.NeedsToBeBuilt());
+
+        // Places a closet of each kind from x leftward, one a cell (water's is the plumbing closet),
+        // then lays each kind's line from its closet, and power's from the electrical closet at 7,
+        // along the ground floor to -5.
+        internal static void Lines(int x, params string[] kinds)
+        {
+            var closets = kinds.Select(k => k == "water" ? "plumbing" : k).ToArray();
+            GameRun.Run("click ui.build.utilities");
+            for (int i = 0; i < kinds.Length; i++)
+                GameRun.Run("click utilities-" + kinds[i], "click ui.build.closet." + closets[i], Mouse(x - i, 0), "down", "up");
+            RunUntil(() => closets.All(c => Built("closet-" + c)));
+            foreach (var (pipe, from) in kinds.Select((k, i) => (k, x - i)).Append(("power", 7)))
+            {
+                GameRun.Run("click utilities-" + pipe, "click ui.build.pipe." + pipe, Mouse(from, 0), "down");
+                for (int cell = from - 1; cell >= -5; cell--)
+                    GameRun.Run(Mouse(cell, 0));
+                GameRun.Run("up", "click Info Placement/Cancel Button");
+            }
+        }
     }
 }

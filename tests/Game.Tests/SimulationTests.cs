@@ -30,20 +30,15 @@ namespace Game.Tests
             GameRun.Run("click ui.build." + button, Mouse(x, y, width / 2f), "down", "up");
         }
 
-        // Places the empty space from the ribbon at (-5, 0) and any other pieces, lays a power pipe
-        // along the ground floor from its closet unless unpowered, and moves a tenant in once all
-        // is built.
-        static Entity MoveInTenant(string subribbon, string button, bool powered = true, Action more = null)
+        // Places the empty space from the ribbon at (-5, 0) and any other pieces, lays the power line
+        // and those of the given kinds along the ground floor unless unpowered, and moves a tenant in
+        // once all is built.
+        static Entity MoveInTenant(string subribbon, string button, bool powered = true, Action more = null, params string[] lines)
         {
             Place(subribbon, button, -5, 0, 4);
             more?.Invoke();
             if (powered)
-            {
-                GameRun.Run("click ui.build.utilities", "click ui.build.pipe.power", Mouse(7, 0), "down");
-                for (int x = 6; x >= -5; x--)
-                    GameRun.Run(Mouse(x, 0));
-                GameRun.Run("up", "key Escape");
-            }
+                Lines(6, lines);
             RunUntil(() => ctx.entityman.GetCachedUnitEntitiesUnsafe().Values.All(e => !e.components.placement.NeedsToBeBuilt()));
             GameRun.Run(Mouse(-5, 0), "down", "up", "click Ad Dialog/Scroll View/Contents/Ad Entry",
                         "click Move In Dialog/Scroll View/Contents/Move In Entry");
@@ -81,11 +76,11 @@ namespace Game.Tests
             var restaurant = MoveInTenant("food", "emptyrestaurant", more: () =>
             {
                 Place("support", "trashbin", -1, 0, 1);
-                Place("support", "custodian", 0, 0, 3);
-                Place("support", "compactor", 3, 0, 3);
-            });
+                Place("support", "compactor", 0, 0, 3);
+                Place("support", "custodian", 0, -1, 3);
+            }, lines: new[] { "water", "gas" });
             Assert.NotNull(restaurant.config.service);
-            var (bin, compactor) = (At(-1, 0), At(3, 0));
+            var (bin, compactor) = (At(-1, 0), At(0, 0));
 
             RunUntil(() => compactor.data.collector.stored > 0, 160);
             Assert.Equal(0, bin.data.collector.stored);
@@ -127,7 +122,7 @@ namespace Game.Tests
         public void BuzzFromHappyCustomersBuysAGoldenAgeThatRaisesTheStoresSatisfaction()
         {
             StartNewGame();
-            var store = MoveInTenant("retail", "emptyretail");
+            var store = MoveInTenant("retail", "emptyretail", lines: "phone");
             RunUntil(() => ctx.sim.player.GetTokens(TokenType.Buzz) >= 10, 200);
             var before = store.data.unit.satvalue.goal;
 

@@ -44,6 +44,8 @@ namespace Game.Tests
         public void OfficeAndApartmentDialogsOpenWholeAndTheRentSliderSetsTheRentPaidAtMidnight()
         {
             StartNewGame();
+            // The office needs power and phone, or it moves out before midnight.
+            Lines(6, "phone");
             var office = MoveIn("office", -5);
             MoveIn("residence", -1);
             Assert.Contains("Residents: 0", Inspect(0));
