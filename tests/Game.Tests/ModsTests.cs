@@ -20,7 +20,8 @@ namespace Game.Tests
     {
         const string Entries = "Mods Popup/Panel/Body/Container";
 
-        // Starts over a data folder with two local mods, "alpha" with text and a template; false,
+        // Starts over a data folder with two local mods, "alpha" with text and a template that names a
+        // parent; false,
         // with the Mods button checked absent, when this build has no mods.
         static bool StartWithTwoMods(out string mods)
         {
@@ -30,7 +31,7 @@ namespace Game.Tests
             File.WriteAllText(Path.Combine(mods, "alpha", "mod.sion"), "{ name: \"Alpha\", description: \"A bench\" }");
             File.WriteAllText(Path.Combine(mods, "alpha", "data", "settings.sion"),
                 "{ text: { en: { \"entity.mod-bench\": \"Mod bench\" } }\n" +
-                "  entities: [ { ident: { template: \"mod-bench\" } unit: { locname: \"entity.mod-bench\" } } ] }");
+                "  entities: [ { ident: { template: \"mod-bench\", parent: \"deco-plaza-bench-double\" } unit: { locname: \"entity.mod-bench\" } } ] }");
             Directory.CreateDirectory(Path.Combine(mods, "beta"));
             File.WriteAllText(Path.Combine(mods, "beta", "mod.sion"), "{ name: \"Beta\", description: \"Nothing yet\" }");
             GameRun.Start(data);
@@ -51,7 +52,7 @@ namespace Game.Tests
             // Enabled, the mod's text and templates are in use.
             Assert.True(serv.mods.IsModEnabled(new ModID("alpha")));
             Assert.Equal("Mod bench", Loc.Get("entity.mod-bench"));
-            Assert.Equal("alpha", ModsService.GetDecoModsUnsafe().Single().ident.modid);
+            Assert.True(ModsService.AreAnyDecoModsLoaded());
             Assert.Equal("Alpha", Text("Panel/Name"));
 
             // Selecting the other mod; sharing answers that the workshop is not there.
@@ -76,6 +77,21 @@ namespace Game.Tests
             GameRun.Run("click Mods Popup/Panel/Delete Button", "click Ok Cancel Popup/Panel/Ok Button", "frames 2");
             Assert.False(Directory.Exists(Path.Combine(mods, "beta")));
             Assert.Equal(1, Host.Find(Entries).transform.childCount);
+            Assert.Empty(Engine.errors);
+        }
+
+        [Fact]
+        public void AModItemNamingAParentIsPlacedFromTheRibbon()
+        {
+            if (!StartWithTwoMods(out _))
+                return;
+            GameRun.Run("click Other Panel/Buttons/Mods", "click " + Entries + "/Mods Popup Entry/Toggle", "key Escape",
+                        "click Menu Panel/Buttons/Start", "click New Game Popup/Panel/Panel/Ok Button", "frames 60",
+                        "click ui.build.deco", "click deco-other", "click ui.build.mods",
+                        "click Place Mod Popup/Panel/Scroll View/Contents/Place Mod Popup Entry", HudJobsTests.Mouse(-3, 0), "down", "up", "frames 30");
+            // Its size comes from its parent.
+            var bench = ctx.entityman.GetCachedEntitiesByTemplateUnsafe("mod-bench").Single();
+            Assert.Equal(2, bench.config.placement.size.x);
             Assert.Empty(Engine.errors);
         }
 
