@@ -2,10 +2,10 @@
  * Runs the session's quests. Signing a quest pays its start cash, clones its goals into the goal
  * tracker and shows its ticker. GoalProgress events queue the quests that own the goal, and Update
  * reports their progress and completes any whose goals are all done: the end cash and grants are
- * paid, the achievements are told, and the quest moves to the completed records. Abandoning costs the start cash times the
- * global cancel multiplier and puts the quest back among the unsigned ones. Starter quests are
- * signed at the start of a new game. A scenario uses its own quest list, plus the global quests
- * its globalimports name; other games use the global list.
+ * paid, the achievements are told, and the quest moves to the completed records. Abandoning costs
+ * the start cash times the global cancel multiplier and puts the quest back among the unsigned
+ * ones. Starter quests are signed at the start of a new game. A scenario uses its own quest list,
+ * plus the global quests its globalimports name; other games use the global list.
  */
 using System;
 using System.Collections;
