@@ -92,6 +92,7 @@ namespace Game.Tests
             // Its size comes from its parent.
             var bench = ctx.entityman.GetCachedEntitiesByTemplateUnsafe("mod-bench").Single();
             Assert.Equal(2, bench.config.placement.size.x);
+            HudJobsTests.RunUntil(() => !bench.components.placement.NeedsToBeBuilt());
             Assert.Empty(Engine.errors);
         }
 
