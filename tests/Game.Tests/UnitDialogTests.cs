@@ -106,13 +106,20 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ASaveMadeAfterAnEvictionLoadsWithTheRubble()
+        public void EvictingAsksThenChargesTheFeeAndThePenaltyAndASaveMadeAfterLoadsWithTheRubble()
         {
             StartNewGame();
-            MoveIn("office", -5);
+            var office = MoveIn("office", -5);
             MoveIn("restaurant", -1);
             Inspect(-4);
-            GameRun.Run("click " + Dialog + "Epilogue/Panel/Evict Button", "click Clock/Quit", "click Ok Cancel Popup/Panel/Ok Button", "frames 5");
+            // Cancel keeps the tenant; OK charges the evict fee and the eviction penalty.
+            GameRun.Run("frames 2", "click " + Dialog + "Epilogue/Panel/Evict Button", "click Ok Cancel Popup/Panel/Cancel Button");
+            Assert.Same(office, ctx.board.grid.FindEntityOrNull(new GridPos(-5, 0)));
+            int cash = (int)ctx.sim.player.cash, fee = (int)office.components.unit.GetEvictionCost();
+            GameRun.Run("click " + Dialog + "Epilogue/Panel/Evict Button", "click Ok Cancel Popup/Panel/Ok Button");
+            Assert.Equal((cash + fee, -1f), ((int)ctx.sim.player.cash, ctx.sim.prestige.data.frompenalties));
+            Assert.True(fee < -1000);
+            GameRun.Run("click Clock/Quit", "click Ok Cancel Popup/Panel/Ok Button", "frames 5");
 
             GameRun.Run("click Menu Panel/Buttons/Load", "click Load Save Popup/Panel/Body/Saves List/Save File Panel",
                         "click Load Save Popup/Panel/Load Save Button", "frames 60");
@@ -128,7 +135,7 @@ namespace Game.Tests
             StartNewGame();
             MoveIn("office", -5);
             Inspect(-4);
-            GameRun.Run("frames 2", "click " + Dialog + "Epilogue/Panel/Evict Button");
+            GameRun.Run("frames 2", "click " + Dialog + "Epilogue/Panel/Evict Button", "click Ok Cancel Popup/Panel/Ok Button");
             var peep = ctx.entityman.GetCachedPeepEntitiesUnsafe().First(p => p.go.activeSelf);
             peep.components.script.Abort(false);
             peep.components.placement.MoveWorld(ctx.board.grid.GridPosToWorldPos(new GridPos(-4, 0)));
