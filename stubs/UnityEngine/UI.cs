@@ -627,14 +627,54 @@ namespace UnityEngine.UI
                 return total;
             }
         }
+
+        // Where the child's top left corner goes from the group's top left (y down), given its index
+        // among the active children and the summed width and height of those before it.
+        protected abstract Vector2 Place(RectTransform child, int index, Vector2 before);
+
+        // After the frame's updates, as the canvas does before it draws, each active child is placed
+        // in order.
+        void LateUpdate()
+        {
+            var group = ((RectTransform)transform).rect;
+            var before = Vector2.zero;
+            int index = 0;
+            foreach (Transform c in transform)
+                if (c.gameObject.activeSelf && c is RectTransform rt)
+                {
+                    var at = Place(rt, index++, before);
+                    var r = rt.rect;
+                    rt.localPosition = new Vector3(group.xMin + at.x - r.xMin, group.yMax - at.y - r.yMax, rt.localPosition.z);
+                    before += new Vector2(r.width, r.height);
+                }
+        }
     }
 
-    public class VerticalLayoutGroup : LayoutGroup { }
+    // Children in a row, left to right.
+    public class HorizontalLayoutGroup : LayoutGroup
+    {
+        protected override Vector2 Place(RectTransform child, int index, Vector2 before) => new Vector2(before.x, 0);
+    }
 
+    // Children in a column, top to bottom.
+    public class VerticalLayoutGroup : LayoutGroup
+    {
+        protected override Vector2 Place(RectTransform child, int index, Vector2 before) => new Vector2(0, before.y);
+    }
+
+    // Children in cells of cellSize, each taking a cell's size: rows as wide as the group (at least
+    // one cell), top row first.
     public class GridLayoutGroup : LayoutGroup
     {
         [SerializeField] Vector2 m_CellSize = new Vector2(100, 100);
         public Vector2 cellSize { get => m_CellSize; set => m_CellSize = value; }
+
+        protected override Vector2 Place(RectTransform child, int index, Vector2 before)
+        {
+            int columns = Math.Max(1, (int)(((RectTransform)transform).rect.width / m_CellSize.x));
+            child.sizeDelta = m_CellSize;
+            return new Vector2(index % columns * m_CellSize.x, index / columns * m_CellSize.y);
+        }
     }
 
     public class CanvasScaler : UIBehaviour

@@ -69,13 +69,18 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void HoveringARibbonButtonShowsItsTooltip()
+        public void HoveringEachRibbonButtonShowsItsOwnTooltipAndAPressThereOpensIt()
         {
             StartNewGame();
-            var button = Host.Find("ui.build.bulldoze").GetComponent<RectTransform>();
-            GameRun.Run(FormattableString.Invariant($"mouse {button.position.x} {button.position.y}"), "frames 20");
-            Assert.Equal(MouseOverType.BuildRibbonButton, serv.mouseovers.showingType);
-            Assert.Contains(Services.Loc.Get("ui.build.bulldoze.mo"), Host.Ui("Ribbon Mouseover"));
+            foreach (var name in new[] { "ui.build.bulldoze", "ui.build.deco" })
+            {
+                var button = Host.Find(name).GetComponent<RectTransform>();
+                GameRun.Run(FormattableString.Invariant($"mouse {button.position.x} {button.position.y}"), "frames 20");
+                Assert.Equal(MouseOverType.BuildRibbonButton, serv.mouseovers.showingType);
+                Assert.Contains(Services.Loc.Get(name + ".mo"), Host.Ui("Ribbon Mouseover"));
+            }
+            GameRun.Run("down", "up");
+            Assert.Equal("deco", ctx.hud.newbuild.ctrl.category?.id);
             Assert.Empty(Engine.errors);
         }
 
