@@ -48,8 +48,13 @@ namespace Player
                 // Each UI effect has a blank clip, on the UIFX source (the art is not shipped).
                 if (name == "UIFX")
                     effects.Clips = System.Enum.GetValues<UIEffectType>().Distinct().Select(e => new UIEffectClip { fx = e, clip = new AudioClip() }).ToList();
+                // Each voice list of the character effects has a blank clip too.
                 if (name == "CharacterFX")
-                    Add(child, "CharacterEffects");
+                {
+                    var voices = Add(child, "CharacterEffects");
+                    foreach (var list in typeof(CharacterEffects).GetFields())
+                        list.SetValue(voices, new System.Collections.Generic.List<AudioClip> { new AudioClip() });
+                }
                 mixer?.GetType().GetField(name)?.SetValue(mixer, source);
             }
 

@@ -67,7 +67,9 @@ namespace Game.Tests
             StartNewGame();
             var peep = ctx.entityman.GetCachedPeepEntitiesUnsafe().First(p => p.go.activeSelf);
             var at = serv.camera.main.WorldToScreenPoint(peep.components.sprite.transform.position);
-            GameRun.Run(FormattableString.Invariant($"mouse {at.x} {at.y}"), "down", "up", "type PeepInfo/Name/Text Bob");
+            var log = GameRun.Run(FormattableString.Invariant($"mouse {at.x} {at.y}"), "down", "up", "type PeepInfo/Name/Text Bob");
+            // The peep's voice has its clip.
+            Assert.DoesNotContain("Invalid character fx", log);
             Assert.Contains("[input \"Bob\"]", Host.Ui("PeepInfo"));
             Assert.Equal("Bob", peep.data.peep.name);
 
