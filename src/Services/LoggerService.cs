@@ -1,8 +1,10 @@
 /*
  * Connects the global Logger to the game: while the service runs, every warning and error goes
  * through LoggerCallbacks to the on-screen log and the statistics service. The on-screen log is a
- * modding aid: with the modding log on, messages appear as tickers in a running session's HUD.
+ * modding aid: with the modding log on, messages appear as tickers in a running session's HUD,
+ * those logged while no tickers show once they are up.
  */
+using System.Collections.Generic;
 using Game.UI.Session.HUD;
 using MideTra.Services;
 
@@ -23,6 +25,11 @@ namespace Game.Services
         /// </summary>
         private bool _showing;
 
+        /// <summary>
+        /// Messages logged with the modding log on, kept until a session's tickers show them.
+        /// </summary>
+        private readonly List<string> _waiting = new List<string>();
+
         public void Initialize()
         {
             Logger.OnWarning += LoggerCallbacks.DisplayWarning;
@@ -42,19 +49,30 @@ namespace Game.Services
                 return;
             }
 
+            _waiting.Add(message);
             var tickers = (Game.ctx != null && Game.ctx.hud != null) ? Game.ctx.hud.tickers : null;
-            if (tickers == null || !tickers.showing)
+            if (tickers != null && tickers.showing)
             {
-                return;
+                ShowWaiting(tickers);
             }
+        }
 
+        /// <summary>
+        /// Shows the messages kept while no tickers showed; the ticker panel calls it once it is up.
+        /// </summary>
+        public void ShowWaiting(TickerPanel tickers)
+        {
             _showing = true;
             try
             {
-                tickers.Add(new TickerEntryText(message, TICKER_SECONDS));
+                foreach (var message in _waiting)
+                {
+                    tickers.Add(new TickerEntryText(message, TICKER_SECONDS));
+                }
             }
             finally
             {
+                _waiting.Clear();
                 _showing = false;
             }
         }

@@ -97,13 +97,18 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheModdingLogShowsWarningsInTheHUD()
+        public void TheModdingLogShowsWarningsInTheHUDAndAModsLoadErrorOnceTheGameHasStarted()
         {
-            if (!StartWithTwoMods(out _))
+            if (!StartWithTwoMods(out var mods))
                 return;
-            GameRun.Run("click Other Panel/Buttons/Mods", "click Mods Popup/Panel/Options Button",
+            // "beta" names a parent that is not there; its error is logged as the session loads.
+            Directory.CreateDirectory(Path.Combine(mods, "beta", "data"));
+            File.WriteAllText(Path.Combine(mods, "beta", "data", "settings.sion"),
+                "{ entities: [ { ident: { template: \"mod-lamp\", parent: \"no-such-lamp\" } } ] }");
+            GameRun.Run("click Other Panel/Buttons/Mods", "click " + Entries + "/Mods Popup Entry[2]/Toggle", "click Mods Popup/Panel/Options Button",
                         "click Mods Options Popup/Panel/Container/Options/Logging Toggle", "key Escape", "key Escape",
                         "click Menu Panel/Buttons/Start", "click New Game Popup/Panel/Panel/Ok Button", "frames 60");
+            Assert.Contains("ERROR: Entity template mod-lamp names a missing parent no-such-lamp", Host.Ui("Ticker Panel"));
 
             Logger.Warning("A mod's warning");
             Assert.Contains("Warning: A mod's warning", Host.Ui("Ticker Panel"));

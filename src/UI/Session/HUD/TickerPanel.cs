@@ -245,6 +245,7 @@ namespace Game.UI.Session.HUD
             _go.AddComponent<TickerUpdateComponent>();
 
             _entries = new List<TickerEntry>();
+            Game.serv.log.ShowWaiting(this);
         }
 
         /// <summary>
