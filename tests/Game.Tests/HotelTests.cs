@@ -31,20 +31,31 @@ namespace Game.Tests
                 GameRun.Run("click " + button, Mouse(x, 0, width / 2), "down", "up");
         }
 
+        // Lays a floor cell at x on the ground floor's right end, for a compressor from the HVAC tab.
+        static void Compressor(int x)
+        {
+            GameRun.Run("click ui.build.floors", "click ui.build.floor", Mouse(x, 0), "down", "up", "click Info Placement/Cancel Button");
+            RunUntil(() => GridCell.FloorBuilt(ctx.board.grid.FindGridCellOrNull(new GridPos(x, 0)).wallId));
+            GameRun.Run("click ui.build.utilities", "click utilities-hvac", "click ui.build.closet.compressor", Mouse(x, 0), "down", "up");
+        }
+
         static void Click(string path, int child) => EventSystem.Click(Host.Find(path).transform.GetChild(child).gameObject);
 
         [Fact]
         public void AGuestBooksChecksInPaysReviewsAndHousekeepingCleansTheRoom()
         {
             StartNewGame();
+            Compressor(8);
             Build(("ui.build.emptyhotelroom", -1, 3), ("ui.build.frontdesk", -5, 4));
             GameRun.Run("click ui.build.services", "click ui.build.services.hotel");
             Click("Services Dialog/Panel/Scroll View/Contents", 0);
             GameRun.Run(Mouse(2, 0, 1.5f), "down", "up");
             Lines(6, "phone");
-            RunUntil(() => Built("hotel-front-desk") && Built("emptyspace-hotelroom") && Built("service-hotel-housekeeping"));
+            RunUntil(() => Built("hotel-front-desk") && Built("emptyspace-hotelroom") && Built("service-hotel-housekeeping") && Built("closet-compressor"));
             GameRun.Run(Mouse(0, 0), "down", "up", "click Move In Dialog Residential/Scroll View/Contents/Move In Entry Residential");
             var room = ctx.entityman.GetCachedEntitiesByTemplateUnsafe("hotel-room-standard").Single();
+            // The compressor's HVAC runs along the floor to the room.
+            Assert.True(room.components.unit.IsConnectedToUtilities(RangeType.UtilHVAC));
             var hotel = ctx.sim.hotel;
 
             RunUntil(() => hotel.GetRoomReservationUnsafe(room).hasReservation, 60);
@@ -59,17 +70,35 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ASuiteIsBookedByTouristsWithoutAnEvent()
+        {
+            StartNewGame();
+            Compressor(8);
+            Build(("ui.build.emptyhotelsuite", -5, 6), ("ui.build.frontdesk", 1, 4));
+            Lines(6, "phone");
+            RunUntil(() => Built("hotel-front-desk") && Built("emptyspace-hotelsuite") && Built("closet-compressor"));
+            GameRun.Run(Mouse(-3, 0), "down", "up", "click Move In Dialog Residential/Scroll View/Contents/Move In Entry Residential");
+            var suite = ctx.entityman.GetCachedEntitiesByTemplateUnsafe("hotel-room-suite").Single();
+            var entry = ctx.sim.hotel.GetRoomReservationUnsafe(suite);
+            RunUntil(() => entry.hasReservation, 60);
+            Assert.Equal("tourists", entry.guestdefid);
+            RunUntil(() => ctx.sim.hotel.data.dailyrevs.today.Values.Sum() > 0, 60);
+            Assert.Empty(Engine.errors);
+        }
+
+        [Fact]
         public void APerformerBookedIntoTheBallroomPerformsAndTicketsAreSold()
         {
             StartNewGame();
             GameRun.Run("click ui.build.floors", "click ui.build.floor", Mouse(7, 0), "down", Mouse(8, 0), Mouse(9, 0), Mouse(10, 0), Mouse(11, 0),
-                        Mouse(12, 0), "up", "click Info Placement/Cancel Button");
-            RunUntil(() => Enumerable.Range(8, 5).All(x => GridCell.FloorBuilt(ctx.board.grid.FindGridCellOrNull(new GridPos(x, 0)).wallId)));
+                        Mouse(12, 0), Mouse(13, 0), "up", "click Info Placement/Cancel Button");
+            RunUntil(() => Enumerable.Range(8, 6).All(x => GridCell.FloorBuilt(ctx.board.grid.FindGridCellOrNull(new GridPos(x, 0)).wallId)));
             Build(("ui.build.frontdesk", 8, 4), ("ui.build.emptyhotelroom", -5, 3));
             GameRun.Run("click hotels-events", "click ui.build.eventspace", Mouse(-2, -1, 3f, 1f), "down", "up",
                         "click ui.build.eventprep", Mouse(4, 0, 1.5f), "down", "up");
             Lines(12, "phone");
-            RunUntil(() => Built("hotel-front-desk") && Built("emptyspace-hotelroom") && Built("service-hotel-eventprep"));
+            GameRun.Run("click utilities-hvac", "click ui.build.closet.compressor", Mouse(13, 0), "down", "up");
+            RunUntil(() => Built("hotel-front-desk") && Built("emptyspace-hotelroom") && Built("service-hotel-eventprep") && Built("closet-compressor"));
             GameRun.Run(Mouse(-4, 0), "down", "up", "click Move In Dialog Residential/Scroll View/Contents/Move In Entry Residential");
             var events = ctx.sim.eventspaces;
             RunUntil(() => events.data.performers.Count > 0, 60);

@@ -710,10 +710,26 @@ namespace Game.Session.Sim
             {
                 var range = toprangesUnsafe[j];
 
-                // We don't count empty ranges
-                bool active = range.nodes.Count > 0 && CheckIsAnyFloorConnectionActive(range, tofloor);
+                // We don't count empty ranges; a range a compressor stands on is fed by it
+                bool active = (range.nodes.Count > 0 && CheckIsAnyFloorConnectionActive(range, tofloor)) || HasBuiltCompressor(range);
                 range.infraactive = active;                
             }
+        }
+
+        /// <summary>
+        /// HVAC has no range on the pipe floor to connect down to: a built compressor feeds the
+        /// range it stands on.
+        /// </summary>
+        private bool HasBuiltCompressor(Range range)
+        {
+            for (int x = range.left; x <= range.right; x++)
+            {
+                Entity e = Game.ctx.board.grid.FindEntityOrNull(new GridPos(x, range.y));
+                if (e != null && e.components.closet != null && e.config.closet.special == ClosetConfig.SpecialAction.Compressor
+                    && e.components.closet.ProvidesUtilityOfType(range.type) && !e.components.placement.NeedsToBeBuilt())
+                    return true;
+            }
+            return false;
         }
 
         /// <summary>
