@@ -9,6 +9,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 using static Game.Game;
+using static Game.Tests.HudJobsTests;
 using Host = PlayerHost::Player.Host;
 
 namespace Game.Tests
@@ -21,12 +22,6 @@ namespace Game.Tests
         {
             GameRun.Start();
             return GameRun.Run("click Menu Panel/Buttons/Start", "click New Game Popup/Panel/Panel/Ok Button", "frames 60");
-        }
-
-        static string Mouse(int x, int y)
-        {
-            var p = serv.camera.WorldToScreenPos(new WorldPos((x + .5f) * Grid.CELLSIZE.x, (y + .5f) * Grid.CELLSIZE.y));
-            return FormattableString.Invariant($"mouse {p.x} {p.y}");
         }
 
         // Presses at the first cell and drags along the row to the last, then releases.

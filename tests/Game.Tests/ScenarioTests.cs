@@ -1,14 +1,13 @@
 extern alias PlayerHost;
-using System;
 using System.IO;
 using Game.Screens;
-using Game.Session.Board;
 using Game.Services;
 using Game.Util;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 using static Game.Game;
+using static Game.Tests.HudJobsTests;
 using Host = PlayerHost::Player.Host;
 
 namespace Game.Tests
@@ -18,12 +17,6 @@ namespace Game.Tests
     public class ScenarioTests
     {
         const string Entry = "Scenario Popup/Panel/Body/Saves List/Scenario Entry";
-
-        static string Mouse(int x, int y)
-        {
-            var p = serv.camera.WorldToScreenPos(new WorldPos((x + .5f) * Grid.CELLSIZE.x, (y + .5f) * Grid.CELLSIZE.y));
-            return FormattableString.Invariant($"mouse {p.x} {p.y}");
-        }
 
         [Fact]
         public void AScenarioStartsFromItsFileOrFromScratch()
