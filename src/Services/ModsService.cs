@@ -88,16 +88,16 @@ namespace Game.Services
 
         public static bool AreAnyDecoModsLoaded()
         {
-            return _decomods != null && _decomods.Count > 0;
+            return GetDecoModsUnsafe()?.Count > 0;
         }
 
         /// <summary>
         /// In a session: the enabled mods' templates as the EntityManager resolved them (a parent's
-        /// sections applied). Null when the service is not running.
+        /// sections applied); those it skipped are left out. Null when the service is not running.
         /// </summary>
         public static List<EntityTemplate> GetDecoModsUnsafe()
         {
-            return _decomods?.ConvertAll(t => Game.ctx.entityman.FindTemplate(t.ident.template));
+            return _decomods?.ConvertAll(t => Game.ctx.entityman.FindTemplate(t.ident.template)).FindAll(t => t != null);
         }
 
         public List<ModDefinition> GetAllModDefinitions()

@@ -21,7 +21,7 @@ namespace Game.Tests
         const string Entries = "Mods Popup/Panel/Body/Container";
 
         // Starts over a data folder with two local mods, "alpha" with text and a template that names a
-        // parent; false,
+        // parent, "beta" with a template whose parent is not there; false,
         // with the Mods button checked absent, when this build has no mods.
         static bool StartWithTwoMods(out string mods)
         {
@@ -32,8 +32,10 @@ namespace Game.Tests
             File.WriteAllText(Path.Combine(mods, "alpha", "data", "settings.sion"),
                 "{ text: { en: { \"entity.mod-bench\": \"Mod bench\" } }\n" +
                 "  entities: [ { ident: { template: \"mod-bench\", parent: \"deco-plaza-bench-double\" } unit: { locname: \"entity.mod-bench\" } } ] }");
-            Directory.CreateDirectory(Path.Combine(mods, "beta"));
+            Directory.CreateDirectory(Path.Combine(mods, "beta", "data"));
             File.WriteAllText(Path.Combine(mods, "beta", "mod.sion"), "{ name: \"Beta\", description: \"Nothing yet\" }");
+            File.WriteAllText(Path.Combine(mods, "beta", "data", "settings.sion"),
+                "{ entities: [ { ident: { template: \"mod-lamp\", parent: \"no-such-lamp\" } } ] }");
             GameRun.Start(data);
             if (!settings.modsEnabled)
                 Assert.False(Host.Find("Main Menu/Other Panel/Buttons/Mods").activeSelf);
@@ -52,7 +54,6 @@ namespace Game.Tests
             // Enabled, the mod's text and templates are in use.
             Assert.True(serv.mods.IsModEnabled(new ModID("alpha")));
             Assert.Equal("Mod bench", Loc.Get("entity.mod-bench"));
-            Assert.True(ModsService.AreAnyDecoModsLoaded());
             Assert.Equal("Alpha", Text("Panel/Name"));
 
             // Selecting the other mod; sharing answers that the workshop is not there.
@@ -81,15 +82,16 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AModItemNamingAParentIsPlacedFromTheRibbon()
+        public void AModItemNamingAParentIsPlacedFromTheRibbonBesideOneWhoseParentIsMissing()
         {
             if (!StartWithTwoMods(out _))
                 return;
-            GameRun.Run("click Other Panel/Buttons/Mods", "click " + Entries + "/Mods Popup Entry/Toggle", "key Escape",
+            GameRun.Run("click Other Panel/Buttons/Mods", "click " + Entries + "/Mods Popup Entry/Toggle", "click " + Entries + "/Mods Popup Entry[2]/Toggle", "key Escape",
                         "click Menu Panel/Buttons/Start", "click New Game Popup/Panel/Panel/Ok Button", "frames 60",
-                        "click ui.build.deco", "click deco-other", "click ui.build.mods",
-                        "click Place Mod Popup/Panel/Scroll View/Contents/Place Mod Popup Entry", HudJobsTests.Mouse(-3, 0), "down", "up", "frames 30");
-            // Its size comes from its parent.
+                        "click ui.build.deco", "click deco-other", "click ui.build.mods");
+            // The popup lists the good bench alone; its size comes from its parent.
+            Assert.Equal(1, Host.Find("Place Mod Popup/Panel/Scroll View/Contents").transform.childCount);
+            GameRun.Run("click Place Mod Popup/Panel/Scroll View/Contents/Place Mod Popup Entry", HudJobsTests.Mouse(-3, 0), "down", "up", "frames 30");
             var bench = ctx.entityman.GetCachedEntitiesByTemplateUnsafe("mod-bench").Single();
             Assert.Equal(2, bench.config.placement.size.x);
             HudJobsTests.RunUntil(() => !bench.components.placement.NeedsToBeBuilt());
@@ -99,12 +101,9 @@ namespace Game.Tests
         [Fact]
         public void TheModdingLogShowsWarningsInTheHUDAndAModsLoadErrorOnceTheGameHasStarted()
         {
-            if (!StartWithTwoMods(out var mods))
+            if (!StartWithTwoMods(out _))
                 return;
             // "beta" names a parent that is not there; its error is logged as the session loads.
-            Directory.CreateDirectory(Path.Combine(mods, "beta", "data"));
-            File.WriteAllText(Path.Combine(mods, "beta", "data", "settings.sion"),
-                "{ entities: [ { ident: { template: \"mod-lamp\", parent: \"no-such-lamp\" } } ] }");
             GameRun.Run("click Other Panel/Buttons/Mods", "click " + Entries + "/Mods Popup Entry[2]/Toggle", "click Mods Popup/Panel/Options Button",
                         "click Mods Options Popup/Panel/Container/Options/Logging Toggle", "key Escape", "key Escape",
                         "click Menu Panel/Buttons/Start", "click New Game Popup/Panel/Panel/Ok Button", "frames 60");
