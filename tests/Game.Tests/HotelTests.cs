@@ -66,6 +66,10 @@ namespace Game.Tests
             Assert.True(hotel.data.dailyrevs.today.Values.Sum() > 0);
             GameRun.Run("click Clock/Texts/TextRooms");
             Assert.Matches(@"Text ""\[\+\] \w+: .+\\n""", Host.Ui("Hotel Ratings Popup/Panel/Scroll View/Contents"));
+
+            // Without its compressor the floor's HVAC goes dark.
+            GameRun.Run("key Escape", "click ui.build.bulldoze", Mouse(8, 0), "down", "up", "frames 5");
+            Assert.False(room.components.unit.IsConnectedToUtilities(RangeType.UtilHVAC));
             Assert.Empty(Engine.errors);
         }
 

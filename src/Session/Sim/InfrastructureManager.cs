@@ -609,6 +609,12 @@ namespace Game.Session.Sim
             // The room claiming and the summary details about utility use have to be recomputed now that
             // everything changed
             if (ownsCloset || ownsUtilities) {
+                // A removed compressor no longer feeds the range it stood on
+                if (ownsCloset) {
+                    foreach (var pair in et.closet.provides) {
+                        RecomputeActivation(pair.type);
+                    }
+                }
                 stats.RecomputeAvailable();
                 display.RegenerateAllPipes();
             }
