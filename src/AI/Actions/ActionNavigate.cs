@@ -232,12 +232,12 @@ namespace Game.AI.Actions
             Queue<PathElement> elems = new Queue<PathElement>();
             PathElement elem = new PathElement();
 
-            // Collects consecutive links without a connection. It stops at the first lift, stairs
-            // or other connection.
+            // Collects consecutive plain-walk links: no connection, or a connection with no entity
+            // or path config at its lower end. It stops at the first lift, stairs or other connection.
             for (; next < path.Count; next++)
             {
                 SearchLink link = path[next];
-                if (!IsWalkLink(link)) break;
+                if (!IsWalkLink(link) && GetLinkPath(link) != PathModType.None) break;
 
                 elem = MakePathElement(link, false);
                 elems.Enqueue(elem);
