@@ -71,6 +71,7 @@ namespace Game.AI.Actions
 			if (context == null) {
 				Logger.Warning("Lost context!");
 				Stop(false);
+				return;
 			}
 			
 			var now = Game.ctx.clock.elapsedSimSeconds;
