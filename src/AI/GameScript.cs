@@ -50,9 +50,9 @@ namespace Game.AI
         }
 
         public void InterruptWithActions(List<Action> actions) {
-            // Arguments go to the (name, task) constructor in the order task then Name; the
+            // Arguments go to the (name, task) constructor in the order Name then task; the
             // interrupting script is pushed to the head so it runs before the current one.
-            var script = new GameScript(task, Name, actions);
+            var script = new GameScript(Name, task, actions);
             Queue.PushHead(script);
         }
     }

@@ -111,6 +111,20 @@ namespace Game.Tests
             Assert.False(after.IsActive);
         }
 
+        [Fact]
+        public void AnInterruptingScriptKeepsTheNameAndTaskOfTheScriptItInterrupts()
+        {
+            var queue = new GameScriptQueue();
+            queue.Initialize(null);
+            queue.Add(new GameScript("named", "task", new List<Action> { new TutSkipFrames { count = 10 } }));
+            queue.OnUpdate();
+
+            ((GameScript)queue.Head).InterruptWithActions(new List<Action> { new TutSkipFrames() });
+
+            var head = (GameScript)queue.Head;
+            Assert.Equal(("named", "task"), (head.Name, head.task));
+        }
+
         class Screen : GSBase
         {
             public string name;
