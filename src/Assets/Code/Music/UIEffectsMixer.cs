@@ -39,11 +39,12 @@ namespace Assets.Code.Music
          _charFX = CharacterFX.gameObject.GetComponent<CharacterEffects>();
 
          // Collects every AudioSource member by reflection, drops unassigned ones, and takes the
-         // UIEffects on each source's object, in member order.
+         // UIEffects on each source's object, in member order, dropping objects without one.
          _allUIFX = TypeUtils.GetMembersByType<AudioSource>(this)
             .Select(member => TypeUtils.GetValue(member, this) as AudioSource)
             .Where(source => source != null)
             .Select(source => source.gameObject.GetComponent<UIEffects>())
+            .Where(effects => effects != null)
             .ToList();
 
          _allFXCount = _allUIFX.Count;
