@@ -159,6 +159,10 @@ namespace Game
             foreach (FileInfo file in dir.GetFiles())
             {
                 string targetFilePath = System.IO.Path.Combine(targetDir, file.Name);
+                if (File.Exists(targetFilePath))
+                {
+                    continue;
+                }
                 file.CopyTo(targetFilePath, false);
             }
 

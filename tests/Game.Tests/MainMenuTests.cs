@@ -34,6 +34,21 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void StartCopiesTheBetaDataIntoADataFolderWithoutSubfoldersKeepingItsFiles()
+        {
+            var data = GameRun.NewDataFolder();
+            Directory.CreateDirectory(Path.Combine(data + " Beta", "old"));
+            File.WriteAllText(Path.Combine(data, "a.txt"), "current");
+            File.WriteAllText(Path.Combine(data + " Beta", "a.txt"), "beta");
+            File.WriteAllText(Path.Combine(data + " Beta", "old", "b.txt"), "beta");
+
+            GameRun.Start(data);
+
+            Assert.Equal("current", File.ReadAllText(Path.Combine(data, "a.txt")));
+            Assert.True(File.Exists(Path.Combine(data, "old", "b.txt")));
+        }
+
+        [Fact]
         public void StartOpensTheNewGamePopupWithTheSettingsChoicesAndEscapeClosesIt()
         {
             GameRun.Start();
