@@ -180,7 +180,12 @@ namespace Game.Services
 
         public void PlayCharacterSFX(Entity e, bool happy)
         {
-            // Unlike PlayUISFX, this has no check for a missing mixer.
+            // Like PlayUISFX, a mixer that wasn't found makes the call do nothing.
+            if (_uisfx == null)
+            {
+                return;
+            }
+
             _uisfx.PlayCharacterFX(e, happy);
         }
     }
