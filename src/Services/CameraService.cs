@@ -92,6 +92,15 @@ namespace Game.Services
 
             screenshot = null;
             main = null;
+
+            if (_scrTx != null)
+            {
+                UnityEngine.Object.Destroy(_scrTx);
+                UnityEngine.Object.Destroy(_scr);
+
+                _scrTx = null;
+                _scr = null;
+            }
         }
 
         public void Update()
