@@ -110,6 +110,9 @@ namespace Game.Services.Filesystem
             prefs = null;
             _prefshandler.Release();
             _prefshandler = null;
+            progress = null;
+            _progresshandler.Release();
+            _progresshandler = null;
         }
 
         /// <summary>
@@ -140,7 +143,7 @@ namespace Game.Services.Filesystem
 
         private static bool Save<T>(T data, DefaultPreferencesProvider handler)
         {
-            // prefs is null after Release or DeletePrefs, so saving is refused at that point.
+            // The data is null after Release (prefs also after DeletePrefs), so saving is refused then.
             if (data == null)
             {
                 Logger.Warning($"Can't save missing preferences, was this called after shutdown?");
