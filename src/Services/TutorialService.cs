@@ -254,12 +254,13 @@ namespace Game.Services
         private void OnFileLoaded(Hashtable data)
         {
             Hashtable scenario = data["scenario"] as Hashtable;
-            // The save must carry scenario.tutorial set to true; otherwise nothing is loaded and
-            // _notifyOnGameStarted stays false.
+            // The save must carry scenario.tutorial set to true; otherwise nothing is loaded,
+            // _notifyOnGameStarted stays false and the tutorial stops running.
             if (scenario == null || !scenario.ContainsKey("tutorial") || !(bool) scenario["tutorial"])
             {
                 Logger.Warning(
                     "You don't have a 'tutorial' entry in this save file. You probably forgot to manually fix it up after saving out. Again. Sigh.");
+                _current = null;
                 return;
             }
 
