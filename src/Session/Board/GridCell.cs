@@ -274,7 +274,7 @@ namespace Game.Session.Board
       if (hasUnit)
         return GridAddResult.FailUnitExists;
       // For a finished floor, the cell's wall entity must exist and be fully built.
-      if (tmpl.placement.reqfinishedfloor && !FloorBuilt(_data.wallId))
+      if (tmpl.placement.reqfinishedfloor && (!hasWall || !FloorBuilt(_data.wallId)))
         return GridAddResult.FailFinishedFloorNeeded;
       if (reqs != null && !reqs.CanPlace(tmpl, this, root))
         return GridAddResult.FailRequirements;
