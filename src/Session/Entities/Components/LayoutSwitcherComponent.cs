@@ -111,14 +111,13 @@ namespace Game.Session.Entities.Components {
 			// If the sprite rejects the name, it is cleared so the default layout applies and no
 			// invalid name persists.
 			bool forced = _entity.components.sprite.ForceLayoutName(data.layoutname);
-			// if we can't force the layout and need to revert the name, give the game a nudge to blat out the
-			//  pieces we displayed from this layout name
-			if (forced) {
-				_entity.components.sprite.ReinitializeLayoutPieces(false);
-			} else {
+			// the pieces are rebuilt for the new name; if we can't force the layout and need to revert the name,
+			//  this also blats out the pieces we displayed from this layout name
+			if (!forced) {
 			// If layout is invalid, use the default
 				data.layoutname = null;
 			}
+			_entity.components.sprite.ReinitializeLayoutPieces(false);
 		}
 	}
 }
