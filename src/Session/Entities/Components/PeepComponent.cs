@@ -227,11 +227,10 @@ namespace Game.Session.Entities.Components {
 
         public bool isUsingCart { get; private set; }
         public void SetUsingCart(bool showCart) {
-            // The cart animation is refreshed only when the flag is already at the requested
-            // value.
+            // The cart animation is refreshed only when the flag changes.
             bool isAlreadySame = showCart == isUsingCart;
             isUsingCart = showCart;
-            if (isAlreadySame) {
+            if (!isAlreadySame) {
                 UpdateCartAnimation();
             }
         }
