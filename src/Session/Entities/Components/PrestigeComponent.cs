@@ -35,6 +35,10 @@ namespace Game.Session.Entities.Components
             // else we have no time specified (because it's a building and should always be 100%)
             // or this is a unit created via debug or save migration that doesn't have an age
             // in either of these cases we just assume we're at the end of the time
+            else if (days != 0)
+            {
+                raw = 1;
+            }
 
             float prest = MathUtil.Interpolate(raw, start, end);
             return prest;
