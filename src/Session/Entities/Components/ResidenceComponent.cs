@@ -150,6 +150,7 @@ namespace Game.Session.Entities.Components
 			}
 			// Cleared after the loop so the unit reads as empty even when there were no residents.
 			data.residents = null;
+			_arch = null;
 		}
 
 		private void UpdateLayout ()
