@@ -30,7 +30,7 @@ namespace Game.Session.Entities.Data {
 			// Neutral entries sort after all others; otherwise positive comes before negative.
 			if (Math.Sign(valence) == 0) return 1; // 0 must be the least important
 			if (Math.Sign(other.valence) == 0) return -1;
-			return Math.Sign(valence);
+			return -Math.Sign(valence);
 		}
 	}
 
@@ -248,7 +248,9 @@ namespace Game.Session.Entities.Data {
 		public void AddThought(PeepThought thought, float valence) {
 			// Keeps at most LOGSIZE entries by dropping the oldest.
 			if (log.Count >= LOGSIZE) {
-				log.RemoveAt(0);
+				int oldest = 0;
+				for (int i = 1; i < log.Count; i++) if (log[i].timestamp < log[oldest].timestamp) oldest = i;
+				log.RemoveAt(oldest);
 			}
 			log.Add(new PeepLogEntry{thought = thought, valence = valence, timestamp = Game.ctx.clock.elapsedSimSeconds});
 			if (valence != 0) { // 0 is an observation, so it won't change mood
