@@ -37,7 +37,7 @@ namespace Game.Session.Entities
 
 		public string GetUniqueName()
 		{
-			string suffix = "_";
+			string suffix = "_" + id;
 			return config.template + ":" + suffix;
 		}
 
