@@ -144,7 +144,7 @@ namespace Game.Session.Input {
 			base.OnFinish(successful);
 			// Plays the closing sound when the mode ends, whatever the outcome. With success false
 			// this is the error effect.
-			PlayPaintSound(false);
+			PlayPaintSound(successful);
 		}
 
 		protected override void OnFailedPaint(bool dragging) {
