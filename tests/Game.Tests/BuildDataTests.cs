@@ -70,7 +70,9 @@ namespace Game.Tests
         public void RemovingAShaftPieceWithElevatorBesideItIsRefusedWithItsText()
         {
             StartNewGame();
-            GameRun.Run("click ui.build.transport", "click ui.build.elevator", Mouse(0, 0, 1f), "down", "up",
+            GameRun.Run("click ui.build.transport", "click ui.build.elevator", Mouse(0, -1, 1f), "down", "up");
+            Assert.Equal(Services.Loc.Get("ui.mohint.elevator"), UIUtil.GetTextMesh(ctx.hud.placementmo.go, "Text").text);
+            GameRun.Run("click ui.build.elevator", Mouse(0, 0, 1f), "down", "up",
                         "click ui.build.elevator", Mouse(0, -1, 1f), "down", "up");
             RunUntil(() => ctx.entityman.GetCachedEntitiesByTemplateUnsafe("path-elevator").Count(e => !e.components.placement.NeedsToBeBuilt()) == 2);
             GameRun.Run("click ui.build.bulldoze", Mouse(0, 0, 1f), "down", "up");

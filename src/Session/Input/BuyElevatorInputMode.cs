@@ -117,6 +117,19 @@ public class BuyElevatorInputMode : BuyEntityInputMode
         return FoundElevator(pos) == FindElevatorResult.FailedNoElevatorFound;
     }
 
+    private string ElevatorHintKey()
+    {
+        if (_cursortemplate.path.type == PathModType.ElevatorWide)
+        {
+            return "ui.mohint.elevatorwide";
+        }
+        if (_cursortemplate.path.stacking == PathConfig.Stacking.ElevatorFromAnyFloor)
+        {
+            return "ui.mohint.elevatorfancy";
+        }
+        return "ui.mohint.elevator";
+    }
+
     protected override void OnFailedPaint(bool dragging)
     {
         // Placement-rule failures get an elevator-specific hint; other failures go to the base
@@ -141,25 +154,14 @@ public class BuyElevatorInputMode : BuyEntityInputMode
                         break;
                     
                     default:
-                        locKey = "ui.mohint.buildinlobby";
+                        locKey = ElevatorHintKey();
                         break;
                 }
             }
             else
             {
-                // Hints are only given when the cell has no floor type, or no cell exists there.
-                if (_cursortemplate.path.type == PathModType.ElevatorWide)
-                {
-                    locKey = "ui.mohint.elevatorwide";
-                }
-                else if (_cursortemplate.path.stacking == PathConfig.Stacking.ElevatorFromAnyFloor)
-                {
-                    locKey = "ui.mohint.elevatorfancy";
-                }
-                else
-                {
-                    locKey = "ui.mohint.elevator";
-                }
+                // Hints are also given when the cell has no floor type, or no cell exists there.
+                locKey = ElevatorHintKey();
             }
 
             TryShowMouseover(Loc.Get(locKey));
