@@ -65,8 +65,8 @@ namespace Game.Session.Sim
 		}
 
 		/// <summary>
-		/// Returns null when the archetype picked for the residence has no definition, so callers
-		/// must handle a missing resident set.
+		/// Returns null when the archetype picked for the residence has no definition, or its people
+		/// definition has no templates, so callers must handle a missing resident set.
 		/// </summary>
 		public ResidentSetData MakeResidentSet(Entity residence)
 		{
@@ -107,7 +107,12 @@ namespace Game.Session.Sim
 				int min = ppl.count.from;
 				int max = ppl.count.to + 1;
 				int num = residence.data.ident.rng.Generate(min, max);
-				for (int i = 0; i < num; i++) output.peeps.Add(MakeResident(archname, ppl, residence));
+				for (int i = 0; i < num; i++)
+				{
+					var resident = MakeResident(archname, ppl, residence);
+					if (resident == null) return null;
+					output.peeps.Add(resident);
+				}
 				output.tospawn += num;
 			}
 			return output;
@@ -121,9 +126,9 @@ namespace Game.Session.Sim
 		{
 			var rng = residence.data.ident.rng;
 			var list = ppl.templategroups.GetCachedTemplates();
-			if (list == null) Logger.Error("No cached templates for ppl def " + archname);
-			// These errors only log; execution continues and PickElement runs on the same list.
-			if (list.Count == 0) Logger.Error("Found zero templates for ppl def " + archname);
+			if (list == null) { Logger.Error("No cached templates for ppl def " + archname); return null; }
+			// These errors are logged and no resident is made.
+			if (list.Count == 0) { Logger.Error("Found zero templates for ppl def " + archname); return null; }
             var template = rng.PickElement(list);
 			var data = new ResidentData();
 			data.tmpl = template.ident.template;
