@@ -635,11 +635,14 @@ namespace Game.Session.Sim {
 		private void MakePerformerReservations() {
 			// loop all performers that requested a hotel room today, try to reschedule an existing reservation
 			int todaynum = ctx.clock.currentDayNumber;
-			for( int i = 0, n = data.performers.Count; i < n; ++i ) {
+			for( int i = 0; i < data.performers.Count; ++i ) {
 				PerformerRecord rec = data.performers[i];
 				// Rooms are reserved on the event day itself, for booked shows only.
 				if( rec.isBooked && rec.eventday == todaynum ) {
 					TryAssignRoomReservation( rec );
+					if( !data.performers.Contains( rec ) ) {
+						--i;	// record was cancelled and removed
+					}
 				}
 			}
 		}
