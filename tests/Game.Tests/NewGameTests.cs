@@ -182,6 +182,18 @@ namespace Game.Tests
                 Engine.frameStep = 2 * GameClock.SIM_SECONDS_PER_CALENDAR_DAY;
                 Tick(clock);
                 Assert.Equal((3, 3), (days, clock.currentDayNumber));
+
+                // An hourly range fires up to its end hour only; one hourly alarm fires each hour. New
+                // alarms count from the frame after the one that sorts them in.
+                int inrange = 0, hourly = 0;
+                clock.ScheduleHourlyAlarmRange(14, 16, () => inrange++);
+                clock.ScheduleHourlyAlarm(0.5875806f, () => hourly++);
+                Engine.frameStep = GameClock.SIM_SECONDS_PER_CALENDAR_HOUR;
+                Tick(clock);
+                hourly = 0;
+                for (int i = 0; i < 24; i++)
+                    Tick(clock);
+                Assert.Equal((3, 24), (inrange, hourly));
             }
             finally
             {

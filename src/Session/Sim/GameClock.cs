@@ -401,10 +401,10 @@ namespace Game.Session.Sim
 		{
 			AlarmId id = AlarmId.Generate();
 			var range = new DailyInterval { from = from, to = to };
-			// Ranges that cross midnight keep adding slots past 24 while still inside the
-			// interval; otherwise slots stop before hour 24. All slots share one id, so a single
-			// unschedule removes every repetition.
-			for (var hour = from; hour < 24f || (range.crossesMidnight && hour > 24f && range.InsideInterval(hour)); hour += period) {
+			// Ranges that cross midnight keep adding slots from 24 on while still inside the
+			// interval; otherwise slots stop at the end hour, give or take float drift, or before hour
+			// 24. All slots share one id, so a single unschedule removes every repetition.
+			for (var hour = from; range.crossesMidnight ? (hour < 24f || range.InsideInterval(hour)) : (hour < 24f && hour <= to + 0.001f); hour += period) {
 				_dailyAlarms.Add(new DailyAlarm { hour = hour, callback = callback, id = id });
 			}
 			_dirtyFlag = true;
@@ -417,7 +417,7 @@ namespace Game.Session.Sim
 		{
 			AlarmId id = AlarmId.Generate();
 			var range = new DailyInterval { from = from, to = to };
-			for (var hour0 = from; hour0 < 24f || (range.crossesMidnight && hour0 > 24f && range.InsideInterval(hour0)); hour0 += period) {
+			for (var hour0 = from; range.crossesMidnight ? (hour0 < 24f || range.InsideInterval(hour0)) : (hour0 < 24f && hour0 <= to + 0.001f); hour0 += period) {
 				// Each slot is jittered independently within its own period, so one alarm can land
 				// up to one period later than its base hour.
 				float randDt = rng.GenerateFloat() * period;
