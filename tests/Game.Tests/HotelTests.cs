@@ -87,6 +87,11 @@ namespace Game.Tests
             RunUntil(() => entry.hasReservation, 60);
             Assert.Equal("tourists", entry.guestdefid);
             RunUntil(() => ctx.sim.hotel.data.dailyrevs.today.Values.Sum() > 0, 60);
+
+            // Quitting saves; the loaded hotel counts its booked room at once.
+            GameRun.Run("click Clock/Quit", "click Ok Cancel Popup/Panel/Ok Button", "frames 5", "click Menu Panel/Buttons/Load",
+                        "click Load Save Popup/Panel/Body/Saves List/Save File Panel", "click Load Save Popup/Panel/Load Save Button", "frames 60");
+            Assert.Equal(1, ctx.sim.hotel.GetReservationSummariesUnsafe()[Session.Sim.HotelManager.HotelReservationSummary.ID_TOTALS].roomsreserved);
             Assert.Empty(Engine.errors);
         }
 

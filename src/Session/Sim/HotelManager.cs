@@ -1134,6 +1134,7 @@ namespace Game.Session.Sim
 				// unchanged.
 				today.total = today.positive;
 				yesterday.total = yesterday.positive;
+				RefreshRecentRatings();
 			}
 		}
 
@@ -1268,9 +1269,8 @@ namespace Game.Session.Sim
 			public ReservationEntry FindReservationAssignedToGuest(Entity guest)
 			{
 				var entry = FindEntryForRoomId( guest.data.peep.hotelroomid );
-				// Assumes the guest's room still has an entry; a guest whose room has none would
-				// throw here.
-				var isassigned = entry.guestids.Contains( guest.id );
+				// A guest whose room has no entry is treated as unassigned.
+				var isassigned = entry != null && entry.guestids.Contains( guest.id );
 				return !isassigned ? null : entry;
 			}
 
@@ -1553,7 +1553,7 @@ namespace Game.Session.Sim
 			//	and so the deserialized data reflects the hotel state properly
 
 			//	after loading, refresh the overall occupancy rate
-			UpdateExpectedDailyRevenue();
+			UpdateReservationSummaries();
 			OnReservationLoadingFinished.Invoke();
 
 			OnRoomCountChanged.Invoke();
