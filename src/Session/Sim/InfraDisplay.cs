@@ -796,19 +796,14 @@ namespace Game.Session.Sim
 		}
 
 		/// <summary>
-		/// Units at or above y=0 sort upward from the ground, and units below it sort in reverse.
-		/// Since val is negated, a ground-level unit at y=0 is compared in the reversed sense.
-		/// Mixed comparisons are therefore not strictly transitive.
+		/// Units sort by their distance from y=0, nearest first, whether above or below ground.
+		/// Units at the same distance above and below ground compare as equal.
 		/// </summary>
 		private int DistanceFromGroundComparison(Entity a, Entity b)
 		{
-			var aheight = a.data.placement.gridpos.y;
-			var bheight = b.data.placement.gridpos.y;
+			var aheight = Math.Abs(a.data.placement.gridpos.y);
+			var bheight = Math.Abs(b.data.placement.gridpos.y);
 			var val = aheight - bheight;
-			if (aheight <= 0)
-			{
-				return -val;
-			}
 			return val;
 		}
 	}
