@@ -113,8 +113,9 @@ namespace Game.Session.Sim
 			//make sure once tween starts that we close the eyes to finish
 			TimerUtil.RunNextFrame(delegate
 			{
-				// Both timer callbacks dereference _monster, which Destroy nulls, so Destroy must
-				// not run before these callbacks fire.
+				// Both timer callbacks dereference _monster, which Destroy nulls, so each
+				// returns early if the monster is already gone.
+				if (_monster == null) return;
 				_monster.components.sprite.ActivateLayout(LayoutType.Closed);
 			});
 
@@ -122,7 +123,8 @@ namespace Game.Session.Sim
 			{
 				// Flees to the nearer side as judged by x relative to 0: off the right edge if
 				// past 0, otherwise back to the left.
-				var toX = _monster.components.sprite.GetAnimationPosition().x > 0 ? _bounds.xMin - 1000 : _bounds.xMax;
+				if (_monster == null) return;
+				var toX = _monster.components.sprite.GetAnimationPosition().x > 0 ? _bounds.xMax : _bounds.xMin - 1000;
 				LeanTween.moveX(_monster.go, toX, tweenTime).setEase(LeanTweenType.easeInSine);
 			},
 			delaySeconds);
