@@ -290,12 +290,12 @@ namespace Game.Session.Sim
             }
 
 
-            // A space with no matching definition gives null here, and def.instant is then read
-            // without a check.
+            // A space with no matching definition gives null here, and falls back to the ad
+            // dialog.
             MoveInsDefinition def = FindDefinitionGivenSpaceTypeAndSize(e);
             // Instant definitions skip advertising. The tenant list is regenerated now and shown
             // at once.
-            if (def.instant != null)
+            if (def != null && def.instant != null)
             {
                 // we can just get the instant list now
                 OnEmptySpaceMoveIn(e);

@@ -112,9 +112,8 @@ namespace Game.UI.Session.MoveIns
             UIUtil.RepositionScrolledContainerEntries(entry_container, false, 0, 0);
             UIUtil.ShowOrHideScrollbar(entry_container, UIUtil.GetChild(_go, "Scroll View/Scrollbar"));
 
-            // Runs after the null check on entries but dereferences def directly, so def must be
-            // non-null here.
-            UpdateImages(def);
+            // A space that no definition matches leaves the images as they are.
+            if (def != null) UpdateImages(def);
         }
 
         private void UpdateImages(MoveInsDefinition def)
