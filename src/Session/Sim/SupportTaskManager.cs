@@ -196,9 +196,9 @@ namespace Game.Session.Sim
 
         public bool IsTargetTaskAssigned(SupportTaskType type, int targetid)
         {
-            // The type argument is not checked here, so a task of any type on the target counts as
-            // assigned.
-            return _assigned.Values.Any((SupportTask task) => task.targetid == targetid || targetid == 0);
+            // Only assigned tasks of the given type count; a targetid of 0 matches any target of
+            // that type.
+            return _assigned.Values.Any((SupportTask task) => task.type == type && (task.targetid == targetid || targetid == 0));
         }
 
         public bool IsTargetTaskAssignedOrWaiting(SupportTaskType type, int targetid)
