@@ -212,10 +212,10 @@ namespace Game.Systems.Requirements
 				GridCell other = Game.ctx.board.grid.FindGridCell(pos);
 				// A neighbor with a unit settles the answer from that unit's config; an empty or
 				// off-grid neighbor counts as acceptable.
-				if (other.hasUnit)
+				if (other != null && other.hasUnit)
 				{
 					Entity ret = Game.ctx.entityman.Find(other.unitId);
-					return ret.config.placement.neighborsokay;
+					return ret == null || ret.config.placement == null || ret.config.placement.neighborsokay;
 				}
 			}
 			return true;
@@ -343,9 +343,9 @@ namespace Game.Systems.Requirements
 
 		public bool CanPlace(EntityTemplate template, GridCell cell, GridPos root)
 		{
-			// Looks one row above a footprint that starts at this cell; the floor is the top if
+			// Looks one row above a footprint that starts at the root row; the floor is the top if
 			// that cell is off the grid or holds an endcap.
-			GridPos resolved = cell.pos.Add(0, template.placement.size.y);
+			GridPos resolved = new GridPos(cell.pos.x, root.y + template.placement.size.y);
 			var other = Game.ctx.board.grid.FindGridCellOrNull(resolved);
 			return other == null || other.hasEndcapAny;
 		}
@@ -626,12 +626,12 @@ namespace Game.Systems.Requirements
 			// Passes if either side is free: the left check is the cell before the root, and the
 			// right check is the cell just past a footprint size.x wide.
 			GridCell leftNeighbor = Game.ctx.board.grid.FindGridCell(root).GetLeftNeighbor();
-			if (!leftNeighbor.hasFloor && !leftNeighbor.hasUnit)
+			if (leftNeighbor == null || (!leftNeighbor.hasFloor && !leftNeighbor.hasUnit))
 			{
 				return true;
 			}
-			GridCell rightNeighbor = Game.ctx.board.grid.FindGridCell(root.Add(template.placement.size.x, 0));
-			if (!rightNeighbor.hasFloor && !rightNeighbor.hasUnit)
+			GridCell rightNeighbor = Game.ctx.board.grid.FindGridCellOrNull(root.Add(template.placement.size.x, 0));
+			if (rightNeighbor == null || (!rightNeighbor.hasFloor && !rightNeighbor.hasUnit))
 			{
 				return true;
 			}

@@ -83,12 +83,12 @@ namespace Game.Session.Entities.Components {
 		private void SelectHvacLayout(GridPos pos, EntityTemplate template) {
 			GridCell cell = Game.ctx.board.grid.FindGridCell(pos);
 			GridCell cell2 = cell.GetLeftNeighbor();
-			if (!cell2.hasFloor && !cell2.hasUnit) {
+			if (cell2 == null || (!cell2.hasFloor && !cell2.hasUnit)) {
 				SetCustomLayout(entity.config.sprite.layouts[0]);//standard texture
 			}
 			else {
-				GridCell cell3 = Game.ctx.board.grid.FindGridCell(cell.pos.Add(template.placement.size.x, 0));
-				if (!cell3.hasFloor && !cell3.hasUnit) {
+				GridCell cell3 = Game.ctx.board.grid.FindGridCellOrNull(cell.pos.Add(template.placement.size.x, 0));
+				if (cell3 == null || (!cell3.hasFloor && !cell3.hasUnit)) {
 					SetCustomLayout(entity.config.sprite.layouts[1]);//facing left texture
 				}else {
 					Logger.Error("Invalid placement for hvac.");
