@@ -200,7 +200,7 @@ namespace Game.Systems.Requirements {
 
 		public override RequirementExplanation Explain() {
 			var option = Game.serv.globals.settings.currencies.buzz.FindOptionById(id);
-			string name = Loc.Get(option.locname);
+			string name = option == null ? "?" : Loc.Get(option.locname);
 			return Loc.Get("reqs.goldenageactive", "name", name);
 		}
 
