@@ -120,6 +120,13 @@ namespace UnityEngine
         public float scaleFactor { get; set; } = 1f;
     }
 
+    // Keeps the alpha that a graphic is drawn with; nothing is drawn.
+    public sealed class CanvasRenderer
+    {
+        internal float alpha = 1f;
+        public void SetAlpha(float alpha) => this.alpha = alpha;
+    }
+
     public interface ICanvasRaycastFilter
     {
         bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera);
@@ -345,8 +352,8 @@ namespace UnityEngine.UI
         public RectTransform rectTransform => transform as RectTransform;
 
         // Fades the alpha at once; nothing is drawn.
-        public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) => canvasRenderAlpha = alpha;
-        internal float canvasRenderAlpha = 1f;
+        public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) => canvasRenderer.SetAlpha(alpha);
+        public CanvasRenderer canvasRenderer { get; } = new CanvasRenderer();
     }
 
     public abstract class MaskableGraphic : Graphic { }

@@ -44,6 +44,7 @@ namespace Game.UI.Flyouts
 
             var tmpro = UIUtil.GetTextMesh(this.go, "Text");
             tmpro.color = color;
+            tmpro.canvasRenderer.SetAlpha(1f);
             tmpro.text = str;
             // The fade ignores time scale and uses the current duration, so Set should follow
             // Start.
