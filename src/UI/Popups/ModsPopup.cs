@@ -190,6 +190,7 @@ namespace Game.UI.Popups {
 			var success = localfs.DeleteModPermanently(def);
 			if (!success) {
 				UIUtil.GetTextMesh(_go, "Panel/Status").text = "ERROR!";
+				return;
 			}
 			Game.serv.mods.RemoveFromModsList(def.modid);
 
