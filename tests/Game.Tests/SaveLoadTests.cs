@@ -34,8 +34,12 @@ namespace Game.Tests
 
             // Picking the new slot, then the saved one, asks before writing over it.
             File.Delete(Path.Combine(saves, "Mine.png"));
-            GameRun.Run("click Clock/Save", "click " + List + "New Save Panel", "click " + List + "Save File Panel",
-                        "click Load Save Popup/Panel/Load Save Button");
+            GameRun.Run("click Clock/Save", "click " + List + "New Save Panel");
+            Assert.False(UIUtil.GetButton(Host.Find("Load Save Popup"), "Panel/Delete Button").interactable);
+            // A save without a screenshot leaves the new game's own screenshot to be shown again.
+            GameRun.Run("click " + List + "Save File Panel", "click " + List + "New Save Panel");
+            Assert.True(UIUtil.GetUIComp<UnityEngine.UI.RawImage>(Host.Find("Load Save Popup"), "Panel/Preview Window/Image").texture);
+            GameRun.Run("click " + List + "Save File Panel", "click Load Save Popup/Panel/Load Save Button");
             Assert.Equal(Loc.Get("saveload.overwrite"), UIUtil.GetTextMesh(Host.Find("Ok Cancel Popup"), "Panel/Body").text);
             GameRun.Run("click Ok Cancel Popup/Panel/Ok Button", "frames 2");
             Assert.True(File.Exists(Path.Combine(saves, "Mine.png")));

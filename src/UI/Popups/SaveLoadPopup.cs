@@ -156,6 +156,9 @@ namespace Game.UI.Popups
 		{
 			// The screenshot texture is owned by this popup and is destroyed here, since Unity
 			// does not free textures made with new Texture2D.
+			if (_previewImage != null && _previewImage.texture != _gameBeingSavedScreenie) {
+				PreviewImageUtils.HidePreview (_previewImage, true);
+			}
 			if (_gameBeingSavedScreenie != null) {
 				GameObject.Destroy (_gameBeingSavedScreenie);
 				_gameBeingSavedScreenie = null;
@@ -267,17 +270,21 @@ namespace Game.UI.Popups
 		private void SelectCurrentSlot()
 		{
 			_saveLoadButton.interactable = true;
-			_deleteButton.interactable = true;
+			_deleteButton.interactable = (_selectedSaveId != null);
 
 			bool selectedExistingGame = (_selectedSaveId != null);
 			// Existing saves show their stored screenshot; the new-save slot shows the screenshot
 			// taken on open.
 			Texture2D texture = selectedExistingGame ? Game.serv.saveload.LoadScreenshot (_selectedSaveId) : _gameBeingSavedScreenie;
+			// A loaded screenshot shown before is destroyed; the popup's own screenshot is kept.
+			if (_previewImage.texture != _gameBeingSavedScreenie) {
+				PreviewImageUtils.HidePreview (_previewImage, true);
+			}
 			if (texture != null) {
 				PreviewImageUtils.ShowPreview (texture, _previewImage, _previewMask);
 			} else {
-				// Passing true destroys the texture previously shown in the preview.
-				PreviewImageUtils.HidePreview (_previewImage, true);
+				// Passing false keeps the texture previously shown in the preview.
+				PreviewImageUtils.HidePreview (_previewImage, false);
 			}
 		}
 	}
