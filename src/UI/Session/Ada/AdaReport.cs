@@ -65,8 +65,8 @@ public class AdaReport : Popups.BasePopup
 	}
 
 	/// <summary>
-	/// Number of distinct report types RegisterSeen must collect before the achievement hook fires;
-	/// it equals the count of BASE_TYPES.
+	/// Number of distinct report types RegisterSeen must collect before the achievement hook fires
+	/// when the hotel expansion is off; it equals the count of BASE_TYPES.
 	/// </summary>
 	private const int TOTAL_BASE = 12;
 	private const int TOTAL_BASE_AND_DLCS = 18;
@@ -166,7 +166,7 @@ public class AdaReport : Popups.BasePopup
 
 	/// <summary>
 	/// Static, so it outlives any one popup: types opened in earlier popups still count toward
-	/// TOTAL_BASE.
+	/// the total.
 	/// </summary>
 	private static HashSet<Type> _seenThisSession = new HashSet<Type>();
 
@@ -379,10 +379,11 @@ public class AdaReport : Popups.BasePopup
 	private static void RegisterSeen(Type type)
 	{
 		_seenThisSession.Add(type);
-		// Fires on reaching exactly TOTAL_BASE distinct types of any kind, hotel reports included,
-		// then clears the set so another 12 distinct openings fire it again; reopening a type
-		// already in the set adds nothing.
-		if (_seenThisSession.Count == TOTAL_BASE)
+		// Fires on reaching TOTAL_BASE distinct types, or TOTAL_BASE_AND_DLCS when the hotel
+		// expansion is on, then clears the set so the same number of distinct openings fire it
+		// again; reopening a type already in the set adds nothing.
+		int total = Game.settings.isEP1Enabled() ? TOTAL_BASE_AND_DLCS : TOTAL_BASE;
+		if (_seenThisSession.Count >= total)
 		{
 			Game.serv.achievements.OnAfterAdaSeenAll();
 			_seenThisSession.Clear();
