@@ -517,7 +517,7 @@ namespace Game.UI.Session.Ada {
       }
 
       return new ReportCell[] {
-        new ReportCell(25, Loc.Get(template.service.servicecat ?? template.unit.loccat ?? template.unit.locname), ReportCell.Alignment.Left),
+        new ReportCell(25, template == null ? type.ToString() : Loc.Get(template.service.servicecat ?? template.unit.loccat ?? template.unit.locname), ReportCell.Alignment.Left),
         new ReportCell(8,  entities == null ? 0 : entities.Count),
         new ReportCell(8,  calls),
         new ReportCell(8,  filled),
