@@ -25,7 +25,7 @@ namespace Game.UI.Session.Ada
 			string field = ReportCell.TrimOrPad(text, width, align, ".");
 			_sb.Append("<link=\"");
 			_sb.Append(index);
-			_sb.Append(">");
+			_sb.Append("\">");
 			_sb.Append(field);
 			_sb.Append("</link>");
 			this.text = _sb.ToStringAndReset();
