@@ -360,7 +360,10 @@ namespace Game.UI.Session
       if (show && serv.tutorial.IsAnyRunning)
         return;
       if (!show)
+      {
         clicked = false;
+        SetTextColor(colorDefault);
+      }
       showing = show && !clicked;
     }
 
