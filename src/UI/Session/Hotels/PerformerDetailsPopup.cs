@@ -139,7 +139,7 @@ public class PerformerDetailsPopup : BasePopup {
     String str = Loc.Get("ui.performerdetails.tickets", "price", Loc.Money(rev)) + "\n" +
                  Loc.Get("ui.performerdetails.attendance", "min", pr.from, "max", pr.to) + "\n" +
                  Loc.Get("ui.performerdetails.attendancecash", "min", Loc.Money((int)rev * pr.from),
-                         "max", Loc.FormatNumber((int)rev * pr.to));
+                         "max", Loc.Money((int)rev * pr.to));
     UIUtil.GetTextMesh(_go, "Panel/Details/Attendees").text = str;
 
     string percent = Loc.Percentage(this._rec.ticketpricemultiplier);
