@@ -114,13 +114,14 @@ namespace Game.UI.Session.InfoDialogs
 		protected void OnRelocateButton()
 		{
 			Entity entity = GetEntity();
+			if (entity == null) return;
 			Game.serv.input.Replace(new RelocateEntityInputMode(entity, null));
 		}
 
 		protected void OnAdaButton()
 		{
 			Entity entity = GetEntity();
-			if (entity.config.closet != null)
+			if (entity != null && entity.config.closet != null)
 			{
 				AdaReport.Show(AdaReport.Type.Utilities);
 			}
