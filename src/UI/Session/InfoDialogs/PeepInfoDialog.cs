@@ -126,6 +126,7 @@ namespace Game.UI.Session.InfoDialogs
             Entity target = peep.data.peep.workid != 0
                 ? Game.ctx.entityman.Find(peep.data.peep.workid)
                 : Game.ctx.entityman.Find(peep.data.peep.homeid);
+            if (target == null) return;
 
             GridPosF footprintcenter;
             target.components.placement.GetFootprintCenter(out footprintcenter, false);
@@ -145,17 +146,18 @@ namespace Game.UI.Session.InfoDialogs
             if (peep.data.peep.workid == 0 && peep.data.peep.homeid == 0)
             {
                 UIUtil.GetTextMesh(_go, "Location/Contents").text = Loc.Get("ui.peep.visitor");
-                // Only the visitor branch hides the jump button; the other branches leave it as it
-                // is.
+                // The visitor branch hides the jump button; the other branches show it again.
                 UIUtil.GetButton(_go, "Location/Button").gameObject.SetActive(false);
             }
             else if (peep.data.peep.workid != 0)
             {
                 UIUtil.GetTextMesh(_go, "Location/Contents").text = Loc.Get("ui.peep.workplace", "place", GetHomeOrWorkName(peep.data.peep.workid));
+                UIUtil.GetButton(_go, "Location/Button").gameObject.SetActive(true);
             }
             else
             {
                 UIUtil.GetTextMesh(_go, "Location/Contents").text = Loc.Get("ui.peep.liveplace", "place", GetHomeOrWorkName(peep.data.peep.homeid));
+                UIUtil.GetButton(_go, "Location/Button").gameObject.SetActive(true);
             }
 
             // thought
@@ -235,8 +237,9 @@ namespace Game.UI.Session.InfoDialogs
             peep.data.peep.gender = g == Gender.F ? Gender.M : Gender.F;
             UIUtil.GetTextMesh(_go, "Debug/Gender/Text").text = peep.data.peep.gender.ToString();
 
-            // _animindex starts at -1, so before the animation button is pressed this cast gives a
-            // value outside the enum.
+            // _animindex starts at -1, so before the animation button is pressed there is no pose
+            // to show.
+            if (_animindex < 0) return;
             PeepAnim anim = (PeepAnim)_animindex;
             string aname = PeepComponent.FindAnimation(peep.data.peep.gender, anim);
             UIUtil.GetTextMesh(_go, "Debug/Animation/Text").text = aname;
@@ -259,6 +262,7 @@ namespace Game.UI.Session.InfoDialogs
         private void OnPlayClick()
         {
             Entity peep = GetEntity();
+            if (_animindex < 0) return;
 
             PeepAnim anim = (PeepAnim)_animindex;
 
