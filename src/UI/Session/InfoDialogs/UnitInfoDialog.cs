@@ -637,6 +637,10 @@ namespace Game.UI.Session.InfoDialogs
             currentPeep = (currentPeep + 1) % peeps.Count;
             // Find may not find someone who is gone since the snapshot.
             var entity = Game.ctx.entityman.Find(peeps[currentPeep]);
+            if (entity == null)
+            {
+                return;
+            }
             GridPosF pos;
             entity.components.placement.GetFootprintCenter(out pos);
             Game.serv.camera.SetPosition(pos.ToWorldPos(), true, 1.0f);
