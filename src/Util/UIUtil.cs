@@ -145,7 +145,7 @@ namespace Game.Util
         public static GameObject MakeUIPrefab(UIPrefab name)
         {
             // A prefab with no name entry returns null here. The overload with a parent then
-            // dereferences the result without checking it.
+            // returns null as well.
             var relpath = UIPrefabNames.Get(name);
             if (relpath == null)
             {
@@ -174,6 +174,8 @@ namespace Game.Util
             // the new parent. The offset is applied after parenting, so it is in the parent's
             // local units.
             var go = MakeUIPrefab(name);
+            if (go == null)
+                return null;
             go.transform.SetParent(parent.transform, false);
             if (dx != 0 || dy != 0)
             {
