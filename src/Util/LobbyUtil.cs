@@ -33,7 +33,7 @@ namespace Game.Util
                     if (!LobbyCellAligned(cell, i, wallpaper.lobbyheight))
                         return false;
                 }
-                else if (!cell.hasFloorNormal || cell.hasUnit || !cell.hasWall || !GridCell.FloorBuilt(cell.wallId))
+                else if (!cell.hasFloorNormal || cell.hasUnit || !GridCell.FloorBuilt(cell.wallId))
                     return false;
                 
             }

@@ -274,7 +274,7 @@ namespace Game.Session.Board
       if (hasUnit)
         return GridAddResult.FailUnitExists;
       // For a finished floor, the cell's wall entity must exist and be fully built.
-      if (tmpl.placement.reqfinishedfloor && (!hasWall || !FloorBuilt(_data.wallId)))
+      if (tmpl.placement.reqfinishedfloor && !FloorBuilt(_data.wallId))
         return GridAddResult.FailFinishedFloorNeeded;
       if (reqs != null && !reqs.CanPlace(tmpl, this, root))
         return GridAddResult.FailRequirements;
@@ -283,9 +283,9 @@ namespace Game.Session.Board
 
     // Poorly-named - really checking if it's built
     public static bool FloorBuilt(int wallId) {
-      // Find is not checked for null, so the caller must pass an id that exists.
+      // An id that finds no entity, such as 0 for a cell without a wall, is not built.
       var ent = ctx.entityman.Find(wallId);
-      return !ent.components.placement.NeedsToBeBuilt();
+      return ent != null && !ent.components.placement.NeedsToBeBuilt();
     }
 
     internal void AddUnit(int id, bool setFloor, FloorType ft) {
