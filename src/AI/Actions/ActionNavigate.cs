@@ -237,7 +237,7 @@ namespace Game.AI.Actions
             for (; next < path.Count; next++)
             {
                 SearchLink link = path[next];
-                if (!IsWalkLink(link) && GetLinkPath(link) != PathModType.None) break;
+                if (GetLinkPath(link) != PathModType.None) break;
 
                 elem = MakePathElement(link, false);
                 elems.Enqueue(elem);
@@ -274,11 +274,6 @@ namespace Game.AI.Actions
             float speed = link.GetSpeed();
 
             return new PathElement { x = point.x, y = point.y, speed = speed };
-        }
-
-        private static bool IsWalkLink(SearchLink link)
-        {
-            return link.conn == null;
         }
 
         /// <summary>
