@@ -243,10 +243,10 @@ namespace Game.UI.Session.MoveIns
 
         private void UpdateWaitingForAd(GameObject go, MoveInsEntry entry, MoveInsEntryStatus status)
         {
-            // The value is treated as hours and scaled by SIM_SECONDS_PER_CALENDAR_MINUTE before
+            // The sim seconds left are divided by SIM_SECONDS_PER_CALENDAR_MINUTE before
             // formatting as minutes.
-            float hours = status.AdvertisingSecondsLeft();
-            float minutes = hours * GameClock.SIM_SECONDS_PER_CALENDAR_MINUTE;
+            float seconds = status.AdvertisingSecondsLeft();
+            float minutes = seconds / GameClock.SIM_SECONDS_PER_CALENDAR_MINUTE;
             // Clicks are blocked while an ad runs; OnEntryClick only logs a warning if one still
             // gets through.
             go.GetComponent<Button>().enabled = false;
